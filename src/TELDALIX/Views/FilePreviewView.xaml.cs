@@ -1,0 +1,18 @@
+using System.Windows;
+
+namespace TELDALIX.Views
+{
+    /// <summary>
+    /// FilePreviewView.xaml 的交互逻辑
+    /// </summary>
+    public partial class FilePreviewView : Window
+    {
+        /// <summary>
+        /// Only the markup is loaded here. FilePreviewViewModel holds the logic.
+        /// </summary>
+        public FilePreviewView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace HOPE5000.Views.HT32
+{
+    /// <summary>
+    /// HT32BootMemoryAPModeView.xaml 的交互逻辑
+    /// </summary>
+    public partial class HT32BootMemoryAPModeView
+    {
+        public HT32BootMemoryAPModeView()
+        {
+            // InitializeComponent loads the XAML; it must run before elements are used.
+            InitializeComponent();
+        }
+
+    }
+
+}

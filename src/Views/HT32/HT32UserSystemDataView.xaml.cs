@@ -1,0 +1,18 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace HOPE5000.Views.HT32
+{
+    /// <summary>
+    /// HT32UserSystemDataView.xaml の相互作用ロジック
+    /// </summary>
+    public partial class HT32UserSystemDataView : Window
+    {
+        public HT32UserSystemDataView()
+        {
+            // Builds the named elements from the XAML, so this call must precede any access to
+            // them.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,53 @@
+using Caliburn.Micro;
+using HOPE5000.Controls;
+using HOPE5000.Message;
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+
+namespace HOPE5000.Views
+{
+    /// <summary>
+    /// MenuView.xaml 的交互逻辑
+    /// </summary>
+    public partial class MenuView : UserControl, IHandle<MyActionMessage>
+    {
+        public MenuView()
+        {
+            InitializeComponent();
+            // Subscribes so the app can close these pop-ups by message.
+            IoC.Get<IEventAggregator>().Subscribe(this);
+        }
+
+        /// <summary>
+        /// Only "closePopup" naming writerPopup or advancedSettingPopup acts; anything else is
+        /// ignored.
+        /// </summary>
+        public void Handle(MyActionMessage message)
+        {
+            string action = message.sAction;
+            if (action == "closePopup")
+            {
+                Popup pop = null;
+                string sWho = message.sMessage.ToString();
+                if (sWho == "writerPopup")
+                {
+                    pop = writerPopup;
+                }
+                else if (sWho == "advancedSettingPopup")
+                {
+                    pop = advancedSettingPopup;
+                }
+
+                if (pop != null)
+                {
+                    pop.StaysOpen = false;
+                    pop.IsOpen = false;
+                    // Restored so the popup ignores outside clicks again once reopened.
+                    pop.StaysOpen = true;
+                }
+            }
+        }
+    }
+}
