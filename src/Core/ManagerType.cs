@@ -4,7 +4,7 @@ using System;
 using System.Runtime.InteropServices;
 using static HOPE5000.Core.ManagerType;
 
-public static class ManagerType
+public static partial class ManagerType
 {
     public const int MAX_MCUNAME_LEN = 16;
     public const string IC_MANAGER_VERSION = "1.0.1";

@@ -19,6 +19,12 @@ namespace HOPE5000.Core
         /// </summary>
         public bool IsBusy = false;
 
+        /// <summary>
+        /// The group writer types (GangWriter8_8 | GangWriter00_8 | GangWriter00_32 | GangWriter00_Others),
+        /// passed to GroupWriter.InitialGroupWriter as the writer types to serve.
+        /// </summary>
+        public const uint WM_GROUPWRITER_NOTIFY = 0x14804;
+
         [DllImport("kernel32.dll", CharSet = System.Runtime.InteropServices.CharSet.Auto)]
         private static extern IntPtr GetModuleHandle(string strModuleName);
 
@@ -182,8 +188,8 @@ namespace HOPE5000.Core
                         for (int i = 0; i < num; i++)
                         {
                             var device = new WriterInfoModel(writerInfos[i], true);
-                            // With isCheckDeviceSubType set, only eWriterPro_hc writers are kept.
-                            if (!isCheckDeviceSubType || (isCheckDeviceSubType && writerInfos[i].DeviceSubType == ManagerType.DeviceEnumSubType.eWriterPro_hc))
+                            // With isCheckDeviceSubType set, only em_StandardFW writers are kept.
+                            if (!isCheckDeviceSubType || (isCheckDeviceSubType && writerInfos[i].DeviceSubType == ManagerType.DeviceEnumSubType.em_StandardFW))
                             {
                                 d.Add(device);
                             }
@@ -198,7 +204,7 @@ namespace HOPE5000.Core
         }
 
         /// <summary>
-        /// 查询支持的和已连接的设备, 过滤掉支持设备中 eWriterPro_hc 子类型的，仅查直接连接设备
+        /// 查询支持的和已连接的设备, 过滤掉支持设备中 em_StandardFW 子类型的，仅查直接连接设备
         /// </summary>
         /// <param name="onlyOtherDevice"></param>
         /// <param name="types"></param>
@@ -215,9 +221,9 @@ namespace HOPE5000.Core
                 {
                     for (int i = 0; i < num; i++)
                     {
-                        // With onlyOtherDevice set, eWriterPro_hc and em_eLink8_Lite writers are
+                        // With onlyOtherDevice set, em_StandardFW and em_eLink8_Lite writers are
                         // dropped.
-                        if (!onlyOtherDevice || (onlyOtherDevice && writerInfos[i].DeviceSubType != ManagerType.DeviceEnumSubType.eWriterPro_hc 
+                        if (!onlyOtherDevice || (onlyOtherDevice && writerInfos[i].DeviceSubType != ManagerType.DeviceEnumSubType.em_StandardFW 
                              && writerInfos[i].DeviceSubType != ManagerType.DeviceEnumSubType.em_eLink8_Lite))
                         {
                             var device = new WriterInfoModel(writerInfos[i], true);
@@ -251,7 +257,7 @@ namespace HOPE5000.Core
             if (!IsBusy)
             {
                 IsBusy = true;
-                if (pInfo.InfoType != ManagerType.MCU_INFO_TYPE.Undefined && pInfo.MCU_Info != IntPtr.Zero)
+                if (pInfo.InfoType != ManagerType.emMCU_InfoType.MCU_INFO_NONE && pInfo.MCU_Info != IntPtr.Zero)
                   iRet = WMD_ExecuteWriterAction(ref device, ActionName, ref pInfo, DownloadFlag);
                 else
                     Console.WriteLine("ExecuteWriterAction: Writer not match,DeviceType=" + device.DeviceType);
@@ -409,7 +415,7 @@ namespace HOPE5000.Core
             bool match = (val & v) != 0;
             if (match)
             {
-                if (pInfo.InfoType != ManagerType.MCU_INFO_TYPE.Undefined && pInfo.MCU_Info != IntPtr.Zero)                
+                if (pInfo.InfoType != ManagerType.emMCU_InfoType.MCU_INFO_NONE && pInfo.MCU_Info != IntPtr.Zero)                
                     ret = WMD_UpdateFirmware(ref device, ref pInfo) == 73748; 
                 
             }
@@ -431,9 +437,9 @@ namespace HOPE5000.Core
             int iRet = -1;
             if (!IsBusy)
             {
-                if (pMCU_Info.InfoType != ManagerType.MCU_INFO_TYPE.Undefined && pMCU_Info.MCU_Info != IntPtr.Zero)
+                if (pMCU_Info.InfoType != ManagerType.emMCU_InfoType.MCU_INFO_NONE && pMCU_Info.MCU_Info != IntPtr.Zero)
                 {
-                    if(device.DeviceType!= ManagerType.DeviceEnumType.Undefined)
+                    if(device.DeviceType!= ManagerType.DeviceEnumType.em_NoWriter)
                     {
                         IsBusy = true;
                         iRet = WMD_UpdateFirmware(ref device, ref pMCU_Info);                       
@@ -457,7 +463,7 @@ namespace HOPE5000.Core
                 int ret = -1;
                 // The firmware file is looked up only when no MCU info is given, and only while
                 // fwPath is empty. A found path is reused by later calls.
-                if (pMCU_Info.InfoType == ManagerType.MCU_INFO_TYPE.Undefined || pMCU_Info.MCU_Info == IntPtr.Zero)
+                if (pMCU_Info.InfoType == ManagerType.emMCU_InfoType.MCU_INFO_NONE || pMCU_Info.MCU_Info == IntPtr.Zero)
                 {
                     if(fwPath.Length == 0)
                     {
@@ -498,7 +504,7 @@ namespace HOPE5000.Core
                         if (match)
                         {
                             // Valid MCU info takes precedence over the firmware file.
-                            if (pMCU_Info.InfoType != ManagerType.MCU_INFO_TYPE.Undefined && pMCU_Info.MCU_Info != IntPtr.Zero)
+                            if (pMCU_Info.InfoType != ManagerType.emMCU_InfoType.MCU_INFO_NONE && pMCU_Info.MCU_Info != IntPtr.Zero)
                                 ret = WMD_UpdateFirmware(ref device, ref pMCU_Info);
                             else if(fwPath.Length>0)
                                 ret = WMD_UpdateFirmwareEx(ref device, fwPath, device.DeviceType);
@@ -531,7 +537,7 @@ namespace HOPE5000.Core
             // Formats "name major_minor" in hex. Example: FirmwareName "FW" with major 0x102 and
             // minor 0x0A gives "FW 0102_0A". Minor 0 drops the suffix and major 0 gives "FW N/A".
             string result = "??? N/A";
-            if (w.DeviceType != ManagerType.DeviceEnumType.Undefined && w.DeviceHandle != IntPtr.Zero && !string.IsNullOrEmpty(w.FirmwareName))
+            if (w.DeviceType != ManagerType.DeviceEnumType.em_NoWriter && w.DeviceHandle != IntPtr.Zero && !string.IsNullOrEmpty(w.FirmwareName))
             {
                 result = w.FirmwareName;
                 if (w.FirmwareMajorVersion == 0)
@@ -557,7 +563,7 @@ namespace HOPE5000.Core
             // Each ID element is written in decimal without padding, with a dash after every
             // fourth element except the last. Example: elements 1 to 8 give "1234-5678".
             string result = "N/A";
-            if (w.DeviceType != ManagerType.DeviceEnumType.Undefined && w.DeviceHandle != IntPtr.Zero && !string.IsNullOrEmpty(w.DeviceName))
+            if (w.DeviceType != ManagerType.DeviceEnumType.em_NoWriter && w.DeviceHandle != IntPtr.Zero && !string.IsNullOrEmpty(w.DeviceName))
             {
                 result = "";
                 for (int i = 0; i < w.DeviceID.Length; i++)

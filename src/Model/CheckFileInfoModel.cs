@@ -1,6 +1,6 @@
 using Caliburn.Micro;
 using HOPE5000.Core;
-using HOPE5000.Core.ManagerType;
+using static HOPE5000.Core.ManagerType;
 using HOPE5000.ViewModels;
 using HOPE5000.ViewModels.HT32;
 using HOPE5000.ViewModels.HT8;

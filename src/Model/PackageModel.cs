@@ -1,6 +1,5 @@
 using Caliburn.Micro;
-using HOPE5000.Core.Common.FontDictionary;
-using HOPE5000.Core.ManagerType;
+using static HOPE5000.Core.ManagerType;
 using System;
 using System.Windows.Automation.Peers;
 

@@ -500,8 +500,6 @@ namespace HOPE5000.Model
         public byte ProgramROM_Width { get; private set; }
         public uint DataROMSize { get; private set; }
 
-        public uint DataSizeByBytes;
-
         public bool IsEnableBootMemoryAPMode;
 
 

@@ -1,8 +1,8 @@
 using Caliburn.Micro;
 using HOPE5000.Core;
-using HOPE5000.Core.ManagerType;
-using HOPE5000.Core.MCU_INFO_8BIT;
-using HOPE5000.Core.MCU_INFO_32BIT;
+using static HOPE5000.Core.ManagerType;
+using static HOPE5000.Core.MCU_INFO_8BIT;
+using static HOPE5000.Core.MCU_INFO_32BIT;
 using HOPE5000.ViewModels;
 using Syvadex.Util;
 using System;
@@ -463,7 +463,7 @@ namespace HOPE5000.Model
             if ( IC_Manager_Agent.GetMcuInfo( self.mcuInfoNBit.pInfo, out tmp ) && tmp != null )
             {
                 emParamType paramType = emParamType.emNoneParam;
-                Tool.GetFieldValue<object, emParamType>( tmp, "ParameterType", out paramType );
+                Tool.GetFieldValue<object, emParamType>( tmp, "ParameterType", ref paramType );
 
                 object paramStructObj = null;
                 if ( paramType != emParamType.emNoneParam && IC_Manager_Agent.GetWriterParam( tmp, out paramStructObj ) && paramStructObj != null )
@@ -652,6 +652,8 @@ namespace HOPE5000.Model
         /// Data ROM Size
         /// </summary>
         public uint DataROMSize { get; private set; }
+
+        public uint DataSizeByBytes;
         /// <summary>
         /// Bootloader Size
         /// </summary>
@@ -754,6 +756,7 @@ namespace HOPE5000.Model
                     // Unlike the 8-bit branch, the data size is taken without checking whether a
                     // data section exists.
                     DataROMSize = t32.DataInfo.DataSizeByBytes;
+                    DataSizeByBytes = t32.DataInfo.DataSizeByBytes;
                     MusicROMSize = t32.DataInfo.MusicSizeByBytes;
                     SupportMusic = t32.OptionalItems.HasMusicFunction;
                 }
@@ -780,8 +783,8 @@ namespace HOPE5000.Model
             {
                 emParamType paramType = emParamType.emNoneParam;
                 IntPtr WI_Data = IntPtr.Zero;
-                Tool.GetFieldValue<object, IntPtr>( tmp, "WI_Data", out WI_Data );
-                Tool.GetFieldValue<object, emParamType>( tmp, "ParameterType", out paramType );
+                Tool.GetFieldValue<object, IntPtr>( tmp, "WI_Data", ref WI_Data );
+                Tool.GetFieldValue<object, emParamType>( tmp, "ParameterType", ref paramType );
 
                 if ( WI_Data != IntPtr.Zero && IC_Manager_Agent.GetWriterParam( tmp, out paramStructObj ) )
                 {
@@ -817,7 +820,7 @@ namespace HOPE5000.Model
                                 case UPDATE_OPTION.toUI:
                                     // Reading fills values in place, and the properties are then
                                     // set from values in the switch below.
-                                    Tool.GetFieldValue<object, bool>( paramStructObj, fileNames[i], out values[i] );
+                                    Tool.GetFieldValue<object, bool>( paramStructObj, fileNames[i], ref values[i] );
                                     break;
                                 case UPDATE_OPTION.toStruct:
                                     // Changes to the struct stay local until UpdateWriterParam
@@ -845,7 +848,7 @@ namespace HOPE5000.Model
                                 // BuzzerSelectIndex is changed only when the field exists. Because
                                 // this goes through its setter, the previous selection is updated
                                 // as well.
-                                if ( Tool.GetFieldValue<object, byte>( paramStructObj, "BuzzerControl", out buzzerControl ))
+                                if ( Tool.GetFieldValue<object, byte>( paramStructObj, "BuzzerControl", ref buzzerControl ))
                                 {
                                     BuzzerSelectIndex = buzzerControl;
                                 }
@@ -876,7 +879,7 @@ namespace HOPE5000.Model
                             switch ( option )
                             {
                                 case UPDATE_OPTION.toUI:
-                                    Tool.GetFieldValue<object, bool>( paramStructObj, fileNames[i], out values[i] );
+                                    Tool.GetFieldValue<object, bool>( paramStructObj, fileNames[i], ref values[i] );
                                     break;
                                 case UPDATE_OPTION.toStruct:
                                     Tool.TryUpdateFieldValue<object, bool>( paramStructObj, fileNames[i], values[i] );
@@ -923,8 +926,8 @@ namespace HOPE5000.Model
                 {
                     emParamType paramType = emParamType.emNoneParam;
                     IntPtr WI_Data = IntPtr.Zero;
-                    Tool.GetFieldValue<object, IntPtr>( tmp, "WI_Data", out WI_Data );
-                    Tool.GetFieldValue<object, emParamType>( tmp, "ParameterType", out paramType );
+                    Tool.GetFieldValue<object, IntPtr>( tmp, "WI_Data", ref WI_Data );
+                    Tool.GetFieldValue<object, emParamType>( tmp, "ParameterType", ref paramType );
 
                     object paramStructObj = null;
                     if ( WI_Data != IntPtr.Zero && IC_Manager_Agent.GetWriterParam( tmp, out paramStructObj ) )

@@ -1,8 +1,5 @@
 using Caliburn.Micro;
-using HOPE5000.Core.ManagerType;
-using HOPE5000.Language;
-using HOPE5000.Model.IO.FileIO;
-using HOPE5000.Model.IO.USB;
+using static HOPE5000.Core.ManagerType;
 using System;
 using System.Collections.Generic;
 using System.Linq;

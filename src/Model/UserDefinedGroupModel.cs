@@ -4,7 +4,7 @@ using System.Linq;
 using System.Management.Instrumentation;
 using System.Text;
 using Caliburn.Micro;
-using HOPE5000.Core.MCU_INFO_8BIT;
+using static HOPE5000.Core.MCU_INFO_8BIT;
 using HOPE5000.Langs;
 using UICoreFramework.Util;
 

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
-using HandyControl.Tools;
-using HOPE5000.Core.ManagerType;
+using static HOPE5000.Core.ManagerType;
 
 namespace HOPE5000.Model
 {

@@ -1,7 +1,5 @@
-using HOPE5000.Common;
 using HOPE5000.Controls;
 using HOPE5000.Model;
-using HOPE5000.Resources.Resx;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

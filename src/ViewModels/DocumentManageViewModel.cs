@@ -1,5 +1,5 @@
 using Caliburn.Micro;
-using HOPE5000.Core.ManagerType;
+using static HOPE5000.Core.ManagerType;
 using HOPE5000.Langs;
 using HOPE5000.Model;
 using System;
@@ -222,7 +222,7 @@ namespace HOPE5000.ViewModels
                                 }
                                 else if (!isDeviceChanged)
                                 {
-                                    Execute.OnUIThreadAsync(() =>
+                                    Execute.OnUIThreadAsync(async () =>
                                     {
                                         IsEnable = true;
                                         // The list changes only when the result is 0. Any other
@@ -253,7 +253,7 @@ namespace HOPE5000.ViewModels
                                 }
                                 if (isDeviceChanged)
                                 {
-                                    Execute.OnUIThreadAsync(() =>
+                                    Execute.OnUIThreadAsync(async () =>
                                     {
                                         CloseWindow();
                                     });

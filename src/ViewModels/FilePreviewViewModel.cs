@@ -1,4 +1,3 @@
-using HOPE5000.CustomClass;
 using System;
 using System.Collections.Generic;
 using System.Linq;

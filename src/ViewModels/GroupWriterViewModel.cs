@@ -1,18 +1,14 @@
 using Caliburn.Micro;
 using HandyControl.Controls;
 using HOPE5000.Core;
-using HOPE5000.CustomClass;
 using HOPE5000.Langs;
 using HOPE5000.Model;
-using HOPE5000.UserControls;
 using HOPE5000.Views;
 using System;
 using System.Threading.Tasks;
 using System.Windows;
 using UICoreFramework.Util;
 using Window = System.Windows.Window;
-using Control = HOPE5000.UserControls.Control;
-using ExtendedControl = HOPE5000.UserControls.ExtendedControl;
 
 namespace HOPE5000.ViewModels
 {

@@ -200,7 +200,7 @@ namespace HOPE5000.ViewModels
             if (!IsBusy)
             {
                 int oldSelectedIndex = _WriterSelectIndex;
-                WriterList = new BindableCollection<WriterInfoModel>(Singleton<Writer_Manager_Agent>.Instance.GetSupportAndConnectedDevice(false));
+                WriterList = new BindableCollection<WriterInfoModel>(GetWriters());
 
                 int index = -1;
                 if (WriterList.Count > 0)
@@ -215,6 +215,11 @@ namespace HOPE5000.ViewModels
                 WriterSelectIndex = index;
                 Console.WriteLine("select=" + (index >= 0 ? WriterList[index].Name : "None"));
             }
+        }
+
+        protected virtual List<WriterInfoModel> GetWriters()
+        {
+            return Singleton<Writer_Manager_Agent>.Instance.GetSupportAndConnectedDevice(false);
         }
 
         public void UpdateWriterFW()

@@ -1,6 +1,6 @@
 using Caliburn.Micro;
 using HOPE5000.Core;
-using HOPE5000.Core.MCU_INFO_8BIT;
+using static HOPE5000.Core.MCU_INFO_8BIT;
 using HOPE5000.Core.WriterParamType;
 using HOPE5000.Message;
 using HOPE5000.Model;

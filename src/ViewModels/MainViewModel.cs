@@ -358,7 +358,7 @@ namespace HOPE5000.ViewModels
             // to subscribers on the UI thread.
             Task.Factory.StartNew(() =>
             {
-                _events.PublishOnUIThread(new MyActionMessage() { sAction = "UpdateWriterInfo", sMessage = null });
+                _events.PublishOnUIThreadAsync(new MyActionMessage() { sAction = "UpdateWriterInfo", sMessage = null });
             });
         }
         private void PrepareWriterParam(WriterInfoModel w, MCU_INFO_NBIT info)
@@ -565,7 +565,7 @@ namespace HOPE5000.ViewModels
                             {
                                 ActiveMenu.UpdateGroupWriterFW();
                             };
-                            Execute.OnUIThreadAsync(sub);
+                            Execute.OnUIThreadAsync(async () => sub());
                         }
                         else
                         {
@@ -628,7 +628,7 @@ namespace HOPE5000.ViewModels
                             {
                                 ActiveMenu.UpdateOtherWriterFW();
                             };
-                            Execute.OnUIThreadAsync(sub);
+                            Execute.OnUIThreadAsync(async () => sub());
                         }
                         else
                         {
@@ -672,7 +672,7 @@ namespace HOPE5000.ViewModels
                         var nopinion = System.Runtime.InteropServices.Marshal.PtrToStringUni(lparam);
                         if ("IDS_NEED_01UF_WARNING" == nopinion)
                         {
-                            Execute.OnUIThreadAsync(() =>
+                            Execute.OnUIThreadAsync(async () =>
                                     HandyControl.Controls.MessageBox.Show(Lang.SpecialICTip,
                                     Lang.Tip));
                         }

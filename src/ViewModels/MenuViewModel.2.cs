@@ -175,17 +175,6 @@ namespace HOPE5000.ViewModels
             }
         }
 
-        private bool _HasOtherWriterConnect;
-        public bool HasOtherWriterConnect
-        {
-            get { return _HasOtherWriterConnect; }
-            set
-            {
-                _HasOtherWriterConnect = value;
-                NotifyOfPropertyChange(() => HasOtherWriterConnect);
-            }
-        }
-
         private bool _IsUpdateFWNoTip;
         public bool IsUpdateFWNoTip
         {
@@ -1575,52 +1564,6 @@ namespace HOPE5000.ViewModels
             }
         }
 
-        #region Updatefirmware
-        public InternalUpdateFwViewModel InternalUpdateFwView { get; private set; }
-
-        public void OpenInternalUpdateFW()
-        {
-            // A static flag keeps a second instance from opening. It is reset only after the modal
-            // dialog returns.
-            if (InternalUpdateFwViewModel.InternalUpdateFwViewIsOpen)
-            {
-                return;
-            }
-            InternalUpdateFwViewModel.InternalUpdateFwViewIsOpen = true;
-
-            dynamic settings = new ExpandoObject();
-            settings.Title = Lang.UpdateFW;
-            settings.Owner = WindowEx.GetTopWindow();
-            settings.ShowInTaskbar = false;
-            var svm = new InternalUpdateFwViewModel();
-
-            bool has32bit = false;
-            // The dialog is told to handle HT32 writers when any open tab holds a 32-bit project.
-            if (FileList != null && FileList.Count > 0)
-            {
-                foreach (CheckFileInfoModel item in FileList)
-                {
-                    if (item.mcuInfoNBit.pInfo.InfoType == ManagerType.emMCU_InfoType.MCU_INFO_32BIT_TYPE)
-                    {
-                        has32bit = true;
-                        break;
-                    }
-                }
-            }
-
-            svm.useHT32 = has32bit;
-
-            svm.UpdateWriter();
-            InternalUpdateFwView = svm;
-            windowManager.ShowDialog(svm, null, settings);
-
-            svm.WriterList = null;
-
-            InternalUpdateFwView = null;
-            InternalUpdateFwViewModel.InternalUpdateFwViewIsOpen = false;
-        }
-        #endregion
-
 
         #region writer
 
@@ -1861,73 +1804,6 @@ namespace HOPE5000.ViewModels
 
             GroupWriterView = null;
             ViewModels.HT8.GroupWriterViewModel.GroupWriterViewIsOpen = false;
-        }
-
-        /// <summary>
-        /// 更新其他设备固件
-        /// </summary>
-        public OtherWriterViewModel OtherWriterView { get; private set; }
-
-        /// <summary>
-        /// 更新其他设备固件
-        /// </summary>
-        public void UpdateOtherWriterFW()
-        {
-            if (OtherWriterViewModel.OtherWriterViewIsOpen)
-            {
-                return;
-            }
-
-            OtherWriterViewModel.OtherWriterViewIsOpen = true;
-
-            dynamic settings = new ExpandoObject();
-            settings.Title = Lang.UpdateOtherDeviceFW;
-            settings.Owner = WindowEx.GetTopWindow();
-            settings.ShowInTaskbar = false;
-
-            OtherWriterViewModel svm = new OtherWriterViewModel();
-
-            bool has32bit = false;
-            if (FileList != null && FileList.Count > 0)
-            {
-                foreach (CheckFileInfoModel item in FileList)
-                {
-                    if (item.mcuInfoNBit.pInfo.InfoType == ManagerType.emMCU_InfoType.MCU_INFO_32BIT_TYPE)
-                    {
-                        has32bit = true;
-                        break;
-                    }
-                }
-            }
-
-            svm.useHT32 = has32bit;
-
-            svm.UpdateWriter();
-
-            OtherWriterView = svm;
-            // The dialog opens only when writers were found. The connected flag and the cache
-            // follow that result; the cache is null when no writers were found.
-            bool hasWriter = svm.WriterList != null && svm.WriterList.Count > 0;
-            if (hasWriter)
-            {
-                windowManager.ShowDialog(svm, null, settings);
-            }
-
-            HasOtherWriterConnect = hasWriter;
-
-            //把所有比对过的writer丢到Cache
-            mainViewModel.OtherWriterCache = hasWriter ? svm.WriterList.ToList() : null;
-
-            svm.WriterList = null;
-            OtherWriterView = null;
-            OtherWriterViewModel.OtherWriterViewIsOpen = false;
-
-            // The writer-info refresh is published from a background task, so it reaches the UI
-            // after this method returns.
-            Task.Factory.StartNew(() =>
-            {
-                IoC.Get<IEventAggregator>().PublishOnUIThread(new MyActionMessage { sAction = "UpdateWriterInfo", sMessage = null });
-            });
         }
 
         #endregion

@@ -139,7 +139,7 @@ namespace HOPE5000.ViewModels
                     LocalizeDictionary.Instance.Culture = CultureInfo.GetCultureInfo(lang);
                     baseSettingViewModel.ConfigIni.IniWritevalue("AppConfig", "lang", lang); //保存語言,下次啟動時直接使用
                     IEventAggregator eventAggregator = IoC.Get<IEventAggregator>();
-                    eventAggregator?.PublishOnUIThread(new MyActionMessage { sAction = "UpdateComplexInfo", sMessage = "" });
+                    eventAggregator?.PublishOnUIThreadAsync(new MyActionMessage { sAction = "UpdateComplexInfo", sMessage = "" });
                 }
             }
             catch (Exception e)
@@ -232,6 +232,17 @@ namespace HOPE5000.ViewModels
             }
         }
 
+        private bool _HasOtherWriterConnect;
+        public bool HasOtherWriterConnect
+        {
+            get { return _HasOtherWriterConnect; }
+            set
+            {
+                _HasOtherWriterConnect = value;
+                NotifyOfPropertyChange(() => HasOtherWriterConnect);
+            }
+        }
+
         public bool IsUpdateFWNoTip
         {
             get { return _IsUpdateFWNoTip; }
@@ -316,7 +327,7 @@ namespace HOPE5000.ViewModels
                 projectRecentViewModel = new ProjectRecentViewModel();                                //設置最近文件界面
                 projectRecentViewModel.Closed += (s, e) => { LoadProject(e.Action, e.Parameter); };   //增加響應事件
             }
-            mainViewModel.ActivateItem(projectRecentViewModel);
+            mainViewModel.ActivateItemAsync(projectRecentViewModel);
         }
 
         /// <summary>
@@ -329,8 +340,8 @@ namespace HOPE5000.ViewModels
             if (subBaseSetting != null)
             {
                 subBaseSetting.ShowSubView(ViewIndex);
-                baseSettingViewModel.ActivateItem(subBaseSetting);
-                mainViewModel.ActivateItem(baseSettingViewModel);
+                baseSettingViewModel.ActivateItemAsync(subBaseSetting);
+                mainViewModel.ActivateItemAsync(baseSettingViewModel);
             }
         }
         public void OnTabSelectionChanged()  //TabItem改變時
@@ -624,7 +635,7 @@ namespace HOPE5000.ViewModels
                     }
                 }
 
-                CheckFileInfoModel checkModel = GetNewCheckFileInfo(path, nbitInfo, action == ProjectAction.Open);   //獲取文件基礎讀取信息
+                CheckFileInfoModel checkModel = GetNewCheckFileInfo(path, nbitInfo, false);   //獲取文件基礎讀取信息 (only for the music file below; the history row is kept for the tab model made after)
                 if (bSucc && bIsHex)
                 {
                     if (checkModel.Settings.SupportMusic)   //加載音樂
@@ -1181,7 +1192,7 @@ namespace HOPE5000.ViewModels
         public void ModifyProgramFile()
         {
             IEventAggregator eventAggregator = IoC.Get<IEventAggregator>();
-            eventAggregator?.PublishOnUIThread(new MyActionMessage { sAction = "closePopup", sMessage = "advancedSettingPopup" });
+            eventAggregator?.PublishOnUIThreadAsync(new MyActionMessage { sAction = "closePopup", sMessage = "advancedSettingPopup" });
 
             if (subBaseSetting != null)
             {
@@ -1195,7 +1206,7 @@ namespace HOPE5000.ViewModels
         public void ReadLockICInfo()
         {
             IEventAggregator eventAggregator = IoC.Get<IEventAggregator>();
-            eventAggregator?.PublishOnUIThread(new MyActionMessage { sAction = "closePopup", sMessage = "advancedSettingPopup" });
+            eventAggregator?.PublishOnUIThreadAsync(new MyActionMessage { sAction = "closePopup", sMessage = "advancedSettingPopup" });
 
             if (subBaseSetting != null)
             {
@@ -1263,7 +1274,7 @@ namespace HOPE5000.ViewModels
                                     // selected writer when the task ends.
                                     if (sub.CurrentDeviceName == device.Name)
                                     {
-                                        Execute.OnUIThreadAsync(() =>
+                                        Execute.OnUIThreadAsync(async () =>
                                         {
                                             dynamic settings = new ExpandoObject();
                                             settings.Owner = WindowEx.GetTopWindow();
@@ -1282,7 +1293,7 @@ namespace HOPE5000.ViewModels
                             }
                             else if (nret == 66069 || nret == 66070 || nret == 66580) //66069 63#59 模板文件未設置 ||66070 档案夹选择错误 || 66580 INI文件存在，但内容中关于当前文件的写器类型与当前写器类型不匹配
                             {
-                                Execute.OnUIThreadAsync(() => { MessageBox.Show(Application.Current.MainWindow, Lang.DocManageTip0, Lang.Tip); });
+                                Execute.OnUIThreadAsync(async () => { MessageBox.Show(Application.Current.MainWindow, Lang.DocManageTip0, Lang.Tip); });
                             }
                         });
                     }
@@ -1593,7 +1604,7 @@ namespace HOPE5000.ViewModels
         public void ResetWriterFlash()
         {
             IEventAggregator eventAggregator = IoC.Get<IEventAggregator>();
-            eventAggregator?.PublishOnUIThread(new MyActionMessage { sAction = "closePopup", sMessage = "writerPopup" });
+            eventAggregator?.PublishOnUIThreadAsync(new MyActionMessage { sAction = "closePopup", sMessage = "writerPopup" });
             Settings.HasDownload = false;
             subBaseSetting.OnTabChecked();
             WriterInfoModel device = subBaseSetting.GetSelectWriter();
@@ -1641,7 +1652,7 @@ namespace HOPE5000.ViewModels
         public void UpdateFW()
         {
             IEventAggregator eventAggregator = IoC.Get<IEventAggregator>();
-            eventAggregator?.PublishOnUIThread(new MyActionMessage { sAction = "closePopup", sMessage = "writerPopup" });
+            eventAggregator?.PublishOnUIThreadAsync(new MyActionMessage { sAction = "closePopup", sMessage = "writerPopup" });
             Settings.HasDownload = false;
             subBaseSetting.OnTabChecked();
             WriterInfoModel device = subBaseSetting.GetSelectWriter();
@@ -1770,6 +1781,119 @@ namespace HOPE5000.ViewModels
         }
 
         /// <summary>
+        /// 更新其他设备固件
+        /// </summary>
+        public OtherWriterViewModel OtherWriterView { get; private set; }
+
+        /// <summary>
+        /// 更新其他设备固件
+        /// </summary>
+        public void UpdateOtherWriterFW()
+        {
+            if (OtherWriterViewModel.OtherWriterViewIsOpen)
+            {
+                return;
+            }
+
+            OtherWriterViewModel.OtherWriterViewIsOpen = true;
+
+            dynamic settings = new ExpandoObject();
+            settings.Title = Lang.UpdateOtherDeviceFW;
+            settings.Owner = WindowEx.GetTopWindow();
+            settings.ShowInTaskbar = false;
+
+            OtherWriterViewModel svm = new OtherWriterViewModel();
+
+            bool has32bit = false;
+            if (FileList != null && FileList.Count > 0)
+            {
+                foreach (CheckFileInfoModel item in FileList)
+                {
+                    if (item.mcuInfoNBit.pInfo.InfoType == ManagerType.emMCU_InfoType.MCU_INFO_32BIT_TYPE)
+                    {
+                        has32bit = true;
+                        break;
+                    }
+                }
+            }
+
+            svm.useHT32 = has32bit;
+
+            svm.UpdateWriter();
+
+            OtherWriterView = svm;
+            // The dialog opens only when writers were found. The connected flag and the cache
+            // follow that result; the cache is null when no writers were found.
+            bool hasWriter = svm.WriterList != null && svm.WriterList.Count > 0;
+            if (hasWriter)
+            {
+                windowManager.ShowDialog(svm, null, settings);
+            }
+
+            HasOtherWriterConnect = hasWriter;
+
+            //把所有比对过的writer丢到Cache
+            mainViewModel.OtherWriterCache = hasWriter ? svm.WriterList.ToList() : null;
+
+            svm.WriterList = null;
+            OtherWriterView = null;
+            OtherWriterViewModel.OtherWriterViewIsOpen = false;
+
+            // The writer-info refresh is published from a background task, so it reaches the UI
+            // after this method returns.
+            Task.Factory.StartNew(() =>
+            {
+                IoC.Get<IEventAggregator>().PublishOnUIThreadAsync(new MyActionMessage { sAction = "UpdateWriterInfo", sMessage = null });
+            });
+        }
+
+        #region Updatefirmware
+        public InternalUpdateFwViewModel InternalUpdateFwView { get; private set; }
+
+        public void OpenInternalUpdateFW()
+        {
+            // A static flag keeps a second instance from opening. It is reset only after the modal
+            // dialog returns.
+            if (InternalUpdateFwViewModel.InternalUpdateFwViewIsOpen)
+            {
+                return;
+            }
+            InternalUpdateFwViewModel.InternalUpdateFwViewIsOpen = true;
+
+            dynamic settings = new ExpandoObject();
+            settings.Title = Lang.UpdateFW;
+            settings.Owner = WindowEx.GetTopWindow();
+            settings.ShowInTaskbar = false;
+            var svm = new InternalUpdateFwViewModel();
+
+            bool has32bit = false;
+            // The dialog is told to handle HT32 writers when any open tab holds a 32-bit project.
+            if (FileList != null && FileList.Count > 0)
+            {
+                foreach (CheckFileInfoModel item in FileList)
+                {
+                    if (item.mcuInfoNBit.pInfo.InfoType == ManagerType.emMCU_InfoType.MCU_INFO_32BIT_TYPE)
+                    {
+                        has32bit = true;
+                        break;
+                    }
+                }
+            }
+
+            svm.useHT32 = has32bit;
+
+            svm.UpdateWriter();
+            InternalUpdateFwView = svm;
+            windowManager.ShowDialog(svm, null, settings);
+
+            svm.WriterList = null;
+
+            InternalUpdateFwView = null;
+            InternalUpdateFwViewModel.InternalUpdateFwViewIsOpen = false;
+        }
+        #endregion
+
+        /// <summary>
         /// Smart settings are checked only for downloading actions, only while the settings are not
         /// yet downloaded, and only on the file settings tab (1). If the check fails and the user
         /// chose it, the smart tab (2) opens and the action is dropped.
@@ -1817,7 +1941,7 @@ namespace HOPE5000.ViewModels
                 checkM.subBaseSetting.Unsubscribe();
                 if (checkM.subBaseSetting.IsActive)
                 {
-                    baseSettingViewModel.DeactivateItem(checkM.subBaseSetting, true);
+                    baseSettingViewModel.DeactivateItemAsync(checkM.subBaseSetting, true);
                 }
                 baseSettingViewModel.Items.Remove(checkM.subBaseSetting);
                 checkM.Clear();
@@ -1896,7 +2020,7 @@ namespace HOPE5000.ViewModels
             if (p >= 0.0 && p <= 1.0)
             {
                 IEventAggregator eventAggregator = IoC.Get<IEventAggregator>();
-                eventAggregator?.PublishOnUIThread(new MyActionMessage { sAction = "tabScroll", sMessage = p });
+                eventAggregator?.PublishOnUIThreadAsync(new MyActionMessage { sAction = "tabScroll", sMessage = p });
             }
         }
 

@@ -15,8 +15,8 @@ using HOPE5000.Model;
 using HOPE5000.Message;
 using HOPE5000.Util;
 using HOPE5000.Views;
-using HOPE5000.Core.ManagerType;
-using HOPE5000.Core.MCU_INFO_8BIT;
+using static HOPE5000.Core.ManagerType;
+using static HOPE5000.Core.MCU_INFO_8BIT;
 
 namespace HOPE5000.ViewModels
 {

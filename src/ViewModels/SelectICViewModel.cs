@@ -3,7 +3,6 @@ using HandyControl.Controls;
 using HOPE5000.Core;
 using HOPE5000.Data;
 using HOPE5000.Model;
-using HT8GROUP;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -101,7 +100,7 @@ namespace HOPE5000.ViewModels
 
         private List<string> GetAllICName(bool isOnlyUseHT32)
         {
-            DeviceEnumType type = isOnlyUseHT32 ? DeviceEnumType.emHT32Driver : DeviceEnumType.emNoneType;
+            DeviceEnumType type = isOnlyUseHT32 ? DeviceEnumType.emDriver32Bit : DeviceEnumType.emDriverNone;
             List<string> list = Singleton<IC_Manager_Agent>.Instance.GetAllICName(type);
 
             return list;

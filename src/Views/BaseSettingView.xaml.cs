@@ -22,7 +22,7 @@ namespace HOPE5000.Views
             IoC.Get<IEventAggregator>().Subscribe(this);
         }
 
-        public void Handle(MyActionMessage message)
+        public async System.Threading.Tasks.Task HandleAsync(MyActionMessage message, System.Threading.CancellationToken cancellationToken)
         {
             switch (message.sAction)
             {
@@ -48,6 +48,22 @@ namespace HOPE5000.Views
                     tabScrollViewer.MaxWidth = width;
                 }
             }
+        }
+
+        // The file tabs' commands, with the tab's CheckFileInfoModel.
+        private void Tab_Checked(object sender, RoutedEventArgs e)
+        {
+            ((BaseSettingViewModel)DataContext).OnTabChecked(((FrameworkElement)sender).DataContext);
+        }
+
+        private void TabClose_Click(object sender, RoutedEventArgs e)
+        {
+            ((BaseSettingViewModel)DataContext).OnTabClose(((FrameworkElement)sender).DataContext);
+        }
+
+        private void addButton_Click(object sender, RoutedEventArgs e)
+        {
+            ((BaseSettingViewModel)DataContext).OnTabAdd();
         }
     }
 }

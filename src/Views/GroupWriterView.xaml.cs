@@ -11,11 +11,16 @@ namespace HOPE5000.Views
     public partial class GroupWriterView : Window
     {
         /// <summary>
-        /// Window shell only; loads the XAML and nothing else.
+        /// Window shell: loads the XAML; its closing goes to the view model.
         /// </summary>
         public GroupWriterView()
         {
             InitializeComponent();
+        }
+
+        private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        {
+            (DataContext as GroupWriterViewModel)?.WindowClosing(sender, e);
         }
     }
 }

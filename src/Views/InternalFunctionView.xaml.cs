@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Syvadex.Util;
 using HandyControl.Controls;
-using HOPE5000.Protocols;
 
 namespace HOPE5000.Views
 {

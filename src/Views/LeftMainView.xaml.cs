@@ -11,7 +11,6 @@ using Control = HOPE5000.UserControls.Control;
 using ExtendedControl = HOPE5000.UserControls.ExtendedControl;
 using Window = System.Windows.Window;
 using HandyControl.Data;
-using HOPE5000.UserControls;
 using UpdateConfigView = HOPE5000.UserControls.Action;
 using OperationView = HOPE5000.UserControls.Operation;
 using Label = System.Windows.Controls.Label;

@@ -25,7 +25,7 @@ namespace HOPE5000.Views
 				base.Top = 20.0;
 			}
 			string str = AppDomain.CurrentDomain.BaseDirectory + "AppData\\";
-			IniFile config = new IniFile(str + "INI\\Config.ini", readOnly: false);
+			IniFile config = new IniFile(str + "INI\\Config.ini", false);
 			string SecValue = config.IniReadvalue("AppConfig", "CheckVersion");
 			// Only 1 enables the check; a missing key skips it, and non-numeric text makes
 			// int.Parse throw.
@@ -59,6 +59,11 @@ namespace HOPE5000.Views
 					};
 				}
 			}
+		}
+
+		private void Window_PreviewKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
+		{
+			((HOPE5000.ViewModels.MainViewModel)DataContext).Window_PreviewKeyDown(sender, e);
 		}
 	}
 }

@@ -1,6 +1,7 @@
 using Caliburn.Micro;
 using HOPE5000.Controls;
 using HOPE5000.Message;
+using HOPE5000.ViewModels;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -24,7 +25,7 @@ namespace HOPE5000.Views
         /// Only "closePopup" naming writerPopup or advancedSettingPopup acts; anything else is
         /// ignored.
         /// </summary>
-        public void Handle(MyActionMessage message)
+        public async System.Threading.Tasks.Task HandleAsync(MyActionMessage message, System.Threading.CancellationToken cancellationToken)
         {
             string action = message.sAction;
             if (action == "closePopup")
@@ -48,6 +49,27 @@ namespace HOPE5000.Views
                     pop.StaysOpen = true;
                 }
             }
+        }
+
+        // The menu commands that take an argument or change a choice without a matching convention.
+        private void DocumentManage_Click(object sender, RoutedEventArgs e)
+        {
+            MenuViewModel.OpenDocumentManageView(((MenuViewModel)DataContext).subBaseSetting);
+        }
+
+        private void UserCode_DropDownClosed(object sender, EventArgs e)
+        {
+            ((MenuViewModel)DataContext).UserCodeSetting();
+        }
+
+        private void UserManual_Click(object sender, RoutedEventArgs e)
+        {
+            ((MenuViewModel)DataContext).ShowUserManual(0);
+        }
+
+        private void CommandLineManual_Click(object sender, RoutedEventArgs e)
+        {
+            ((MenuViewModel)DataContext).ShowUserManual(1);
         }
     }
 }

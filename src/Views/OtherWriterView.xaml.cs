@@ -9,11 +9,16 @@ namespace HOPE5000.Views
     public partial class OtherWriterView : Window
     {
         /// <summary>
-        /// Window holding only the cbWriterList combo box; no code-behind logic.
+        /// Window holding the cbWriterList combo box; its closing goes to the view model.
         /// </summary>
         public OtherWriterView()
         {
             InitializeComponent();
+        }
+
+        private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        {
+            (DataContext as HOPE5000.ViewModels.OtherWriterViewModel)?.WindowClosing(sender, e);
         }
     }
 }

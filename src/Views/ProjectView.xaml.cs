@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using Label = System.Windows.Controls.Label;
 using TextBox = System.Windows.Controls.TextBox;
 using UICoreFramework;
-using HOPE5000.CustomClass;
 
 namespace HOPE5000.Views
 {
@@ -16,13 +15,30 @@ namespace HOPE5000.Views
     public partial class ProjectView : UserControl
     {
         /// <summary>
-        /// Code-behind only loads the XAML; named elements exist only after InitializeComponent
-        /// returns.
+        /// Loads the XAML; the search box and double clicks on the lists go to ProjectViewModel.
+        /// Named elements exist only after InitializeComponent returns.
         /// </summary>
         public ProjectView()
         {
             InitializeComponent();
 
+        }
+
+        private void SearchBar_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            (DataContext as HOPE5000.ViewModels.ProjectViewModel)?.Search(searchBar, ItemsView);
+        }
+
+        private void OpenNew_MouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            var item = ((ListBox)sender).SelectedItem;
+            if (item != null)
+                (DataContext as HOPE5000.ViewModels.ProjectViewModel)?.OpenNew(item, e);
+        }
+
+        private void OpenOld_MouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            (DataContext as HOPE5000.ViewModels.ProjectViewModel)?.OpenOld(((ListBox)sender).SelectedItem, e);
         }
     }
 }

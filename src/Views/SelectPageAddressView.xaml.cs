@@ -4,9 +4,7 @@ using System.Windows.Threading;
 
 using UICoreFramework.Util;
 using HOPE5000.Core;
-using HOPE5000.Core.Editor;
 using HOPE5000.Langs;
-using HOPE5000.Language;
 using HOPE5000.Message;
 using HOPE5000.Model;
 using HOPE5000.Util;

@@ -1,5 +1,4 @@
 using Caliburn.Micro;
-using HOPE5000.UserControls;
 using HOPE5000.ViewModels;
 using System.Windows;
 using System.Windows.Controls;

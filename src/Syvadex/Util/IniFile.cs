@@ -25,11 +25,11 @@ namespace Syvadex.Util
         [DllImport("kernel32", CharSet = CharSet.Auto)] public static extern int GetPrivateProfileSection(string lpAppName, IntPtr lpReturnedString, int nSize, string filePath);
         #endregion
          /// <summary> 构造方法 </summary> /// <param name="path">文件路径</param> 
-        public IniFile(string path, bool useCache = false) 
+        public IniFile(string path, bool readOnly = false) 
         { 
             // The default is UTF-16, the same fallback used when a null encoding is passed to the
             // other constructor.
-            init(path, System.Text.Encoding.Unicode, useCache);
+            init(path, System.Text.Encoding.Unicode, readOnly);
         }
         public IniFile(string path, System.Text.Encoding encoding, bool useCache = false)
         {

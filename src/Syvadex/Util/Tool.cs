@@ -132,7 +132,7 @@ namespace Syvadex.Util
         /// Returns the position of the first element matching predicate, or -1 when none does or
         /// source is empty.
         /// </summary>
-        public static int IndexOf<TSource>(IEnumerable<TSource> source, Func<TSource, bool> predicate)
+        public static int IndexOf<TSource>(this IEnumerable<TSource> source, Func<TSource, bool> predicate)
         {
             int iRet = -1;
             // Count() and ElementAt() can walk the whole sequence on each call for non-list
@@ -152,7 +152,7 @@ namespace Syvadex.Util
         /// Copies each public field of source into the same-named public field of des when both
         /// field types have the same full name; fields listed in skipFieldNames are left untouched.
         /// </summary>
-        public static void TryCopyFiledsValue(object source, object des, string[] skipFieldNames = null)
+        public static void TryCopyFiledsValue(this object source, object des, params string[] skipFieldNames)
         {
             // A null source or destination is a silent no-op.
             if (source == null || des == null)
@@ -205,7 +205,7 @@ namespace Syvadex.Util
         /// Writes fieldValue only when the field can be read and its current value differs; an
         /// equal value returns false and logs a failure even though nothing is wrong.
         /// </summary>
-        public static bool TryUpdateFieldValue<TSource, TField>(TSource source, string fieldName, TField fieldValue)
+        public static bool TryUpdateFieldValue<TSource, TField>(this TSource source, string fieldName, TField fieldValue)
         {
             bool isOk = false;
             // value starts as default(TField), and if TField is a reference type it is null, so
@@ -230,7 +230,7 @@ namespace Syvadex.Util
         /// Untyped variant of TryUpdateFieldValue; the seed value is fieldValue itself so the
         /// field-type check matches the runtime type of the new value.
         /// </summary>
-        public static bool TryUpdateFieldValueEx(object source, string fieldName, object fieldValue)
+        public static bool TryUpdateFieldValueEx(this object source, string fieldName, object fieldValue)
         {
             bool isOk = false;
             // A null fieldValue makes the type check compare against System.Object, so only
@@ -251,7 +251,7 @@ namespace Syvadex.Util
             return isOk;
         }
 
-        public static bool GetFieldValue<TSource, TField>(TSource source, string fieldName, ref TField value)
+        public static bool GetFieldValue<TSource, TField>(this TSource source, string fieldName, ref TField value)
         {
             bool isOk = FieldValue<TSource, TField>(source, fieldName, ref value);
             if (!isOk)

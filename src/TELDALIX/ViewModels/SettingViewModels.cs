@@ -1,13 +1,13 @@
 using Caliburn.Micro;
 using Syvadex.Util;
-using TELDALIX.Core;
-using TELDALIX.Core.ManagerType;
-using TELDALIX.Interfaces;
+using HOPE5000.Core;
+using static HOPE5000.Core.ManagerType;
+using HOPE5000.Interfaces;
 using System;
 using System.Windows;
 
 
-namespace TELDALIX.ViewModels
+namespace HOPE5000.ViewModels
 {
     public class BaseSettingViewModel : Conductor<object>.Collection.OneActive
     {
@@ -104,6 +104,7 @@ namespace TELDALIX.ViewModels
         /// </summary>
         public static String SW_Version = "1.0.0";
         public String Build = "Build xxxxxx";
+        public String SW_Type = "";
         private String _Version = "V1.0.0";
 
         #region Command
@@ -130,6 +131,7 @@ namespace TELDALIX.ViewModels
         #endregion
     }
 
+#if TELDALIX_ABOUT // a repeat of ViewModels/AboutViewModel.cs (the one the menu opens), kept out of the build
     public class AboutViewModel : Screen
     {
         #region Function
@@ -204,4 +206,5 @@ namespace TELDALIX.ViewModels
         private String _FWVersion = "??? N/A";
         private String _WriterID = "N/A";
     }
+#endif
 }

@@ -1,7 +1,7 @@
 using Caliburn.Micro;
-using TELDALIX.Core;
-using TELDALIX.Langs;
-using TELDALIX.Model;
+using HOPE5000.Core;
+using HOPE5000.Langs;
+using HOPE5000.Model;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,5 +1,4 @@
 using Caliburn.Micro;
-using HandyControl.Tools.Extension;
 using System.Windows;
 
 namespace HOPE5000.ViewModels.HT32

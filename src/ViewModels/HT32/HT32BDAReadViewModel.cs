@@ -1,14 +1,11 @@
 using Caliburn.Micro;
 using HOPE5000;
 using HOPE5000.Core;
-using HOPE5000.Core.CustomizedParamType;
-using HOPE5000.Core.IDE3000;
-using HOPE5000.Core.ManagerType;
-using HOPE5000.Core.MCU_INFO_32BIT;
+using static HOPE5000.Core.CustomizedParamType;
+using static HOPE5000.Core.ManagerType;
+using static HOPE5000.Core.MCU_INFO_32BIT;
 using HOPE5000.Langs;
 using HOPE5000.Model;
-using HOPE5000.UI;
-using HOPE5000.Util.Extensions;
 using System;
 using System.ComponentModel;
 using System.Linq;

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using Caliburn.Micro;
 using HOPE5000.Core;
-using HOPE5000.Helpers.Command;
 using HOPE5000.Langs;
 using HOPE5000.Model;
 using UICoreFramework.Util;
@@ -277,7 +276,7 @@ namespace HOPE5000.ViewModels.HT32
                             // WindowClosing.
                             if (closeThisWindow)
                             {
-                                Execute.OnUIThreadAsync(() =>
+                                Execute.OnUIThreadAsync(async () =>
                                 {
                                     CloseWindow();
                                 });

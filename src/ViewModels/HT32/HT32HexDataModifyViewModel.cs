@@ -1,12 +1,7 @@
 using Caliburn.Micro;
-using HOPE5000.Chips.HT32;
 using HOPE5000.Model;
-using HOPE5000.Modles;
 using HOPE5000.Properties;
-using HOPE5000.Tools;
-using HOPE5000.Utils;
 using Syvadex.Controls;
-using Syvadex.Controls.HexViewer;
 using System.ComponentModel.Composition;
 using System.Windows;
 using System.Windows.Threading;

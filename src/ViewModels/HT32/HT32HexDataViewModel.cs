@@ -5,7 +5,7 @@ using HOPE5000.Core;
 using HOPE5000.Utility;
 using HOPE5000.Message;
 using HOPE5000.Model;
-using HOPE5000.Core.MCU_INFO_32BIT;
+using static HOPE5000.Core.MCU_INFO_32BIT;
 using RomDataType = HOPE5000.Core.ManagerType.RomDataType;
 
 using System.Windows.Media;

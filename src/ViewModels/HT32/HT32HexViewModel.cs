@@ -1,7 +1,7 @@
 using Caliburn.Micro;
 using HOPE5000.Core;
-using HOPE5000.Core.ManagerType;
-using HOPE5000.Core.MCU_INFO_32BIT;
+using static HOPE5000.Core.ManagerType;
+using static HOPE5000.Core.MCU_INFO_32BIT;
 using HOPE5000.Model;
 using System;
 using System.Collections.Generic;

@@ -8,7 +8,7 @@ using HOPE5000.Model;
 using HOPE5000.Core;
 using System.Windows.Media;
 using System.Windows;
-using HOPE5000.Core.MCU_INFO_32BIT;
+using static HOPE5000.Core.MCU_INFO_32BIT;
 using Syvadex.Util;
 using System.ComponentModel;
 using HOPE5000.Langs;

@@ -1,7 +1,7 @@
 using Caliburn.Micro;
-using HandyControl.Tools.Extension;
 using HOPE5000.Model;
 using Syvadex.Controls;
+using DataSection = HOPE5000.Model.DataSection;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

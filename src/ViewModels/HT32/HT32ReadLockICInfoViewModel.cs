@@ -1,6 +1,6 @@
 using Caliburn.Micro;
 using HOPE5000.Core;
-using HOPE5000.Core.MCU_INFO_32BIT;
+using static HOPE5000.Core.MCU_INFO_32BIT;
 using HOPE5000.Langs;
 using HOPE5000.Model;
 using System.ComponentModel;
@@ -168,7 +168,7 @@ namespace HOPE5000.ViewModels.HT32
                                                                                      }
 
                                                                                      isBusy = false;
-                                                                                     subBaseSetting.UpdateWriterInfo(hasUpdateOther: true, hasUpdateWriter: false);
+                                                                                     subBaseSetting.UpdateWriterInfo(true, false);
 
                                                                                      // The read is enabled again only if the writer did
                                                                                      // not change during the call.

@@ -18,7 +18,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using HOPE5000.Views.Dialogs;
-using HOPE5000.Core.MCU_INFO_32BIT;
+using static HOPE5000.Core.MCU_INFO_32BIT;
 using System.Diagnostics;
 using UICoreFramework.Util;
 

@@ -12,8 +12,6 @@ using HOPE5000.Model;
 using Syvadex.Util;
 using UICoreFramework.Util;
 using System.Diagnostics;
-using HOPE5000.ViewModels.ALRORIX_Struct;
-using HOPE5000.ViewModels.ALRORIX_Struct.Dialog;
 using HandyControl.Controls;
 using MessageBox = HandyControl.Controls.MessageBox;
 using Dict = System.Collections.Generic.Dictionary<string, object>;
@@ -187,7 +185,7 @@ namespace HOPE5000.ViewModels.HT32
             smartProgrammingViewModel.Clear();
             smartProgrammingViewModel.Parent = null;
             smartProgrammingViewModel = null;
-            DeactivateItem(this.ActiveItem, true);
+            DeactivateItemAsync(this.ActiveItem, true);
             ActiveItem = null;
             if (Items != null && Items.Count > 0)
                 Items.Clear();
@@ -411,7 +409,7 @@ namespace HOPE5000.ViewModels.HT32
                         if (IC_Manager_Agent.GetWriterParam(self, ref oldParamStruct))
                         {
                             var dict = Settings.WriterParamBackupMap;
-                            var backup = new WriterParamBackupModel(self.ParameterType, oldParamStruct);
+                            var backup = new WriterParamBackupModel(self.ParameterType, oldParamStruct, false);
 
                             if (dict.ContainsKey(self.ParameterType))
                             {
@@ -437,7 +435,7 @@ namespace HOPE5000.ViewModels.HT32
 
                     //4.拷貝不同型號保存的參數至即將要更新的型號上，
                     //5.以及刷新頁面
-                    if (hasReflashedParam && self.DeviceType != ManagerType.DeviceEnumType.em_Unknown && IC_Manager_Agent.GetWriterParam(self, ref paramStruct))
+                    if (hasReflashedParam && self.DeviceType != ManagerType.DeviceEnumType.em_NoWriter && IC_Manager_Agent.GetWriterParam(self, ref paramStruct))
                     {
                         //有保存的，從保存的保存的拷貝至，MCU相關參數
                         if (Settings.WriterParamBackupMap.ContainsKey(self.ParameterType))
@@ -602,7 +600,7 @@ namespace HOPE5000.ViewModels.HT32
                 // Without a device or packages, any open package popup is told to close.
                 if (!HasPackage)
                 {
-                    IoC.Get<IEventAggregator>().PublishOnUIThread(new MyActionMessage() { sAction = "closePackagePopup" });
+                    IoC.Get<IEventAggregator>().PublishOnUIThreadAsync(new MyActionMessage() { sAction = "closePackagePopup" });
                 }
             }
         }
@@ -934,11 +932,11 @@ namespace HOPE5000.ViewModels.HT32
                     Settings.HasDownload = false;
                 }
                 OnTabChecked();
-                this.ActivateItem(this.hexDataViewModel);
+                this.ActivateItemAsync(this.hexDataViewModel);
             }
             else if ((2 == TabSelIndex))
             {
-                this.ActivateItem(smartProgrammingViewModel);
+                this.ActivateItemAsync(smartProgrammingViewModel);
             }
         }
 
@@ -977,7 +975,7 @@ namespace HOPE5000.ViewModels.HT32
         {
             // The package popup is closed before the downloaded state is cleared and the document
             // view opens.
-            IoC.Get<IEventAggregator>().PublishOnUIThread(new MyActionMessage() { sAction = "closePackagePopup" });
+            IoC.Get<IEventAggregator>().PublishOnUIThreadAsync(new MyActionMessage() { sAction = "closePackagePopup" });
             Settings.HasDownload = false;
             OnTabChecked();
             MenuViewModel.OpenDocumentManageView(this);
@@ -1030,7 +1028,7 @@ namespace HOPE5000.ViewModels.HT32
 
             // FileType None means no file is loaded. The caller then skips the driver and
             // option-type update.
-            if (mcu_32Bit.FileType == ManagerType.ALRORIX_File_Type.None)
+            if (mcu_32Bit.FileType == ManagerType.emFileType.emNoneFileType)
             {
                 return null;
             }
@@ -1160,7 +1158,7 @@ namespace HOPE5000.ViewModels.HT32
             }
 
 
-            if (mcu_32Bit.FileType == ManagerType.ALRORIX_File_Type.None)
+            if (mcu_32Bit.FileType == ManagerType.emFileType.emNoneFileType)
             {
                 return null;
             }
@@ -1532,8 +1530,8 @@ namespace HOPE5000.ViewModels.HT32
                     flag = CheckFW(device);
                 }
 
-                bool isNeedUpdateFW = flag == (int)ManagerType.emNoticeTypeMessage.em_FW_TooLower;
-                bool isReset = flag == (int)ManagerType.emNoticeTypeMessage.em_ResetWriterFlash;
+                bool isNeedUpdateFW = flag == ErrorCode.SW_WARNING_UPDATE_FIRMWARE;
+                bool isReset = flag == ErrorCode.SW_WARNING_RESET_AND_UPDATE_FIRMWARE;
                 // Only 0, a too-low firmware notice or a reset notice go on. A user's No
                 // (Terminated), other positive codes and negative DLL failures end the action
                 // here, with no busy state set.
@@ -1618,7 +1616,7 @@ namespace HOPE5000.ViewModels.HT32
                                     // The boot memory tip shows a message box, so it is marshalled
                                     // to the UI thread. The lambda around it runs on a pool
                                     // thread.
-                                    Execute.OnUIThreadAsync(() =>
+                                    Execute.OnUIThreadAsync(async () =>
                                     {
                                         if(hexDataViewModel.IsShowBootMemory)
                                         {
@@ -1676,8 +1674,8 @@ namespace HOPE5000.ViewModels.HT32
             // text. Negative codes mean the DLL call failed. 0 needs nothing.
             if (add_FW_Flag > 0)
             {
-                bool isNeedReset = add_FW_Flag == (int)ManagerType.emNoticeTypeMessage.em_ResetWriterFlash;
-                if (add_FW_Flag == (int)ManagerType.emNoticeTypeMessage.em_FW_TooLower || isNeedReset)
+                bool isNeedReset = add_FW_Flag == ErrorCode.SW_WARNING_RESET_AND_UPDATE_FIRMWARE;
+                if (add_FW_Flag == ErrorCode.SW_WARNING_UPDATE_FIRMWARE || isNeedReset)
                 {
                     // The document-management path always asks, with its own text. The normal path
                     // asks only when the menu's no-tip option is off.
@@ -1729,7 +1727,7 @@ namespace HOPE5000.ViewModels.HT32
 
         #region IHandle<MyActionMessage>
 
-        public void Handle(MyActionMessage message)
+        public Task HandleAsync(MyActionMessage message, System.Threading.CancellationToken cancellationToken)
         {
             // Unknown actions are ignored. The writer refresh here never loads the history.
             switch (message.sAction)
@@ -1750,6 +1748,7 @@ namespace HOPE5000.ViewModels.HT32
                     }
                     break;
             }
+            return Task.CompletedTask;
         }
 
         #endregion

@@ -117,7 +117,7 @@ namespace HOPE5000.ViewModels.HT32
             if (UseDefinedCollection.Count < this.totalCount)
             {
                 // ROMB is used only when Title is exactly "Data". Any other title maps to ROMA.
-                ManagerType.ROM_Index romIndex = "Data" == Title ? ManagerType.ROM_Index.ROMB : ManagerType.ROM_Index.ROMA;
+                ManagerType.ROM_Index romIndex = "Data" == Title ? ManagerType.ROM_Index.emEEDataRom_Index : ManagerType.ROM_Index.emProgramROM_Index;
                 UseDefinedCollection.Add(new HT32UserDefinedGroupModel(8, (uint)MTPData.Length, RomStartAddress)
                 {
                     ROMIndex = (int)romIndex,

@@ -1,10 +1,7 @@
 using Caliburn.Micro;
 using Syvadex.Util;
 using HOPE5000.Core;
-using HOPE5000.Core.MCU_INFO_32BIT;
-using HOPE5000.Localization.OTP_5000;
-using HOPE5000.Models;
-using HOPE5000.Core.Util;
+using static HOPE5000.Core.MCU_INFO_32BIT;
 using System.Collections.ObjectModel;
 using HOPE5000.Model;
 using System;
@@ -13,7 +10,6 @@ using System.Collections;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using HOPE5000.Core.MCU_INFO_32BIT.STM32;
 
 namespace HOPE5000.ViewModels.HT32
 {
@@ -201,7 +197,7 @@ namespace HOPE5000.ViewModels.HT32
                             var xx = (OPTION_FORMAT1)_optionFormatStruct;
                             UserData = xx.UserData.ToArray();
                             // Any SRAM size other than em96KB shows as index 1. TryClose maps
-                            // index 1 back to em64KB, so another stored size is overwritten on
+                            // index 1 back to em224KB, so another stored size is overwritten on
                             // save.
                             SramSizeIndex = (xx.SRAM_Size == SRAM_MEMORY_SIZE.em96KB ? 0 : 1);
                             WDT_ATO_EN = xx.WDT_ATO_EN;
@@ -386,7 +382,7 @@ namespace HOPE5000.ViewModels.HT32
                     var dt = (OPTION_FORMAT1)_optionFormatStruct;
                     // UserData must not be longer than dt.UserData, or CopyTo throws.
                     UserData.CopyTo(dt.UserData, 0);
-                    dt.SRAM_Size = SramSizeIndex == 0 ? SRAM_MEMORY_SIZE.em96KB : SRAM_MEMORY_SIZE.em64KB;
+                    dt.SRAM_Size = SramSizeIndex == 0 ? SRAM_MEMORY_SIZE.em96KB : SRAM_MEMORY_SIZE.em224KB;
                     dt.WDT_ATO_EN = WDT_ATO_EN;
                     dt.DEPSLP_RST = DEPSLP_RST;
                     dt.STDBY_RST = STDBY_RST;

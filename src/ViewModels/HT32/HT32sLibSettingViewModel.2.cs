@@ -1,7 +1,7 @@
 using Caliburn.Micro;
 using HandyControl.Controls;
 using HOPE5000.Core;
-using HOPE5000.Core.MCU_INFO_32BIT;
+using static HOPE5000.Core.MCU_INFO_32BIT;
 using HOPE5000.Langs;
 using Syvadex.Util;
 using System;

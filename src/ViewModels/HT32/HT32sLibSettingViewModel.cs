@@ -5,7 +5,7 @@ using System.Linq;
 using System.Windows;
 using Caliburn.Micro;
 using HOPE5000.Core;
-using HOPE5000.Core.MCU_INFO_32BIT;
+using static HOPE5000.Core.MCU_INFO_32BIT;
 using Syvadex.Util;
 
 namespace HOPE5000.ViewModels.HT32

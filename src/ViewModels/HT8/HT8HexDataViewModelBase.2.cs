@@ -3,7 +3,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Caliburn.Micro;
 using HOPE5000.Core;
-using HOPE5000.Core.MCU_INFO_8BIT;
+using static HOPE5000.Core.MCU_INFO_8BIT;
 using System.Windows.Media;
 using Syvadex.Controls;
 using HOPE5000.ViewModels;

@@ -1,12 +1,12 @@
 using Caliburn.Micro;
 using HOPE5000.Core;
-using HOPE5000.Core.ManagerType;
-using HOPE5000.Core.MCU_INFO_8BIT;
+using static HOPE5000.Core.ManagerType;
+using static HOPE5000.Core.MCU_INFO_8BIT;
 using HOPE5000.Langs;
 using HOPE5000.Model;
-using HOPE5000.UI;
 using HOPE5000.ViewModels.HT32;
 using Syvadex.Controls;
+using DataSection = Syvadex.Controls.DataSection;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,15 +1,12 @@
 using HandyControl.Controls;
 using Caliburn.Micro;
-using HandyControl.Data;
 using HOPE5000.Core;
-using HOPE5000.Core.MCU_INFO_8BIT;
-using HOPE5000.Core.IC_HEX;
+using static HOPE5000.Core.MCU_INFO_8BIT;
 using HOPE5000.Langs;
 using HOPE5000.Message;
 using HOPE5000.Model;
 using HOPE5000.ViewModels.HT8.Voice;
 using Syvadex.Util;
-using MyUsbPublicLib;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -287,7 +284,7 @@ namespace HOPE5000.ViewModels.HT8
             this.smartProgrammingViewModel.Parent = null;
             this.smartProgrammingViewModel = null;
 
-            this.DeactivateItem(this.ActiveItem, true);
+            this.DeactivateItemAsync(this.ActiveItem, true);
             this.ActiveItem = null;
             if (this.Items != null && this.Items.Count > 0)
             {
@@ -821,7 +818,7 @@ namespace HOPE5000.ViewModels.HT8
                 FW = hasselect ? Writer_Manager_Agent.GetWriterFW(writerInfo.writerStruct) : "";
                 WriterIDStr = hasselect ? Writer_Manager_Agent.GetWriterIDStr(writerInfo.writerStruct) : "N/A";
 
-                var deviceType = hasselect ? writerInfo.writerStruct.DeviceType : ManagerType.DeviceEnumType.em_UnKNow_Writer;
+                var deviceType = hasselect ? writerInfo.writerStruct.DeviceType : ManagerType.DeviceEnumType.em_NoWriter;
                 Settings.canUseCounter = hasselect ? ManagerType.CanUseCounter(writerInfo.writerStruct.DeviceType) : false;
                 Settings.HasWriterConnect = hasselect;
 
@@ -857,7 +854,7 @@ namespace HOPE5000.ViewModels.HT8
                     // The current writer params are saved under their param type before the device
                     // switch. Switching back to that device type restores them instead of falling
                     // back to defaults.
-                    if (pInfo.ParameterType != ManagerType.emParamType.ParamType_UnKnow)
+                    if (pInfo.ParameterType != ManagerType.emParamType.emNoneParam)
                     {
                         object currStruct = null;
                         if (IC_Manager_Agent.GetWriterParam(pInfo, ref currStruct))
@@ -889,7 +886,7 @@ namespace HOPE5000.ViewModels.HT8
                     }
 
                     // get new param from map
-                    if (deChange && pInfo.DeviceType != ManagerType.DeviceEnumType.em_UnKNow_Writer)
+                    if (deChange && pInfo.DeviceType != ManagerType.DeviceEnumType.em_NoWriter)
                     {
                         if (IC_Manager_Agent.GetWriterParam(pInfo, ref _paramStruct))
                         {
@@ -900,7 +897,7 @@ namespace HOPE5000.ViewModels.HT8
                                 // Only the identity fields SW_Version, SubParamType and Param are
                                 // left out of the copy, so the new struct keeps its own identity
                                 // while the user's values are restored.
-                                Tool.TryCopyFiledsValue(backparam.ParamStructObj, _paramStruct, "SW_Version", "SubParamType", "Param");
+                                Tool.TryCopyFiledsValue(backparam.ParamStructObj, _paramStruct, new[] { "SW_Version", "SubParamType", "Param" });
                                 if (pInfo.OptionalItems.Support3V_ProgramForICP)
                                 {
                                     pInfo.OptionInfo.Open3vProgrammingFlag = backparam.Open3vProgrammingFlag;
@@ -1086,7 +1083,7 @@ namespace HOPE5000.ViewModels.HT8
                 // open on an empty list.
                 if (!HasPackage)
                 {
-                    IoC.Get<IEventAggregator>().PublishOnUIThread(new MyActionMessage() { sAction = "closePackagePopup", sMessage = null });
+                    IoC.Get<IEventAggregator>().PublishOnUIThreadAsync(new MyActionMessage() { sAction = "closePackagePopup", sMessage = null });
                 }
             }
         }
@@ -1620,11 +1617,11 @@ namespace HOPE5000.ViewModels.HT8
                     Settings.HasDownload = false;
                 }
                 OnTabChecked();
-                this.ActivateItem(hexDataViewModel);
+                this.ActivateItemAsync(hexDataViewModel);
             }
             else if (2 == TabSelIndex)
             {
-                this.ActivateItem(smartProgrammingViewModel);
+                this.ActivateItemAsync(smartProgrammingViewModel);
             }
         }
 
@@ -1657,7 +1654,7 @@ namespace HOPE5000.ViewModels.HT8
 
         public void OpenDocumentManageView()
         {
-            IoC.Get<IEventAggregator>().PublishOnUIThread(new MyActionMessage() { sAction = "closePackagePopup", sMessage = null });
+            IoC.Get<IEventAggregator>().PublishOnUIThreadAsync(new MyActionMessage() { sAction = "closePackagePopup", sMessage = null });
             Settings.HasDownload = false;
             OnTabChecked();
             MenuViewModel.OpenDocumentManageView(this);
@@ -1711,7 +1708,7 @@ namespace HOPE5000.ViewModels.HT8
             this.Settings.HasSetWriter = false;
         }
 
-        public void Handle(MyActionMessage message)
+        public Task HandleAsync(MyActionMessage message, System.Threading.CancellationToken cancellationToken)
         {
             switch (message.sAction)
             {
@@ -1725,6 +1722,7 @@ namespace HOPE5000.ViewModels.HT8
                     UpdateComplexInfo();
                     break;
             }
+            return Task.CompletedTask;
         }
     }
 }

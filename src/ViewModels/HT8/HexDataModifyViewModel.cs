@@ -1,7 +1,6 @@
 using Caliburn.Micro;
-using HOPE5000.Core.ManagerType;
+using static HOPE5000.Core.ManagerType;
 using HOPE5000.Model;
-using HOPE5000.UI;
 using HOPE5000.Util;
 using HOPE5000.ViewModels.HT32;
 using Syvadex.Controls;

@@ -132,7 +132,7 @@ namespace HOPE5000.ViewModels.HT8
                         string[] strArray = new string[] { "Program", "Program+Option", "Program+Option+Data" };
                         // A value of 1 to 3 picks strArray[value-1]. A value of 0 uses the generic
                         // tip. Any other value leaves ErrorMessage empty.
-                        int index2 = bit.OptionalItems.ReadIC_CalcuteRange;
+                        int index2 = (int)bit.OptionalItems.ReadIC_CalcuteRange;
                         bool hasData = bit.DataInfo.HasData;
                         bool hasVoice = bit.DataInfo.HasVoice;
                         // Data takes precedence over voice. The voice label and tip are used only

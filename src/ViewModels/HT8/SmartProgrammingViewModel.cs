@@ -105,7 +105,7 @@ namespace HOPE5000.ViewModels.HT8
             USDdata.Clear();
         }
 
-        public void SmartProgrammingView_Activated(object sender, ActivationEventArgs e)
+        public async System.Threading.Tasks.Task SmartProgrammingView_Activated(object sender, ActivationEventArgs e)
         {
             // Every activation forces the writer settings to be set again, and subscribes to
             // setting changes only while the page is shown.
@@ -118,7 +118,7 @@ namespace HOPE5000.ViewModels.HT8
             IsSmartSettingChanged = false;
         }
 
-        public void SmartProgrammingView_Deactivated(object sender, DeactivationEventArgs e)
+        public async System.Threading.Tasks.Task SmartProgrammingView_Deactivated(object sender, DeactivationEventArgs e)
         {
             if (self.subBaseSetting is HT8SubBaseSettingViewModel tmp)
             {

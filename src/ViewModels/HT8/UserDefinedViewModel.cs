@@ -1,5 +1,5 @@
 using Caliburn.Micro;
-using HOPE5000.Core.ManagerType;
+using static HOPE5000.Core.ManagerType;
 using HOPE5000.Langs;
 using HOPE5000.Model;
 using Microsoft.Win32;

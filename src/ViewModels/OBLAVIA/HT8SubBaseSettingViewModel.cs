@@ -12,8 +12,8 @@ using Syvadex.Util;
 using Caliburn.Micro;
 
 using HOPE5000.Core;
-using HOPE5000.Core.ManagerType;
-using HOPE5000.Core.MCU_INFO_8BIT;
+using static HOPE5000.Core.ManagerType;
+using static HOPE5000.Core.MCU_INFO_8BIT;
 using HOPE5000.Model;
 using HOPE5000.Message;
 using HOPE5000.ViewModels.OBLAVIA.Voice;

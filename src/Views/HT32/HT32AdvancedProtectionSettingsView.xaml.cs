@@ -16,5 +16,10 @@ namespace HOPE5000.Views.HT32
             // Must run first so checkBootMemoryAP exists before any code touches it.
             InitializeComponent();
         }
+
+        private void Ok_Click(object sender, RoutedEventArgs e)
+        {
+            (DataContext as HOPE5000.ViewModels.HT32.HT32AdvancedProtectionSettingsViewModel)?.TryClose(1);
+        }
     }
 }

@@ -14,6 +14,11 @@ namespace HOPE5000.Views.HT32
             InitializeComponent();
         }
 
+        private void Ok_Click(object sender, RoutedEventArgs e)
+        {
+            (DataContext as HOPE5000.ViewModels.HT32.HT32BootMemoryAPModeViewModel)?.TryClose(1);
+        }
+
     }
 
 }

@@ -15,4 +15,9 @@ public partial class HT32HexDataModifyView : Window
         // Loads the XAML layout; it must run before any element is used.
         this.InitializeComponent();
     }
+
+    private void Ok_Click(object sender, RoutedEventArgs e)
+    {
+        (DataContext as HOPE5000.ViewModels.HT32.HT32HexDataModifyViewModel)?.TryClose(true);
+    }
 }

@@ -9,4 +9,6 @@ public partial class HT32ProtectedAreaSettingView : Window
         // Loads the XAML; Caliburn.Micro conventions bind to its x:Name values.
         InitializeComponent();
     }
+
+    private void Block_Click(object sender, RoutedEventArgs e) => (DataContext as HOPE5000.ViewModels.HT32.HT32ProtectedAreaSettingViewModel)?.BlockIsChecked((sender as FrameworkElement)?.DataContext);
 }

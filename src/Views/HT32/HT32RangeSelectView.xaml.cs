@@ -3,9 +3,6 @@ namespace HOPE5000.Views.HT32
     using System.Windows;
     using System.Windows.Controls;
     using HandyControl.Controls;
-    using HOPE5000.Views.Helper;
-    using HOPE5000.Views.Message;
-    using HOPE5000_Mvvm;
     using Microsoft.Win32;
 
     /// <summary>
@@ -17,5 +14,11 @@ namespace HOPE5000.Views.HT32
         {
             this.InitializeComponent();
         }
+
+        private HOPE5000.ViewModels.HT32.HT32RangeSelectViewModel ViewModel => DataContext as HOPE5000.ViewModels.HT32.HT32RangeSelectViewModel;
+
+        private void Window_Loaded(object sender, RoutedEventArgs e) => ViewModel?.LoadView();
+
+        private void Page_Click(object sender, RoutedEventArgs e) => ViewModel?.PageIsChecked((sender as FrameworkElement)?.DataContext);
     }
 }

@@ -16,6 +16,11 @@ namespace HOPE5000.Views.HT32
             InitializeComponent();
         }
 
+        private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        {
+            (DataContext as HOPE5000.ViewModels.HT32.HT32ReadLockICInfoViewModel)?.WindowClosing(this, e);
+        }
+
        
     }
 }

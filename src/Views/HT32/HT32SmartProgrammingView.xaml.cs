@@ -12,5 +12,25 @@ namespace HOPE5000.Views.HT32
         {
             InitializeComponent();
         }
+
+        private HOPE5000.ViewModels.HT32.HT32SmartProgrammingViewModel ViewModel => DataContext as HOPE5000.ViewModels.HT32.HT32SmartProgrammingViewModel;
+
+        private static string Operation(object sender) => (sender as FrameworkElement)?.Tag as string;
+
+        private void Add_Click(object sender, RoutedEventArgs e) => ViewModel?.HandleTask(Operation(sender), true);
+
+        private void Remove_Click(object sender, RoutedEventArgs e) => ViewModel?.HandleTask(Operation(sender), false);
+
+        private void Protection_Click(object sender, RoutedEventArgs e) => ViewModel?.HandleTask("ProtectionOrBDA", (sender as CheckBox)?.IsChecked == true);
+
+        private void Counter_Click(object sender, RoutedEventArgs e) => ViewModel?.HandleTask("Counter", (sender as CheckBox)?.IsChecked == true);
+
+        private void Range_Click(object sender, RoutedEventArgs e) => ViewModel?.OpenRangeSelect(Operation(sender));
+
+        private void ProtectedArea_Click(object sender, RoutedEventArgs e) => ViewModel?.OpenProtectedAreaSetting(true);
+
+        private void UserSystemData_Click(object sender, RoutedEventArgs e) => ViewModel?.OpenUserSystemDataSetting(true);
+
+        private void BDA_Click(object sender, RoutedEventArgs e) => ViewModel?.OpenBDASetting();
     }
 }

@@ -18,7 +18,7 @@ namespace HOPE5000.Views.HT32
             // event aggregator.
             IoC.Get<IEventAggregator>().Subscribe(this);
         }
-        public void Handle(MyActionMessage message)
+        public System.Threading.Tasks.Task HandleAsync(MyActionMessage message, System.Threading.CancellationToken cancellationToken)
         {
             // Only "closePackagePopup" has an effect, unchecking the expander; other actions are
             // ignored.
@@ -30,6 +30,7 @@ namespace HOPE5000.Views.HT32
                         break;
                     }
             }
+            return System.Threading.Tasks.Task.CompletedTask;
         }
 
         private void ht32SubBase_SizeChanged(object sender, SizeChangedEventArgs e)

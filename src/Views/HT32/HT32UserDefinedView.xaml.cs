@@ -18,6 +18,16 @@ namespace HOPE5000.Views.HT32
         {
         }
 
+        private HOPE5000.ViewModels.HT32.HT32UserDefinedViewModel ViewModel => DataContext as HOPE5000.ViewModels.HT32.HT32UserDefinedViewModel;
+
+        private static object Group(object sender) => (sender as FrameworkElement)?.DataContext;
+
+        private void Preload_Click(object sender, RoutedEventArgs e) => ViewModel?.PreloadFile(Group(sender));
+
+        private void Preview_Click(object sender, RoutedEventArgs e) => ViewModel?.PreviewFile(Group(sender));
+
+        private void Delete_Click(object sender, RoutedEventArgs e) => ViewModel?.DeleteUserDefinedGroup(Group(sender));
+
         /// <summary>
         /// Runs on PreviewKeyDown, so setting Handled here stops the key before the TextBox inserts
         /// any character.

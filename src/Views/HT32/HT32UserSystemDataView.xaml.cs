@@ -14,5 +14,7 @@ namespace HOPE5000.Views.HT32
             // them.
             InitializeComponent();
         }
+
+        private void Block_Click(object sender, RoutedEventArgs e) => (DataContext as HOPE5000.ViewModels.HT32.HT32UserSystemDataViewModel)?.BlockIsChecked((sender as FrameworkElement)?.DataContext);
     }
 }

@@ -1,6 +1,5 @@
 using Caliburn.Micro;
 using HOPE5000.Message;
-using HOPE5000.Models;
 using HOPE5000.ViewModels;
 using System;
 using System.Windows;
@@ -22,7 +21,7 @@ namespace HOPE5000.Views.HT8
             IoC.Get<IEventAggregator>().Subscribe(this);            
         }
 
-        public void Handle(MyActionMessage message)
+        public System.Threading.Tasks.Task HandleAsync(MyActionMessage message, System.Threading.CancellationToken cancellationToken)
         {
             switch (message.sAction)
             {
@@ -32,6 +31,7 @@ namespace HOPE5000.Views.HT8
                     this.expander.IsChecked = false;
                     break;
             }
+            return System.Threading.Tasks.Task.CompletedTask;
         }
 
         private void ht8SubBase_SizeChanged(object sender, SizeChangedEventArgs e)
@@ -53,6 +53,11 @@ namespace HOPE5000.Views.HT8
                 }
                     
             }
+        }
+
+        private void RangeIncludeBootloader_Click(object sender, RoutedEventArgs e)
+        {
+            (DataContext as HOPE5000.ViewModels.HT8.HT8SubBaseSettingViewModel)?.BootloaderChange();
         }
     }
 }

@@ -12,5 +12,10 @@ namespace HOPE5000.Views.HT8
             // Loads the XAML; code touching the window's content must run after this.
             InitializeComponent();
         }
+
+        private void Ok_Click(object sender, RoutedEventArgs e)
+        {
+            (DataContext as HOPE5000.ViewModels.HT8.HexDataModifyViewModel)?.TryClose(true);
+        }
     }
 }

@@ -19,17 +19,11 @@ namespace HOPE5000.Views.HT8
         {
             InitializeComponent();
         }
-    }
 
-    public partial class MessageView : System.Windows.Window
-    {
-        /// <summary>
-        /// MessageView shares this file but loads MessageView.xaml.
-        /// </summary>
-        public MessageView()
-        {
-            InitializeComponent();
-        }
+        private HOPE5000.ViewModels.HT8.RangeSelectViewModel ViewModel => DataContext as HOPE5000.ViewModels.HT8.RangeSelectViewModel;
 
+        private void Page_Click(object sender, RoutedEventArgs e) => ViewModel?.PageIsChecked((sender as FrameworkElement)?.DataContext);
+
+        private void PageSizeList_SelectionChanged(object sender, SelectionChangedEventArgs e) => ViewModel?.PageSizeChange();
     }
 }

@@ -16,5 +16,9 @@ namespace HOPE5000.Views.HT8
             // InitializeComponent must run first, or named XAML elements stay null.
             InitializeComponent();
         }
+
+        private void Window_Loaded(object sender, RoutedEventArgs e) => (DataContext as HOPE5000.ViewModels.HT8.ReadLockICInfoViewModel)?.LoadView(this);
+
+        private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e) => (DataContext as HOPE5000.ViewModels.HT8.ReadLockICInfoViewModel)?.WindowClosing(this, e);
     }
 }

@@ -18,6 +18,14 @@ namespace HOPE5000.Views.HT8
         {
         }
 
+        private HOPE5000.ViewModels.HT8.UserDefinedViewModel ViewModel => DataContext as HOPE5000.ViewModels.HT8.UserDefinedViewModel;
+
+        private void PreloadFile_Click(object sender, RoutedEventArgs e) => ViewModel?.PreloadFile((sender as FrameworkElement)?.DataContext);
+
+        private void PreviewFile_Click(object sender, RoutedEventArgs e) => ViewModel?.PreviewFile((sender as FrameworkElement)?.DataContext);
+
+        private void DeleteUserDefinedGroup_Click(object sender, RoutedEventArgs e) => ViewModel?.DeleteUserDefinedGroup((sender as FrameworkElement)?.DataContext);
+
         /// <summary>
         /// Runs on PreviewKeyDown, so setting Handled here stops the key before the TextBox inserts
         /// any character.

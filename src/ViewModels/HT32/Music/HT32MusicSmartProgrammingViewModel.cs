@@ -1,11 +1,10 @@
 using Caliburn.Micro;
 using HandyControl.Controls;
 using HOPE5000.Core;
-using HOPE5000.Core.ManagerType;
-using HOPE5000.Core.MCU_INFO_32BIT;
+using static HOPE5000.Core.ManagerType;
+using static HOPE5000.Core.MCU_INFO_32BIT;
 using HOPE5000.Langs;
 using HOPE5000.Model;
-using Syvadex.ObservableUI;
 using Syvadex.Util;
 using UICoreFramework.Util;
 using System;
@@ -80,8 +79,8 @@ namespace HOPE5000.ViewModels.HT32.Music
 
             }
 
-            Activated += new EventHandler<ActivationEventArgs>(SmartProgrammingView_Activated);
-            Deactivated += new EventHandler<DeactivationEventArgs>(SmartProgrammingView_Deactivated);
+            Activated += new AsyncEventHandler<ActivationEventArgs>(SmartProgrammingView_Activated);
+            Deactivated += new AsyncEventHandler<DeactivationEventArgs>(SmartProgrammingView_Deactivated);
 
             // The view model listens to itself so ProgramIndex and USDProgramRomIndex changes mark
             // the settings as changed.
@@ -97,8 +96,8 @@ namespace HOPE5000.ViewModels.HT32.Music
         {
             // Fresh delegate instances still remove the earlier ones, because delegate equality
             // compares target and method.
-            Activated -= new EventHandler<ActivationEventArgs>(SmartProgrammingView_Activated);
-            Deactivated -= new EventHandler<DeactivationEventArgs>(SmartProgrammingView_Deactivated);
+            Activated -= new AsyncEventHandler<ActivationEventArgs>(SmartProgrammingView_Activated);
+            Deactivated -= new AsyncEventHandler<DeactivationEventArgs>(SmartProgrammingView_Deactivated);
             PropertyChanged -= new System.ComponentModel.PropertyChangedEventHandler(OnSmartSettingChanged);
             for (int i = 0; i < Operations.Length; i++)
             {
@@ -116,7 +115,7 @@ namespace HOPE5000.ViewModels.HT32.Music
             USDdata.Clear();
         }
 
-        public void SmartProgrammingView_Activated(object sender, ActivationEventArgs e)
+        public System.Threading.Tasks.Task SmartProgrammingView_Activated(object sender, ActivationEventArgs e)
         {
             // Subscriptions made here are undone in SmartProgrammingView_Deactivated. Each
             // activation adds one handler, so the two must stay paired.
@@ -128,9 +127,10 @@ namespace HOPE5000.ViewModels.HT32.Music
             }
             Settings.PropertyChanged += OnSettingChanged;
             IsSmartSettingChanged = false;
+            return System.Threading.Tasks.Task.CompletedTask;
         }
 
-        public void SmartProgrammingView_Deactivated(object sender, DeactivationEventArgs e)
+        public System.Threading.Tasks.Task SmartProgrammingView_Deactivated(object sender, DeactivationEventArgs e)
         {
             if (self.subBaseSetting is HT32SubBaseSettingViewModel)
             {
@@ -141,6 +141,7 @@ namespace HOPE5000.ViewModels.HT32.Music
             Settings.PropertyChanged -= OnSettingChanged;
             // Marks that the settings must be checked again before the next use.
             IsNeedCheckSmartSetting = true;
+            return System.Threading.Tasks.Task.CompletedTask;
         }
 
         public void OnSettingChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
@@ -313,7 +314,7 @@ namespace HOPE5000.ViewModels.HT32.Music
 
                     for (int i = 0; i < SpecialSettingLength; i++)
                     {
-                        byte ROMIndex = info.SmartInfo.SpecialSetting[i].RomIndex;
+                        byte ROMIndex = (byte)info.SmartInfo.SpecialSetting[i].RomIndex;
                         UInt32 ROMLength = 0;
                         UInt32 StartAddress = 0;
 

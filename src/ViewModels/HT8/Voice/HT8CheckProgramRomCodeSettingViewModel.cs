@@ -1,4 +1,3 @@
-using HOPE5000.Core.TaskManager.IC_TaskSet;
 using Caliburn.Micro;
 
 namespace HOPE5000.ViewModels.HT8.Voice

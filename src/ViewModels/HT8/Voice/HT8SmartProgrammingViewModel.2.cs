@@ -1,7 +1,7 @@
 using Caliburn.Micro;
 using HandyControl.Controls;
 using HOPE5000.Core;
-using HOPE5000.Core.ManagerType;
+using static HOPE5000.Core.ManagerType;
 using HOPE5000.Langs;
 using HOPE5000.Model;
 using HOPE5000.Properties;

@@ -1,6 +1,6 @@
 using Caliburn.Micro;
 using HOPE5000.Core;
-using HOPE5000.Core.MCU_INFO_8BIT;
+using static HOPE5000.Core.MCU_INFO_8BIT;
 using HOPE5000.Langs;
 using HOPE5000.Model;
 using Syvadex.Util;
@@ -107,7 +107,7 @@ namespace HOPE5000.ViewModels.HT8.Voice
         /// Each activation adds one Settings handler, and Deactivated removes it. The pair must
         /// stay balanced, or handlers stack up.
         /// </summary>
-        public void SmartProgrammingView_Activated(object sender, ActivationEventArgs e)
+        public async System.Threading.Tasks.Task SmartProgrammingView_Activated(object sender, ActivationEventArgs e)
         {
             Settings.HasSetWriter = false;
 
@@ -120,7 +120,7 @@ namespace HOPE5000.ViewModels.HT8.Voice
             IsSmartSettingChanged = false;
         }
 
-        public void SmartProgrammingView_Deactivated(object sender, DeactivationEventArgs e)
+        public async System.Threading.Tasks.Task SmartProgrammingView_Deactivated(object sender, DeactivationEventArgs e)
         {
             if (self.subBaseSetting is HT8SubBaseSettingViewModel subBaseSettingViewModel)
             {

@@ -15,5 +15,10 @@ namespace HOPE5000.Views.HT32.Music
         {
             InitializeComponent();
         }
+
+        private void Ok_Click(object sender, RoutedEventArgs e)
+        {
+            (DataContext as HOPE5000.ViewModels.HT32.Music.HT32MusicHexDataModifyViewModel)?.TryClose(true);
+        }
     }
 }

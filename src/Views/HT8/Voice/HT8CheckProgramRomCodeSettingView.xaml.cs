@@ -15,5 +15,10 @@ namespace HOPE5000.Views.HT8.Voice
         {
             InitializeComponent();
         }
+
+        private void Ok_Click(object sender, RoutedEventArgs e)
+        {
+            (DataContext as HOPE5000.ViewModels.HT8.Voice.HT8CheckProgramRomCodeSettingViewModel)?.TryClose(true);
+        }
     }
 }

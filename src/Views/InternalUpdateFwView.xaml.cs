@@ -1,6 +1,6 @@
 using System.Windows;
 
-namespace TELDALIX.Views
+namespace HOPE5000.Views
 {
     public partial class InternalUpdateFwView : Window
     {
@@ -11,6 +11,11 @@ namespace TELDALIX.Views
         {
             // Must run first so that cbWriterList exists before anything uses it.
             InitializeComponent();
+        }
+
+        private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        {
+            (DataContext as HOPE5000.ViewModels.InternalUpdateFwViewModel)?.WindowClosing(sender, e);
         }
     }
 }

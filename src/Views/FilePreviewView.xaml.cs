@@ -1,6 +1,6 @@
 using System.Windows;
 
-namespace TELDALIX.Views
+namespace HOPE5000.Views
 {
     /// <summary>
     /// FilePreviewView.xaml 的交互逻辑

@@ -1,0 +1,161 @@
+// The project pages' persisted lists: recent files and ICs (XmlPersisterManger, DataService), the
+// writer-setting history rows (XmlPersister with HistoryDocWriterSettingModel texts, as
+// ProjectRecentViewModel and SettingModel use them), and the file change monitor.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using HOPE5000.Core;
+using HOPE5000.Data;
+using HOPE5000.Model;
+using HOPE5000.Util;
+using Syvadex.Util;
+using Xunit;
+
+public class ProjectsTests : IDisposable
+{
+    readonly string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+    readonly string oldFolder = XmlPersisterManger.Folder;
+
+    public ProjectsTests()
+    {
+        XmlPersisterManger.Folder = Path.Combine(dir, "AppData");
+    }
+
+    public void Dispose()
+    {
+        XmlPersisterManger.Folder = oldFolder;
+        if (Directory.Exists(dir)) Directory.Delete(dir, true);
+    }
+
+    [Fact]
+    public void RecentFilesAreKeptNewestFirstAtMostTenAndCanBeRemoved()
+    {
+        var service = new DataService();
+        Assert.Empty(service.GetRecentFiles());
+
+        for (int i = 0; i < 12; i++)
+            XmlPersisterManger.InsertFile($@"C:\proj\f{i}.hex");
+        XmlPersisterManger.InsertFile(@"C:\PROJ\F3.HEX");   // same file in other letter case moves to the front
+
+        var files = service.GetRecentFiles();
+        Assert.Equal(10, files.Count);
+        Assert.Equal(@"C:\proj\f3.hex", files[0].FileFullPath);
+        Assert.Equal("f3.hex", files[0].FileName);
+        Assert.Equal(@"C:\proj", files[0].FilePath);
+        Assert.Equal(new[] { "f11", "f10", "f9", "f8", "f7", "f6", "f5", "f4", "f2" },
+            files.Skip(1).Select(f => Path.GetFileNameWithoutExtension(f.FileName)));
+
+        XmlPersisterManger.RemoveFile(@"C:\proj\F11.hex");
+        Assert.DoesNotContain(service.GetRecentFiles(), f => f.FileName == "f11.hex");
+        Assert.Equal(9, service.GetRecentFiles().Count);
+
+        XmlPersisterManger.SaveFile(new List<RecentDocModel> { new RecentDocModel(@"D:\x\a.h32", "HT32F52352") });
+        var saved = service.GetRecentFiles().Single();
+        Assert.Equal(@"D:\x\a.h32", saved.FileFullPath);
+        Assert.Equal("HT32F52352", saved.ICName);
+    }
+
+    [Fact]
+    public void RecentICsAreKeptNewestFirstAtMostTenAndCanBeRemoved()
+    {
+        var service = new DataService();
+        for (int i = 0; i < 11; i++)
+            XmlPersisterManger.InsertIC("IC" + i);
+        XmlPersisterManger.InsertIC("IC5");
+
+        Assert.Equal(new[] { "IC5", "IC10", "IC9", "IC8", "IC7", "IC6", "IC4", "IC3", "IC2", "IC1" }, service.GetRecentICName());
+
+        XmlPersisterManger.RemoveIC("IC9");
+        Assert.Equal(new[] { "IC5", "IC10", "IC8", "IC7", "IC6", "IC4", "IC3", "IC2", "IC1" }, XmlPersisterManger.LoadIC());
+
+        XmlPersisterManger.SaveIC(new List<string> { "A", "B" });
+        Assert.Equal(new[] { "A", "B" }, service.GetRecentICName());
+    }
+
+    [Fact]
+    public void WriterSettingHistoryRowsSavedThenLoadedAreTheSame()
+    {
+        var pro2 = new HistoryDocWriterSettingModel("")
+        {
+            ParamType = ManagerType.emParamType.emeWriterPro2Param.ToString(),
+            Open3vProgrammingFlag = true,
+            BuzzerControl = 1,
+            TrimRC_VDD = 3300,
+            NoDetectID = true,
+            UserSelectProgrammingPackage = "16NSOP-A&B=C",
+        };
+        var gang32 = new HistoryDocWriterSettingModel("") { ParamType = ManagerType.emParamType.emGangWriter00_32Param.ToString(), MessageSimpleMode = true };
+        var rows = new List<string[]>
+        {
+            new[] { @"C:\proj\a.mtp", "em_eWriterPro2_8", pro2.ToString(), gang32.ToString() },
+            new[] { @"C:\proj\b.h32", "", "" },
+        };
+        string xml = Path.Combine(dir, "History", "HistoryWriterSettingList.xml");
+
+        XmlPersister.Save(xml, "DocSetting", new[] { "FilePath", "DefaultDevice", "Param0", "Param1" }, rows);
+        var loaded = XmlPersister.Load(xml, "DocSetting", 32);
+
+        Assert.Equal(rows, loaded);
+        var back = new HistoryDocWriterSettingModel(loaded[0][2]);
+        Assert.Equal("emeWriterPro2Param", back.ParamType);
+        Assert.True(back.Open3vProgrammingFlag);
+        Assert.Equal(1, back.BuzzerControl);
+        Assert.Equal(3300, back.TrimRC_VDD);
+        Assert.True(back.NoDetectID);
+        Assert.False(back.ManualTrim);
+        Assert.Equal("16NSOP-A&B=C", back.UserSelectProgrammingPackage);
+        Assert.Equal(pro2.ToString(), back.ToString());
+
+        // The device choices a history row implies: the row's own writer, then each parameter
+        // set's writer, once each.
+        var devices = new List<string> { loaded[0][1] };
+        foreach (var text in loaded[0].Skip(2))
+            HistoryDocWriterSettingModel.AddDeviceEnumType(devices, new HistoryDocWriterSettingModel(text).ParamType);
+        Assert.Equal(new[] { "em_eWriterPro2_8", "em_GangWriter00_32" }, devices);
+        Assert.Single(XmlPersister.Load(xml, "DocSetting", 1));
+    }
+
+    [Fact]
+    public void ShippedConfigIniHoldsWhatTheStartAndTheUserManualRead()
+    {
+        // As BaseSettingViewModel, MenuViewModel and MainView open it, beside the exe (whose base
+        // directory ends in a separator on Windows, not under Mono).
+        var ini = new IniFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"AppData\INI\Config.ini"), false);
+        var langs = new[] { "zh-CN", "zh-TW", "en-US" };
+
+        Assert.StartsWith("V", ini.IniReadvalue("AppConfig", "Version"));
+        Assert.NotEqual("", ini.IniReadvalue("AppConfig", "Build"));
+        Assert.Contains(ini.IniReadvalue("AppConfig", "lang"), langs);
+        Assert.Equal("0", ini.IniReadvalue("AppConfig", "CheckVersion"));
+        foreach (string lang in langs)
+        {
+            Assert.NotEqual("", ini.IniReadvalue("Doc", lang));
+            Assert.NotEqual("", ini.IniReadvalue("DocCommandLine", lang));
+        }
+    }
+
+    [Fact]
+    public void DirectoryMonitorReportsAChangeToTheWatchedFile()
+    {
+        Directory.CreateDirectory(dir);
+        string file = Path.Combine(dir, "prog.hex");
+        File.WriteAllText(file, ":00000001FF");
+        File.WriteAllText(Path.Combine(dir, "other.hex"), "x");
+
+        var changed = new List<string>();
+        using (var reported = new ManualResetEventSlim())
+        {
+            var monitor = new DirectoryMonitor(dir, "prog.hex");
+            monitor.FileChangeHandler += (s, e) => { lock (changed) changed.Add(e.Name); reported.Set(); };
+            monitor.Start();
+
+            File.AppendAllText(Path.Combine(dir, "other.hex"), "y");
+            File.AppendAllText(file, "\n:00000001FF");
+
+            Assert.True(reported.Wait(TimeSpan.FromSeconds(20)));
+        }
+        lock (changed) Assert.All(changed, name => Assert.Equal("prog.hex", name));
+    }
+}
