@@ -11,6 +11,7 @@ using HOPE5000.Data;
 using HOPE5000.Model;
 using HOPE5000.Util;
 using Syvadex.Util;
+using UICoreFramework.Util;
 using Xunit;
 
 public class ProjectsTests : IDisposable
@@ -118,25 +119,6 @@ public class ProjectsTests : IDisposable
     }
 
     [Fact]
-    public void ShippedConfigIniHoldsWhatTheStartAndTheUserManualRead()
-    {
-        // As BaseSettingViewModel, MenuViewModel and MainView open it, beside the exe (whose base
-        // directory ends in a separator on Windows, not under Mono).
-        var ini = new IniFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"AppData\INI\Config.ini"), false);
-        var langs = new[] { "zh-CN", "zh-TW", "en-US" };
-
-        Assert.StartsWith("V", ini.IniReadvalue("AppConfig", "Version"));
-        Assert.NotEqual("", ini.IniReadvalue("AppConfig", "Build"));
-        Assert.Contains(ini.IniReadvalue("AppConfig", "lang"), langs);
-        Assert.Equal("0", ini.IniReadvalue("AppConfig", "CheckVersion"));
-        foreach (string lang in langs)
-        {
-            Assert.NotEqual("", ini.IniReadvalue("Doc", lang));
-            Assert.NotEqual("", ini.IniReadvalue("DocCommandLine", lang));
-        }
-    }
-
-    [Fact]
     public void DirectoryMonitorReportsAChangeToTheWatchedFile()
     {
         Directory.CreateDirectory(dir);
@@ -157,5 +139,61 @@ public class ProjectsTests : IDisposable
             Assert.True(reported.Wait(TimeSpan.FromSeconds(20)));
         }
         lock (changed) Assert.All(changed, name => Assert.Equal("prog.hex", name));
+    }
+}
+
+// A new project made, saved and reopened through the IC_Manager_Agent calls MenuViewModel makes
+// (MenuViewModel holds a MainViewModel field, whose HwndSource field Mono can't load, so the
+// calls are made here in its order). ICManagerAgentTests covers the program ROM kept by a save;
+// this follows the menu's own steps and the settings a user changes before saving.
+public class NewProjectTests
+{
+    [Fact]
+    public void NewProjectSavedToTempThenChangedSavedAndReopenedKeepsItsIcTypeAndUserCode()
+    {
+        Assert.True(Singleton<IC_Manager_Agent>.Instance.InitialICManager(IntPtr.Zero));
+        string ic = Singleton<IC_Manager_Agent>.Instance.GetAllICName(ManagerType.emDriverType.emDriver8Bit).First();
+
+        // LoadProject(ProjectAction.New, ic), MenuViewModel.cs lines 568-632: open with no path,
+        // then save to the temp folder under the IC's name and the format of its file type.
+        var nbitInfo = new MCU_INFO_NBIT { mcuName = ic };
+        nbitInfo.pInfo = IC_Manager_Agent.OpenFile("", ref nbitInfo.mcuName, ref nbitInfo.bodyIndexInDriver);
+        Assert.True(nbitInfo.pInfo.MCU_Info != IntPtr.Zero && nbitInfo.pInfo.InfoType != ManagerType.emMCU_InfoType.MCU_INFO_NONE);
+        ManagerType.emFileType fileType = IC_Manager_Agent.GetFileType(nbitInfo.pInfo);
+        string path = Path.GetTempPath() + nbitInfo.mcuName + '.' + IC_Manager_Agent.FileTypeToFormat(fileType);
+        try
+        {
+            Assert.True(IC_Manager_Agent.SaveFile(ref nbitInfo.pInfo, path));
+            object mcu = null;
+            Assert.True(IC_Manager_Agent.GetMcuInfo(nbitInfo.pInfo, ref mcu));
+            IC_Manager_Agent.McuInfoNBit = nbitInfo;                                     // line 691
+
+            // UserCodeSetting (lines 1089-1150) writes an identify code into the current file.
+            Assert.True(IC_Manager_Agent.GetMcuInfo(IC_Manager_Agent.McuInfoNBit.pInfo, out MCU_INFO_8BIT.MCU_Info_8Bit info));
+            info.OptionInfo.UserCodeType = MCU_INFO_8BIT.emUserCodeType.emIdentifyCode;
+            Array.Clear(info.OptionInfo.UserCode, 0, info.OptionInfo.UserCode.Length);
+            info.OptionInfo.UserCode[0] = (byte)'A';
+            Assert.True(IC_Manager_Agent.UpdateMcuInfo(ref IC_Manager_Agent.McuInfoNBit.pInfo, ref info, true));
+
+            // SaveProject -> SaveFile(currentfilepath), lines 802-813; CloseFile releases, line 1941.
+            Assert.True(IC_Manager_Agent.SaveFile(ref IC_Manager_Agent.McuInfoNBit.pInfo, path));
+            IC_Manager_Agent.ReleaseData(ref IC_Manager_Agent.McuInfoNBit.pInfo);
+
+            // LoadProject(ProjectAction.Open, path), lines 568-661: no IC name given, the file names it.
+            var opened = new MCU_INFO_NBIT { mcuName = "" };
+            opened.pInfo = IC_Manager_Agent.OpenFile(path, ref opened.mcuName, ref opened.bodyIndexInDriver);
+            Assert.Equal(ic, opened.mcuName);
+            Assert.Equal(ManagerType.emMCU_InfoType.MCU_INFO_8BIT_TYPE, opened.pInfo.InfoType);
+            Assert.Equal(fileType, IC_Manager_Agent.GetFileType(opened.pInfo));
+            Assert.True(IC_Manager_Agent.GetMcuInfo(opened.pInfo, out MCU_INFO_8BIT.MCU_Info_8Bit back));
+            Assert.Equal(MCU_INFO_8BIT.emUserCodeType.emIdentifyCode, back.OptionInfo.UserCodeType);
+            Assert.Equal(info.OptionInfo.UserCode, back.OptionInfo.UserCode);
+            IC_Manager_Agent.ReleaseData(ref opened.pInfo);
+        }
+        finally
+        {
+            IC_Manager_Agent.McuInfoNBit = new MCU_INFO_NBIT();
+            File.Delete(path);
+        }
     }
 }

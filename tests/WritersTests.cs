@@ -1,7 +1,9 @@
 using System;
 using System.IO;
+using System.Linq;
 using Caliburn.Micro;
 using HOPE5000.Core;
+using HOPE5000.Langs;
 using HOPE5000.Model;
 using HOPE5000.ViewModels;
 using Xunit;
@@ -55,5 +57,34 @@ public class WritersTests
         {
             Directory.Delete(dir, true);
         }
+    }
+    // Document management: the writer's "ReadWriterFlash" text is a stride, then that many fields
+    // per stored file (slot, IC, file, package, CRC); the slot is shown one less.
+    [Fact]
+    public void DocumentManageRowsFromWriterTextWithoutCheckCode()
+    {
+        var vm = new DocumentManageViewModel();
+
+        vm.init(null, "5, 1,HT66F0185,a.mtp,16NSOP,1A2B, 4,HT66F0195,b.otp,20SSOP,3C4D", "eWriterPro(0007)");
+
+        Assert.Equal(new[] { "0|HT66F0185|a.mtp|16NSOP|1A2B|", "3|HT66F0195|b.otp|20SSOP|3C4D|" },
+            vm.DocList.Select(d => $"{d.DocPosition}|{d.IC}|{d.FileName}|{d.Package}|{d.StrCRCorCheckSum}|{d.StrCheckCode}"));
+        Assert.Equal("CRC", vm.Str);
+        Assert.Equal(new[] { "eWriterPro(0007)" }, vm.WriterList);
+        Assert.Equal(0, vm.WriterIndex);
+    }
+
+    // An 8-bit writer (MenuViewModel sets IsHT8 for e-WriterPro2 8 and the 8-bit gang writer) adds
+    // a sixth field, the check code, and the column shows a checksum instead of a CRC.
+    [Fact]
+    public void DocumentManageRowsFromHT8WriterTextWithCheckCode()
+    {
+        var vm = new DocumentManageViewModel { IsHT8 = true };
+
+        vm.init(null, "6,2,HT66F0185,a.mtp,16NSOP,1A2B,55AA,7,HT66F0195,b.otp,20SSOP,3C4D,0F0F", "eWriterPro2(0007)");
+
+        Assert.Equal(new[] { "1|HT66F0185|a.mtp|16NSOP|1A2B|55AA", "6|HT66F0195|b.otp|20SSOP|3C4D|0F0F" },
+            vm.DocList.Select(d => $"{d.DocPosition}|{d.IC}|{d.FileName}|{d.Package}|{d.StrCRCorCheckSum}|{d.StrCheckCode}"));
+        Assert.Equal(Lang.CheckSum, vm.Str);
     }
 }
