@@ -153,6 +153,7 @@ namespace HOPE5000.Model
             Settings = null;
             if ( subBaseSetting != null )
             {
+                subBaseSetting.Unsubscribe();   // a cleared page must not take the menu's messages any more
                 subBaseSetting.Clear();
             }
             subBaseSetting = null;

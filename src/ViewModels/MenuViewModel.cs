@@ -980,11 +980,11 @@ namespace HOPE5000.ViewModels
                                         // takes the old tab's place as the current file.
                                         CloseFile(checkM, true);
                                         FileList.RemoveAt(index);   //得到舊的移除
-                                        // The new model is selected before being added, so the tab
-                                        // is refreshed when it joins the list.
-                                        checkFile.IsSelected = true; // FileList.Add 时候会触发OnTabChecked  , IsSelected為true才會刷新界面
+                                        // The new model is selected and added, then OnTabChecked
+                                        // makes it the current file and shows it.
+                                        checkFile.IsSelected = true; // IsSelected為true才會刷新界面
                                         FileList.Add(checkFile);
-                                        currentfilepath = newFileName;
+                                        OnTabChecked(checkFile);   // sets currentfilepath = newFileName
                                         GC.Collect();
                                         projectRecentViewModel.SaveRecentFiles(ProjectAction.Open, newFileName, IC_Manager_Agent.McuInfoNBit.mcuName,
                                             true);

@@ -200,8 +200,12 @@ static const IC_DESC IC_TABLE[] = {
     { "MCU32-F64K", DRV_32, FT_H32, 0xFF, 0, 65536, 0x1FF00000, 1024, 0, 0, 0, 0, 0, 0,
       "ICP,LQFP48", "", "", "", "", "", 0, 0, 1024, 0, 1, "0-3,4-7,8-15,16-31,32-63", 0,
       W_PRO2_32 | W_GANG00_32 | W_ELINKPRO2 },
-    { "MCU32-F128KB", DRV_32, FT_H32, 0xFF, 0, 131072, 0x1FF00000, 1024, 0, 0, 0xF0000000, 262144, 0x1FFF0000, 4096,
+    { "MCU32-F128KB", DRV_32, FT_H32, 0xFF, 0, 131072, 0x1FF00000, 1024, 0, 0, 0, 0, 0x1FFF0000, 4096,
       "ICP,LQFP64", "", "", "", "", "", 0, 0, 2048, 0, 3, "0,1,2,3,4-7,8-15,16-31,32-63", 1,
+      W_PRO2_32 | W_GANG00_32 | W_ELINKPRO2 },
+    /* a music IC: option format 0, the one whose struct carries the music CRCs */
+    { "MCU32-M64K", DRV_32, FT_H32, 0xFF, 0, 65536, 0x1FF00000, 1024, 0, 0, 0xF0000000, 262144, 0, 0,
+      "ICP,LQFP48", "", "", "", "", "", 0, 0, 1024, 0, 1, "0-3,4-7,8-15,16-31,32-63", 0,
       W_PRO2_32 | W_GANG00_32 | W_ELINKPRO2 },
 };
 #define IC_COUNT ((int)(sizeof(IC_TABLE) / sizeof(IC_TABLE[0])))
@@ -832,6 +836,45 @@ static uint16_t sum16(const uint8_t *b, uint32_t n, uint16_t sum)
     return sum;
 }
 
+/* the 32-bit CRCs in the option format: each ROM's own (code, option = user system data, data when the
+   file has data, music), all = code, option and data; all with music = all, then music */
+static void cover32(FileRec *r)
+{
+    MCU_Info_32Bit *b = (MCU_Info_32Bit *)r->block;
+    DATA_STRUCT_32BIT *d = &b->DataInfo;
+    uint32_t n = d->ProgramAvalidSizeByBytes ? d->ProgramAvalidSizeByBytes : d->ProgramSizeByBytes;
+    uint32_t m = d->MusicAvalidSizeByBytes ? d->MusicAvalidSizeByBytes : d->MusicSizeByBytes;
+    uint16_t code = crc16_ccitt(r->rom[ROM_PROGRAM], n, 0xFFFF), option = 0xFFFF, data = 0xFFFF, music = 0xFFFF;
+    uint16_t all = code;
+    if (r->rom[ROM_OPTION]) {
+        option = crc16_ccitt(r->rom[ROM_OPTION], d->OptionSizeByBytes, 0xFFFF);
+        all = crc16_ccitt(r->rom[ROM_OPTION], d->OptionSizeByBytes, all);
+    }
+    if (r->rom[ROM_DATA] && d->HasData) {
+        data = crc16_ccitt(r->rom[ROM_DATA], d->DataSizeByBytes, 0xFFFF);
+        all = crc16_ccitt(r->rom[ROM_DATA], d->DataSizeByBytes, all);
+    }
+    uint16_t allMusic = all;
+    if (r->rom[ROM_MUSIC]) {
+        music = crc16_ccitt(r->rom[ROM_MUSIC], m, 0xFFFF);
+        allMusic = crc16_ccitt(r->rom[ROM_MUSIC], m, all);
+    }
+    switch (b->OptionType) {
+    case 1: {
+        OPTION_FORMAT0 *f = (OPTION_FORMAT0 *)r->optionInfo;
+        f->CodeCRC = code; f->OptionCRC = option; f->DataCRC = data; f->MusicCRC = music;
+        f->AllCRC = all; f->AllCRC_AddMusic = allMusic;
+        break;
+    }
+    case 2: ((OPTION_FORMAT1 *)r->optionInfo)->CodeCRC = code; ((OPTION_FORMAT1 *)r->optionInfo)->UserSysDataCRC = option;
+            ((OPTION_FORMAT1 *)r->optionInfo)->AllCRC = all; break;
+    case 3: ((OPTION_FORMAT2 *)r->optionInfo)->CodeCRC = code; ((OPTION_FORMAT2 *)r->optionInfo)->UserSysDataCRC = option;
+            ((OPTION_FORMAT2 *)r->optionInfo)->AllCRC = all; break;
+    case 4: ((OPTION_FORMAT3 *)r->optionInfo)->CodeCRC = code; ((OPTION_FORMAT3 *)r->optionInfo)->AllCRC = all; break;
+    default: break;
+    }
+}
+
 /* ======================= entry points ======================= */
 
 int IMD_InitialICManager(void *messageWindow, const wchar16 *accountName, uint32_t password)
@@ -939,6 +982,7 @@ int IMD_OpenFile(const wchar16 *path, wchar16 *mcuName, int mcuNameLength, int32
     free(file);
     free(name);
     if (err != IMD_OK) return fail(err);
+    if (IC_TABLE[r->ic].driver == DRV_32) cover32(r);   /* an opened 32-bit file comes with its CRCs */
     info->InfoType = IC_TABLE[r->ic].driver == DRV_8 ? INFO_8BIT : INFO_32BIT;
     info->MCU_Info = r->block;
     if (mcuName && mcuNameLength > 0) ascii_to_utf16(IC_TABLE[r->ic].name, mcuName, mcuNameLength);
@@ -1034,7 +1078,7 @@ int IMD_UpdateMcuInfo(MCU_INFO *info, const void *mcuInfo, int size)
     return ok();
 }
 
-/* recomputes the data derived from the ROMs: 8-bit checksum and final option, 32-bit CRCs */
+/* recomputes the data derived from the ROMs: 8-bit checksum, verify code and final option, 32-bit CRCs */
 int IMD_UpdateCoverData(int32_t fileType, MCU_INFO *info)
 {
     LOCKED;
@@ -1045,31 +1089,22 @@ int IMD_UpdateCoverData(int32_t fileType, MCU_INFO *info)
     if (fileType && ((drv == DRV_8) != ((fileType & family8) != 0))) return fail(ERR_BAD_ARGUMENT);
     if (drv == DRV_8) {
         MCU_Info_8Bit *b = (MCU_Info_8Bit *)r->block;
-        uint16_t sum = 0;
+        uint16_t sum = 0, crc = 0xFFFF;
         int range = b->OptionInfo.CalcuteRange;
-        if (range >= 1) sum = sum16(r->rom[ROM_PROGRAM], b->DataInfo.ProgramSizebyBytes, sum);
-        if (range >= 2 && r->rom[ROM_OPTION]) sum = sum16(r->rom[ROM_OPTION], b->DataInfo.OptionSizeByBytes, sum);
-        if (range >= 3 && r->rom[ROM_DATA]) sum = sum16(r->rom[ROM_DATA], b->DataInfo.DataSizeByBytes, sum);
+        /* the range covers program, then option, then data (voice on a chip without data); the
+           verify code is the CRC-16 of the same bytes */
+        int third = r->rom[ROM_DATA] ? ROM_DATA : ROM_VOICE;
+        const uint8_t *area[3] = { r->rom[ROM_PROGRAM], r->rom[ROM_OPTION], r->rom[third] };
+        uint32_t size[3] = { b->DataInfo.ProgramSizebyBytes, b->DataInfo.OptionSizeByBytes,
+                             third == ROM_DATA ? b->DataInfo.DataSizeByBytes : b->DataInfo.VoiceSizeByBytes };
+        for (int k = 0; k < range && k < 3; k++)
+            if (area[k]) { sum = sum16(area[k], size[k], sum); crc = crc16_ccitt(area[k], size[k], crc); }
         b->OptionInfo.CheckSum = sum;
+        b->OptionInfo.VerifyCode = crc;
         if (r->rom[ROM_FINAL_OPTION] && r->rom[ROM_OPTION])
             memcpy(r->rom[ROM_FINAL_OPTION], r->rom[ROM_OPTION],
                    r->cap[ROM_OPTION] < r->cap[ROM_FINAL_OPTION] ? r->cap[ROM_OPTION] : r->cap[ROM_FINAL_OPTION]);
-    } else {
-        MCU_Info_32Bit *b = (MCU_Info_32Bit *)r->block;
-        DATA_STRUCT_32BIT *d = &b->DataInfo;
-        uint32_t n = d->ProgramAvalidSizeByBytes ? d->ProgramAvalidSizeByBytes : d->ProgramSizeByBytes;
-        uint16_t code = crc16_ccitt(r->rom[ROM_PROGRAM], n, 0xFFFF);
-        uint16_t all = code;
-        if (r->rom[ROM_OPTION]) all = crc16_ccitt(r->rom[ROM_OPTION], d->OptionSizeByBytes, all);
-        if (r->rom[ROM_DATA] && d->HasData) all = crc16_ccitt(r->rom[ROM_DATA], d->DataSizeByBytes, all);
-        switch (b->OptionType) {
-        case 1: ((OPTION_FORMAT0 *)r->optionInfo)->CodeCRC = code; ((OPTION_FORMAT0 *)r->optionInfo)->AllCRC = all; break;
-        case 2: ((OPTION_FORMAT1 *)r->optionInfo)->CodeCRC = code; ((OPTION_FORMAT1 *)r->optionInfo)->AllCRC = all; break;
-        case 3: ((OPTION_FORMAT2 *)r->optionInfo)->CodeCRC = code; ((OPTION_FORMAT2 *)r->optionInfo)->AllCRC = all; break;
-        case 4: ((OPTION_FORMAT3 *)r->optionInfo)->CodeCRC = code; ((OPTION_FORMAT3 *)r->optionInfo)->AllCRC = all; break;
-        default: break;
-        }
-    }
+    } else cover32(r);
     return ok();
 }
 
@@ -1098,6 +1133,7 @@ int IMD_HandleROMData(MCU_INFO *info, int32_t romType, const uint8_t *data, uint
     if (ref.avalid && size > oldCap) *ref.avalid = size;
     *ref.has = 1;
     sync_pointers(r);
+    if (IC_TABLE[r->ic].driver == DRV_32) cover32(r);   /* the CRCs follow the new contents */
     return ok();
 }
 

@@ -21,7 +21,7 @@ namespace Syvadex.Controls
         public static readonly DependencyProperty ByteDataArrayProperty = DependencyProperty.Register("ByteDataArray", typeof(byte[]), typeof(HexEditorEx),
    new PropertyMetadata(ByteDataArrayPropertyChanged));
         public static readonly DependencyProperty IsByteProperty = DependencyProperty.Register("IsByte", typeof(bool), typeof(HexEditorEx),
-    new PropertyMetadata(false));
+    new PropertyMetadata(false, ByteDataArrayPropertyChanged));
         public static readonly DependencyProperty IsReadOnlyProperty = DependencyProperty.Register("IsReadOnly", typeof(bool), typeof(HexEditorEx),
     new PropertyMetadata(true));
         public static readonly DependencyProperty HexDataColorProperty = DependencyProperty.Register("HexDataColor", typeof(Brush), typeof(HexEditorEx),

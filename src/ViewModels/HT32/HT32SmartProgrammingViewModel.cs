@@ -373,9 +373,27 @@ namespace HOPE5000.ViewModels.HT32
         }
 
         /// <summary>
-        /// The emOptionFormat2 protection flags: advance access and boot memory protection when the
-        /// file has advance access, otherwise boot memory protection alone when it supports boot AP
-        /// mode. On OK they go into the option struct and the file.
+        /// The file's emOptionFormat2 boot memory protection (false for other formats), shown by the
+        /// view's checkBoot.
+        /// </summary>
+        public bool EnableBootMemoryProtection
+        {
+            get
+            {
+                Object obj = null;
+                if (self != null && IC_Manager_Agent.GetMcuInfo(self.mcuInfoNBit.pInfo, ref obj) && obj is MCU_Info_32Bit)
+                {
+                    object option = IC_Manager_Agent.HT32_GetOptionFormatStruct((MCU_Info_32Bit)obj);
+                    return option is OPTION_FORMAT2 && ((OPTION_FORMAT2)option).EnableBootMemoryProtection;
+                }
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// The emOptionFormat2 protection flags (the view's checkBoot): advance access and boot
+        /// memory protection when the file has advance access, otherwise boot memory protection
+        /// alone when it supports boot AP mode. On OK they go into the option struct and the file.
         /// </summary>
         public void OpenAdvancedProtectionSetting()
         {

@@ -32,5 +32,12 @@ namespace HOPE5000.Views.HT32
         private void UserSystemData_Click(object sender, RoutedEventArgs e) => ViewModel?.OpenUserSystemDataSetting(true);
 
         private void BDA_Click(object sender, RoutedEventArgs e) => ViewModel?.OpenBDASetting();
+
+        // checkBoot opens the protection dialog, then shows the file's flag again, whatever the click toggled.
+        private void Boot_Click(object sender, RoutedEventArgs e)
+        {
+            ViewModel?.OpenAdvancedProtectionSetting();
+            ViewModel?.NotifyOfPropertyChange(nameof(ViewModel.EnableBootMemoryProtection));
+        }
     }
 }
