@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using HOPE5000.Core;
+using Syvadex.Util;
 using UICoreFramework.Util;
 using Xunit;
 using static HOPE5000.Core.ManagerType;
@@ -117,6 +118,40 @@ public class ICManagerAgentTests : IDisposable
         Dictionary<RomDataType, byte[]> back = null;
         IC_Manager_Agent.HandleROMData(ref opened.pInfo, ref back);
         Assert.Equal(program, back[RomDataType.emProgramROM]);
+        IC_Manager_Agent.ReleaseData(ref opened.pInfo);
+    }
+
+    [Theory]
+    [InlineData(emDriverType.emDriver8Bit, DeviceEnumType.em_eWriterPro2_8, emParamType.emeWriterPro2Param, typeof(WriterParamType.PRO2_PARAM_8BIT))]
+    [InlineData(emDriverType.emDriver32Bit, DeviceEnumType.em_eWriterPro2_32, emParamType.emeWriterPro2_32Param, typeof(WriterParamType.PRO2_PARAM_32BIT))]
+    public void ChosenWriterGivesItsParamsWhichKeepAChangeAndComeBackWithTheProject(emDriverType driver, DeviceEnumType writer, emParamType paramType, Type structType)
+    {
+        var file = Open(null, FirstIC(driver));
+        object info = null;
+        // a writer change, as MainViewModel.PrepareWriterParam makes it
+        Assert.True(IC_Manager_Agent.GetMcuInfo(file.pInfo, ref info) && Tool.SetFieldValueEx(info, "DeviceType", writer));
+        Assert.True(IC_Manager_Agent.UpdateMcuInfo(ref file.pInfo, ref info, true));
+        Assert.True(IC_Manager_Agent.GetMcuInfo(file.pInfo, ref info));
+        var type = emParamType.emNoneParam;
+        Assert.True(Tool.GetFieldValue(info, "ParameterType", ref type));
+        Assert.Equal(paramType, type);
+
+        object param = null;
+        Assert.True(IC_Manager_Agent.GetWriterParam(info, ref param));
+        Assert.IsType(structType, param);
+        Assert.True(param.TryUpdateFieldValue("BuzzerControl", (byte)2) && param.TryUpdateFieldValue("UserSelectProgrammingPackage", "ICP"));
+        Assert.True(IC_Manager_Agent.UpdateWriterParam(ref info, param));
+
+        string path = Path.Combine(dir, file.mcuName + "." + IC_Manager_Agent.FileTypeToFormat(IC_Manager_Agent.GetFileType(file.pInfo)));
+        Assert.True(IC_Manager_Agent.SaveFile(ref file.pInfo, path));
+        IC_Manager_Agent.ReleaseData(ref file.pInfo);
+        var opened = Open(path, "");
+        Assert.True(IC_Manager_Agent.GetMcuInfo(opened.pInfo, ref info) && IC_Manager_Agent.GetWriterParam(info, ref param));
+        byte buzzer = 0;
+        string package = "";
+        Assert.True(Tool.GetFieldValue(param, "BuzzerControl", ref buzzer) && Tool.GetFieldValue(param, "UserSelectProgrammingPackage", ref package));
+        Assert.Equal((byte)2, buzzer);
+        Assert.Equal("ICP", package);
         IC_Manager_Agent.ReleaseData(ref opened.pInfo);
     }
 

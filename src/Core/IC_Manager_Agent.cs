@@ -705,9 +705,24 @@ namespace HOPE5000.Core
         /// </summary>
         private static readonly Dictionary<ManagerType.emParamType, string> WriterParam8BitStructNames = new Dictionary<ManagerType.emParamType, string>
         {
+            { ManagerType.emParamType.emElinkParam, "PRO2_PARAM_8BIT" },
+            { ManagerType.emParamType.emeWriterProParam, "PRO2_PARAM_8BIT" },
             { ManagerType.emParamType.emeWriterPro2Param, "PRO2_PARAM_8BIT" },
+            { ManagerType.emParamType.emBX_ProParam, "PRO2_PARAM_8BIT" },
+            { ManagerType.emParamType.emGangWriter8Param, "PRO2_PARAM_8BIT" },
+            { ManagerType.emParamType.emGangWriter00Param, "PRO2_PARAM_8BIT" },
+            { ManagerType.emParamType.emeWriterPro_RFParam, "PRO2_PARAM_8BIT" },
+            { ManagerType.emParamType.emElinkPro2Param, "PRO2_PARAM_8BIT" },
+            { ManagerType.emParamType.emPirParam, "PRO2_PARAM_8BIT" },
+            { ManagerType.emParamType.emeWriterPro2_RFParam, "PRO2_PARAM_8BIT" },
         };
-        private static readonly Dictionary<ManagerType.emParamType, string> WriterParam32BitStructNames = new Dictionary<ManagerType.emParamType, string>();
+        private static readonly Dictionary<ManagerType.emParamType, string> WriterParam32BitStructNames = new Dictionary<ManagerType.emParamType, string>
+        {
+            { ManagerType.emParamType.emeWriter32Param, "PRO2_PARAM_32BIT" },
+            { ManagerType.emParamType.emElinkPro2Param, "PRO2_PARAM_32BIT" },
+            { ManagerType.emParamType.emeWriterPro2_32Param, "PRO2_PARAM_32BIT" },
+            { ManagerType.emParamType.emGangWriter00_32Param, "PRO2_PARAM_32BIT" },
+        };
 
         /// <summary>
         /// mcuInfo的Writer參數struct類型與WI_Data; 沒有時為null

@@ -38,7 +38,6 @@ enum { ROM_PROGRAM = 0, ROM_DATA = 1, ROM_VOICE = 2, ROM_OPTION = 3, ROM_FINAL_O
        ROM_BOOT = 6, ROM_SLOTS = 7 };
 
 #define MAX_LINE 1000
-#define WRITER_PARAM_CAPACITY 4096
 #define MAX_PROGRAM_GROWTH (16u * 1024u * 1024u)
 
 typedef struct { int32_t InfoType; void *MCU_Info; void *Reserved; } MCU_INFO;
@@ -146,6 +145,21 @@ typedef struct { BOOL32 WDT_ATO_EN, DEPSLP_RST, STDBY_RST, BOOT1, DEPSLP_WDT, ST
                  uint16_t CodeCRC, UserSysDataCRC, AllCRC; } OPTION_FORMAT2;
 typedef struct { uint16_t CodeCRC, AllCRC; } OPTION_FORMAT3;
 
+/* the writer parameter blocks behind WI_Data (WriterParamType.PRO2_PARAM_8BIT / PRO2_PARAM_32BIT) */
+typedef struct {
+    char SW_Version[MAX_LINE], UserSelectProgrammingPackage[MAX_LINE];
+    uint8_t BuzzerControl, FilePos; uint16_t TrimRC_VDD;
+    BOOL32 MessageSimpleMode, WriteProtection, LoadLockICsOption, TrimLDO_RCode, NoDetectID, ManualTrim, SerialMode,
+           NoDetectVDD, DIP_Covert, IgnoreCheckFirmwareVersion;
+    int32_t SubParamType; void *Param;
+} PRO2_PARAM_8BIT;
+typedef struct {
+    char SW_Version[MAX_LINE], UserSelectProgrammingPackage[MAX_LINE];
+    uint8_t BuzzerControl, FilePos;
+    BOOL32 MessageSimpleMode, NoDetectID, IgnoreCheckFirmwareVersion;
+    int32_t SubParamType; void *Param;
+} PRO2_PARAM_32BIT;
+
 /* the sizes and offsets the C# structs marshal to (64-bit) */
 _Static_assert(sizeof(MCU_Info_8Bit) == 66096, "MCU_Info_8Bit layout");
 _Static_assert(offsetof(MCU_Info_8Bit, SmartInfo) == 156, "MCU_Info_8Bit.SmartInfo");
@@ -157,6 +171,7 @@ _Static_assert(offsetof(MCU_Info_32Bit, OptionalItems) == 90816, "MCU_Info_32Bit
 _Static_assert(offsetof(OPTIONAL_ITEMS_32BIT, Param) == 3056, "OPTIONAL_ITEMS_32BIT.Param");
 _Static_assert(sizeof(OPTION_FORMAT0) == 48 && sizeof(OPTION_FORMAT1) == 40 && sizeof(OPTION_FORMAT2) == 296 &&
                sizeof(OPTION_FORMAT3) == 4, "option formats");
+_Static_assert(sizeof(PRO2_PARAM_8BIT) == 2056 && sizeof(PRO2_PARAM_32BIT) == 2032, "writer parameters");
 
 /* ---- the IC table ---- */
 typedef struct {
@@ -389,6 +404,7 @@ static int rom_ref(FileRec *r, int type, RomRef *o)
 }
 
 static size_t block_size(int driver) { return driver == DRV_8 ? sizeof(MCU_Info_8Bit) : sizeof(MCU_Info_32Bit); }
+static size_t param_size(int driver) { return driver == DRV_8 ? sizeof(PRO2_PARAM_8BIT) : sizeof(PRO2_PARAM_32BIT); }
 
 static size_t option_format_size(int32_t optionType)
 {
@@ -703,8 +719,9 @@ static int save_project(FileRec *r, FILE *f)
         write_hex_bytes(f, (const uint8_t *)r->optionInfo, r->optionInfoSize);
     }
     if (r->wiData) {
-        fprintf(f, "WRITERPARAM %d %u\n", (int)r->wiParamType, (unsigned)WRITER_PARAM_CAPACITY);
-        write_hex_bytes(f, (const uint8_t *)r->wiData, WRITER_PARAM_CAPACITY);
+        size_t n = param_size(IC_TABLE[r->ic].driver);
+        fprintf(f, "WRITERPARAM %d %u\n", (int)r->wiParamType, (unsigned)n);
+        write_hex_bytes(f, (const uint8_t *)r->wiData, (uint32_t)n);
     }
     fprintf(f, "END\n");
     return ferror(f) ? ERR_FILE_WRITE : IMD_OK;
@@ -769,10 +786,12 @@ static int load_project(const char *text, size_t len, FileRec **out)
         } else if (sscanf(line, "OPTIONFORMAT %u", &size) == 1) {
             if (size != r->optionInfoSize || !read_hex_bytes(&c, (uint8_t *)r->optionInfo, size)) break;
         } else if (sscanf(line, "WRITERPARAM %d %u", &paramType, &size) == 2) {
-            if (size != WRITER_PARAM_CAPACITY) break;
+            if (size != param_size(IC_TABLE[ic].driver)) break;
             r->wiData = calloc(1, size);
             if (!r->wiData) { err = ERR_NO_MEMORY; break; }
             if (!read_hex_bytes(&c, (uint8_t *)r->wiData, size)) break;
+            if (IC_TABLE[ic].driver == DRV_8) ((PRO2_PARAM_8BIT *)r->wiData)->Param = NULL;   /* no pointer from a file */
+            else ((PRO2_PARAM_32BIT *)r->wiData)->Param = NULL;
             r->wiParamType = paramType;
         } else break;
     }
@@ -1070,7 +1089,7 @@ int IMD_UpdateMcuInfo(MCU_INFO *info, const void *mcuInfo, int size)
     if (*device != oldDevice && *param == oldParam) *param = param_type_of(*device);
     if (*param != r->wiParamType || (*param && !r->wiData)) {
         free(r->wiData);
-        r->wiData = *param ? calloc(1, WRITER_PARAM_CAPACITY) : NULL;
+        r->wiData = *param ? calloc(1, param_size(drv)) : NULL;   /* a new writer's parameters start cleared */
         if (*param && !r->wiData) { *param = 0; r->wiParamType = 0; sync_pointers(r); return fail(ERR_NO_MEMORY); }
         r->wiParamType = *param;
     }
@@ -1172,7 +1191,7 @@ int IMD_GetWriterParam(const void *wiData, void *param, int size)
     LOCKED;
     FileRec *r = find_by_pointer(wiData, 0);
     if (!r) return fail(ERR_INVALID_HANDLE);
-    if (!param || size <= 0 || size > WRITER_PARAM_CAPACITY) return fail(ERR_SIZE_MISMATCH);
+    if (!param || (size_t)size != param_size(IC_TABLE[r->ic].driver)) return fail(ERR_SIZE_MISMATCH);
     memcpy(param, r->wiData, (size_t)size);
     return ok();
 }
@@ -1182,7 +1201,7 @@ int IMD_UpdateWriterParam(void *wiData, const void *param, int size)
     LOCKED;
     FileRec *r = find_by_pointer(wiData, 0);
     if (!r) return fail(ERR_INVALID_HANDLE);
-    if (!param || size <= 0 || size > WRITER_PARAM_CAPACITY) return fail(ERR_SIZE_MISMATCH);
+    if (!param || (size_t)size != param_size(IC_TABLE[r->ic].driver)) return fail(ERR_SIZE_MISMATCH);
     memcpy(r->wiData, param, (size_t)size);
     return ok();
 }
