@@ -1,7 +1,7 @@
 using Caliburn.Micro;
 using HOPE5000.Core;
 using static HOPE5000.Core.MCU_INFO_8BIT;
-using HOPE5000.Core.WriterParamType;
+using static HOPE5000.Core.WriterParamType;
 using HOPE5000.Message;
 using HOPE5000.Model;
 using System;
@@ -507,7 +507,7 @@ namespace HOPE5000.ViewModels
                             param.FilePos = (byte)index;
                             IC_Manager_Agent.UpdateWriterParam<HOPE5000.Core.WriterParamType.PRO2_PARAM_8BIT>(ref mcuInfo, param);
                             IC_Manager_Agent.UpdateMcuInfo<HOPE5000.Core.MCU_INFO_8BIT.MCU_Info_8Bit>(ref self.mcuInfoNBit.pInfo, ref mcuInfo, true);
-                            menuViewModel.HasDownload = false;
+                            menuViewModel.Settings.HasDownload = false;
                         }
                     }
                 }   
@@ -637,7 +637,7 @@ namespace HOPE5000.ViewModels
                         }     
                     }
                 }
-                menuViewModel.HasDownload = false;
+                menuViewModel.Settings.HasDownload = false;
             }
         }
 
@@ -695,7 +695,7 @@ namespace HOPE5000.ViewModels
 
                     List<String> pkg = IC_Manager_Agent.GetSupportPackages(mcuInfo, deviceType);
                     BindableCollection<PackageModel> pkgModel = new BindableCollection<PackageModel>();
-                    foreach(String fileName in pkg) pkgModel.Add(new PackageModel { Package = fileName, Image = WriterInfoModel.GetPackageImage(fileName, strDevName) });
+                    foreach(String fileName in pkg) pkgModel.Add(new PackageModel { Package = fileName, Image = WriterInfoModel.GetPackageImage(fileName, self.mcuInfoNBit.pInfo.InfoType, MCU, false, strDevName) });
                     PackageCol = pkgModel;
 
                     String strPackageSel = "";
@@ -971,11 +971,11 @@ namespace HOPE5000.ViewModels
             WriterIDStr = isSelectWrier ? Writer_Manager_Agent.GetWriterIDStr(m.writerStruct) : "N/A";
             // With no writer selected, the device type becomes the enum value 0.
             currentDeviceType = (ManagerType.DeviceEnumType)(isSelectWrier ? (int)m.writerStruct.DeviceType : 0);
-            IsSelectEWriterPro2 = (currentDeviceType == ManagerType.DeviceEnumType.em_eWriterPro2);
+            IsSelectEWriterPro2 = (currentDeviceType == ManagerType.DeviceEnumType.em_eWriterPro2_8);
 
-            HasPackage = currentDeviceType == ManagerType.DeviceEnumType.em_eWriterPro || currentDeviceType == ManagerType.DeviceEnumType.em_eWriterPro2 ||
+            HasPackage = currentDeviceType == ManagerType.DeviceEnumType.em_eWriterPro || currentDeviceType == ManagerType.DeviceEnumType.em_eWriterPro2_8 ||
                             currentDeviceType == ManagerType.DeviceEnumType.em_GangWriter00_8 || currentDeviceType == ManagerType.DeviceEnumType.em_GangWriter00_32 ||
-                            currentDeviceType == ManagerType.DeviceEnumType.em_RF || currentDeviceType == ManagerType.DeviceEnumType.em_eLinkPro2 ||
+                            currentDeviceType == ManagerType.DeviceEnumType.em_eWriterPro_RF || currentDeviceType == ManagerType.DeviceEnumType.em_eLinkPro2 ||
                             currentDeviceType == ManagerType.DeviceEnumType.em_eLinkPro2_Others;
             // A bootloader-state device is recognised by a name ending in "bootloader", in any
             // case.
@@ -988,7 +988,7 @@ namespace HOPE5000.ViewModels
             // Devices without package support close any open package popup.
             if (!HasPackage)
             {
-                IoC.Get<IEventAggregator>().PublishOnUIThread(new MyActionMessage() { sAction = "closePackagePopup", sMessage = null });
+                IoC.Get<IEventAggregator>().PublishOnUIThreadAsync(new MyActionMessage() { sAction = "closePackagePopup", sMessage = null });
             }
         }
 
@@ -1071,14 +1071,13 @@ namespace HOPE5000.ViewModels
             WriterSelectIndex = iWriterSel;
             if (menuViewModel != null)
             {
-                menuViewModel.HasWriterConnect = (WriterList != null && WriterList.Count > 0 && WriterSelectIndex >= 0) ? true : false;
-                if (!menuViewModel.HasWriterConnect || iNewConnection < 0)
+                menuViewModel.Settings.HasWriterConnect = (WriterList != null && WriterList.Count > 0 && WriterSelectIndex >= 0) ? true : false;
+                if (!menuViewModel.Settings.HasWriterConnect || iNewConnection < 0)
                 {
-                    menuViewModel.HasDownload = false;
-                    menuViewModel.smartProgrammingViewModel.HasSmartSettingDownload = false;
+                    menuViewModel.Settings.HasDownload = false;
                     // HasSetWriter is kept while a counter is selected.
-                    if (!menuViewModel.smartProgrammingViewModel.IsCounterSel)
-                        menuViewModel.smartProgrammingViewModel.HasSetWriter = false;
+                    if (!((HT8.HT8SubBaseSettingViewModel)menuViewModel.subBaseSetting).smartProgrammingViewModel.IsCounterSel)
+                        menuViewModel.Settings.HasSetWriter = false;
                 }
             }
 
@@ -1157,8 +1156,8 @@ namespace HOPE5000.ViewModels
                         // Trim and DIP settings are reloaded from the updated parameters after the
                         // package change.
                         UpdateProgramSetting();
-                        menuViewModel.UpdateOptionROM(null);
-                        menuViewModel.HasDownload = false;
+                        ((HT8.HT8SubBaseSettingViewModel)menuViewModel.subBaseSetting).UpdateOptionROM(null);
+                        menuViewModel.Settings.HasDownload = false;
                     }
                 }
             }
@@ -1196,7 +1195,7 @@ namespace HOPE5000.ViewModels
                             if (changeCnt > 0)
                             {
                                 IC_Manager_Agent.UpdateWriterParam(ref mcuInfo, oWriterParam);
-                                menuViewModel.HasDownload = false;
+                                menuViewModel.Settings.HasDownload = false;
                             }
                         }
                     }
@@ -1310,7 +1309,7 @@ namespace HOPE5000.ViewModels
         /// 實作 Handle 泛型方法。這個回呼方法負責接收從事件總線送出來的訊息。
         /// </summary>
         /// <param name="message">收到的訊息</param>
-        public void Handle(MyActionMessage message)
+        public System.Threading.Tasks.Task HandleAsync(MyActionMessage message, System.Threading.CancellationToken cancellationToken)
         {
             // Actions not listed here are ignored. UpdateWriterInfo runs with its defaults, so
             // packages may reload.
@@ -1328,6 +1327,7 @@ namespace HOPE5000.ViewModels
                 default:
                     break;
             }
+            return System.Threading.Tasks.Task.CompletedTask;
         }
 
         public static bool CompareByteArray(Byte[] bt1, Byte[] bt2)

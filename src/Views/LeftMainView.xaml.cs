@@ -6,13 +6,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using HandyControl.Controls;
-using HandyControl.Controls.Window;
-using Control = HOPE5000.UserControls.Control;
-using ExtendedControl = HOPE5000.UserControls.ExtendedControl;
 using Window = System.Windows.Window;
-using HandyControl.Data;
-using UpdateConfigView = HOPE5000.UserControls.Action;
-using OperationView = HOPE5000.UserControls.Operation;
 using Label = System.Windows.Controls.Label;
 using TextBox = System.Windows.Controls.TextBox;
 using IoC = Caliburn.Micro.IoC;
@@ -54,7 +48,7 @@ namespace HOPE5000.Views
         }
 
         //handle MyActionMessage
-        public void Handle(MyActionMessage message)
+        public System.Threading.Tasks.Task HandleAsync(MyActionMessage message, System.Threading.CancellationToken cancellationToken)
         {
             string msg = message.sAction;
             switch (msg)
@@ -65,7 +59,12 @@ namespace HOPE5000.Views
                     expander.IsChecked = false;
                     break;
             }
-            
+            return System.Threading.Tasks.Task.CompletedTask;
+        }
+
+        private void ProgramSetting_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            (DataContext as HOPE5000.ViewModels.LeftMainViewModel)?.ProgramSettingChanged();
         }
     }
 }
