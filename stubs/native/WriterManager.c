@@ -13,26 +13,7 @@
 #include <stdio.h>
 #include <string.h>
 
-/* ManagerType.WriterInformationStruct as marshalled (Sequential, Ansi): 5056 bytes. */
-typedef struct {
-    char DeviceName[1000];
-    char DevicePath[1000];
-    char SerialNumber[1000];
-    int32_t DeviceType;      /* ManagerType.DeviceEnumType, one bit per writer type */
-    int32_t DeviceSubType;   /* ManagerType.DeviceEnumSubType */
-    void *DeviceHandle;
-    void *DeviceHandleEx;
-    uint16_t DevicePID;
-    uint16_t DeviceVID;
-    char FirmwareName[1000];
-    uint16_t FirmwareMajorVersion;
-    uint16_t FirmwareMinorVersion;
-    uint8_t FirmwareMode;
-    uint8_t DeviceID[20];
-    char Reserved[1000];
-} WriterInformationStruct;
-
-_Static_assert(sizeof(WriterInformationStruct) == 5056, "layout of ManagerType.WriterInformationStruct");
+#include "WriterInformation.h"
 
 /* ManagerType.MCU_INFO: the info type, then the IC manager's block for the opened file. */
 typedef struct {
@@ -40,9 +21,6 @@ typedef struct {
     void *MCU_Info;
     void *Reserved;
 } MCU_INFO;
-
-/* The callers hand over arrays of 20 records. */
-#define MAX_WRITERS 20
 
 /* Error codes. SW_ACTION_NAME_NO_SUPPORT is the program's own (src/Core/ErrorCode.cs); the others are
    this stand-in's, numbered after IDS_EXECUTE_WRITER_MANAGER_ERR_START (66304). */
@@ -60,28 +38,6 @@ static char accountName[256];
 static uint32_t accountPassword;
 static int lastError;
 static char lastMessage[1024];
-
-static void utf16_to_utf8(const uint16_t *s, char *out, size_t size)
-{
-    size_t n = 0;
-    for (; s && *s; s++) {
-        uint32_t c = *s;
-        if (c >= 0xD800 && c < 0xDC00 && s[1] >= 0xDC00 && s[1] < 0xE000) {
-            c = 0x10000 + ((c - 0xD800) << 10) + (s[1] - 0xDC00);
-            s++;
-        }
-        char b[4];
-        int len = 0;
-        if (c < 0x80) b[len++] = (char)c;
-        else if (c < 0x800) { b[len++] = (char)(0xC0 | (c >> 6)); b[len++] = (char)(0x80 | (c & 0x3F)); }
-        else if (c < 0x10000) { b[len++] = (char)(0xE0 | (c >> 12)); b[len++] = (char)(0x80 | ((c >> 6) & 0x3F)); b[len++] = (char)(0x80 | (c & 0x3F)); }
-        else { b[len++] = (char)(0xF0 | (c >> 18)); b[len++] = (char)(0x80 | ((c >> 12) & 0x3F)); b[len++] = (char)(0x80 | ((c >> 6) & 0x3F)); b[len++] = (char)(0x80 | (c & 0x3F)); }
-        if (n + len >= size) break;
-        memcpy(out + n, b, len);
-        n += len;
-    }
-    out[n] = 0;
-}
 
 /* Writes UTF-8 text into a UTF-16 buffer of `size` units, NUL included, cut to fit. */
 static void utf8_to_utf16(const char *s, uint16_t *out, int size)
