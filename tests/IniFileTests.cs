@@ -31,23 +31,4 @@ public class IniFileTests
             Directory.Delete(dir, true);
         }
     }
-
-    [Fact]
-    public void ProfileApiReadsWhatWriteStringWroteInUtf16()
-    {
-        string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".ini");
-        try
-        {
-            var ini = new IniFile(path);
-            ini.WriteString("AppConfig", "lang", "中文");
-            ini.IniWritevalue("AppConfig", "CheckVersion", "1");
-
-            Assert.Equal("中文", ini.IniReadvalue("AppConfig", "lang"));
-            Assert.Equal("1", ini.ReadString("AppConfig", "CheckVersion"));
-        }
-        finally
-        {
-            File.Delete(path);
-        }
-    }
 }

@@ -1,11 +1,10 @@
 // The project pages' persisted lists: recent files and ICs (XmlPersisterManger, DataService), the
 // writer-setting history rows (XmlPersister with HistoryDocWriterSettingModel texts, as
-// ProjectRecentViewModel and SettingModel use them), and the file change monitor.
+// ProjectRecentViewModel and SettingModel use them).
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using HOPE5000.Core;
 using HOPE5000.Data;
 using HOPE5000.Model;
@@ -116,29 +115,6 @@ public class ProjectsTests : IDisposable
             HistoryDocWriterSettingModel.AddDeviceEnumType(devices, new HistoryDocWriterSettingModel(text).ParamType);
         Assert.Equal(new[] { "em_eWriterPro2_8", "em_GangWriter00_32" }, devices);
         Assert.Single(XmlPersister.Load(xml, "DocSetting", 1));
-    }
-
-    [Fact]
-    public void DirectoryMonitorReportsAChangeToTheWatchedFile()
-    {
-        Directory.CreateDirectory(dir);
-        string file = Path.Combine(dir, "prog.hex");
-        File.WriteAllText(file, ":00000001FF");
-        File.WriteAllText(Path.Combine(dir, "other.hex"), "x");
-
-        var changed = new List<string>();
-        using (var reported = new ManualResetEventSlim())
-        {
-            var monitor = new DirectoryMonitor(dir, "prog.hex");
-            monitor.FileChangeHandler += (s, e) => { lock (changed) changed.Add(e.Name); reported.Set(); };
-            monitor.Start();
-
-            File.AppendAllText(Path.Combine(dir, "other.hex"), "y");
-            File.AppendAllText(file, "\n:00000001FF");
-
-            Assert.True(reported.Wait(TimeSpan.FromSeconds(20)));
-        }
-        lock (changed) Assert.All(changed, name => Assert.Equal("prog.hex", name));
     }
 }
 

@@ -704,7 +704,6 @@ namespace HOPE5000.ViewModels
                     FileList[FileList.Count - 1].IsSelected = true;
                     IsOpenFile = true;
                     currentfilepath = path;
-                    if (action == ProjectAction.Open) OpenFileMonitor(path);
                     //切換到多文件視圖
                     if (TabSelIndex == 1)
                     {

@@ -244,7 +244,6 @@ static void unlock_guard(int *unused) { (void)unused; pthread_mutex_unlock(&g_lo
 /* holds the library's lock until the entry point returns */
 #define LOCKED pthread_mutex_lock(&g_lock); int lock_guard __attribute__((cleanup(unlock_guard))) = 0; (void)lock_guard
 static int g_initialized;
-static uint32_t g_password;
 static void *g_messageWindow;
 
 static int fail(int code) { g_lastError = code; return code; }
@@ -901,14 +900,15 @@ int IMD_InitialICManager(void *messageWindow, const wchar16 *accountName, uint32
     LOCKED;
     if (!accountName || !accountName[0]) return fail(ERR_BAD_ARGUMENT);
     g_messageWindow = messageWindow;
-    g_password = password;
+    (void)password;
     g_initialized = 1;
     return ok();
 }
 
 int IMD_GetLastError(void) { return g_lastError; }
 
-BOOL32 IMD_CanUseInternalFunction(void) { return g_initialized && g_password != 0; }
+/* the internal-function password check: the stand-in always refuses */
+BOOL32 IMD_CanUseInternalFunction(void) { return 0; }
 
 /* names of one driver's ICs (or all, emDriverNone) joined by ','; returns the count, -1 on error */
 int IMD_GetAllICName(int32_t driverType, wchar16 *buffer, int bufferLength)
