@@ -6,8 +6,8 @@
  * There is no device side here. Tests plug and unplug writers through the stand-in's own test hooks
  * (GWD_Stub_*); like the library, it lists them only when it enumerates (GWD_EnumWriters after
  * GWD_InitDll, or GWD_OnDeviceChanged), and GWD_GetWriterInformation answers from that list. A
- * firmware update is refused with an error: writer not listed, firmware file missing, or, with both
- * there, not supported (it cannot carry one out).
+ * firmware update of a listed writer from a firmware file that exists is accepted (0); otherwise it
+ * gives an error: writer not listed, or firmware file missing.
  */
 #include <stdint.h>
 #include <stdio.h>
@@ -21,7 +21,6 @@
 #define GW_ERR_NOT_INITIALISED 1u
 #define GW_ERR_WRITER_NOT_FOUND 2u
 #define GW_ERR_FIRMWARE_FILE 3u
-#define GW_ERR_NOT_SUPPORTED 4u
 
 static WriterInformationStruct plugged[MAX_WRITERS];   /* what is connected */
 static int pluggedCount;
@@ -72,7 +71,7 @@ uint32_t GWD_UpdateFirmware(WriterInformationStruct *pWriterInfo, const uint16_t
     f = fopen(path, "rb");
     if (!f) return GW_ERR_FIRMWARE_FILE;
     fclose(f);
-    return GW_ERR_NOT_SUPPORTED;
+    return 0;
 }
 
 /* Fills pWriter_info with the writers of the last enumeration; returns their number. */

@@ -12,8 +12,7 @@
 #include <stddef.h>
 #include <pthread.h>
 
-typedef uint16_t wchar16;
-typedef int32_t BOOL32;
+#include "MCUInformation.h"
 
 /* error codes kept by IMD_GetLastError */
 #define IMD_OK               0
@@ -33,107 +32,8 @@ enum { DRV_NONE = -1, DRV_8 = 0, DRV_32 = 1 };
 enum { INFO_NONE = 0, INFO_8BIT = 1, INFO_32BIT = 2 };
 enum { FT_OTP = 0x01, FT_MTP = 0x02, FT_PND = 0x04, FT_HEX8 = 0x08, FT_H32 = 0x10, FT_BIN = 0x20,
        FT_HEX32 = 0x40, FT_RFP = 0x80, FT_PIRP = 0x100 };
-/* RomDataType; slot 4 (emCountROM) holds the 8-bit final option buffer */
-enum { ROM_PROGRAM = 0, ROM_DATA = 1, ROM_VOICE = 2, ROM_OPTION = 3, ROM_FINAL_OPTION = 4, ROM_MUSIC = 5,
-       ROM_BOOT = 6, ROM_SLOTS = 7 };
 
-#define MAX_LINE 1000
 #define MAX_PROGRAM_GROWTH (16u * 1024u * 1024u)
-
-typedef struct { int32_t InfoType; void *MCU_Info; void *Reserved; } MCU_INFO;
-
-/* ---- MCU_INFO_8BIT ---- */
-typedef struct {
-    uint8_t *ProgramBuffer, *OptionBuffer, *FinalOptionBuffer, *VoiceBuffer, *DataBuffer;
-    uint32_t ProgramSizebyBytes, OptionSizeByBytes, VoiceSizeByBytes, DataSizeByBytes;
-    BOOL32 HasProgram, HasOption, HasVoice, HasData;
-    uint32_t ProgramStartAddress, OptionStartAddress, VoiceStartAddress, DataStartAddress;
-} DATA_STRUCT_8BIT;
-
-typedef struct {
-    BOOL32 IsCheckSum_V104; int32_t CalcuteRange; uint16_t CheckSum; BOOL32 RangeIncludeBootloader;
-    BOOL32 HasVerifyCode; uint16_t VerifyCode;
-    BOOL32 HasUserCode; int32_t UserCodeType; uint8_t UserCode[3];
-    BOOL32 Open3vProgrammingFlag; BOOL32 Open3vTrimFlag;
-} OPTION_INFO_8BIT;
-
-typedef struct {
-    int32_t RecordType; int32_t RomIndex; uint8_t OffsetAddress[3]; uint8_t DataSizeByBytes; uint8_t Pack;
-    BOOL32 IsNeedBlank; uint8_t DataBuf[16899];
-} SPECIAL_DATA_8BIT;
-
-typedef struct {
-    char EraseSetting[MAX_LINE], BlankSetting[MAX_LINE], VerifySetting[MAX_LINE], ProgramSetting[MAX_LINE],
-         LockSetting[MAX_LINE], SmartOtherSetting[MAX_LINE];
-    SPECIAL_DATA_8BIT SpecialSetting[3];
-    BOOL32 CheckID; uint32_t AuthorizationCount;
-} SMART_INFO_8BIT;
-
-typedef struct {
-    char TrimVolt3V[MAX_LINE], TrimVolt5V[MAX_LINE], ProgramVolt3V[MAX_LINE], ProgramVolt5V[MAX_LINE],
-         PartialLock[MAX_LINE], SupportProgrammingPackages[MAX_LINE];
-    BOOL32 HasBootloader; uint32_t BootloaderSizeByBytes;
-    BOOL32 SupportSlaveIC_Flag; BOOL32 UserDefineFlag; wchar16 SlaveIC_FileName[MAX_LINE];
-    char SlaveIC_SupportProgrammingPackages[MAX_LINE]; uint8_t SlaveIC_SmartSetting;
-    BOOL32 Support3V_ProgramForICP, SupportDIP_Covert, SupportWriterTrim, HideROM_Data, GenerateByIDE3000,
-           LockICWhileProgramming;
-    uint16_t MinPageSize; uint8_t ProgramROM_Width; BOOL32 EmulatedData; BOOL32 ForceLockAfterProgram;
-    uint8_t ProgrammingIndex;
-    BOOL32 SupportReadVerifyCode; int32_t ReadIC_CalcuteRange; uint16_t ReadIC_VerifyCode; uint16_t ReadIC_CheckSum;
-    BOOL32 SupportReadIcChecksum; BOOL32 SupportIdentifyCode;
-    int32_t UserCodeType; uint8_t UserCode[3]; uint32_t CurrentSerialNum[3]; uint32_t SupportWritersType;
-    int32_t SubParamType; void *Param;
-} OPTIONAL_ITEMS_8BIT;
-
-typedef struct {
-    int32_t DriverType; void *MI_Data; int32_t FileType;
-    DATA_STRUCT_8BIT DataInfo; OPTION_INFO_8BIT OptionInfo; SMART_INFO_8BIT SmartInfo;
-    int32_t DeviceType; int32_t ParameterType; void *WI_Data; OPTIONAL_ITEMS_8BIT OptionalItems;
-    wchar16 DriverVersion[16];
-} MCU_Info_8Bit;
-
-/* ---- MCU_INFO_32BIT ---- */
-typedef struct {
-    int32_t RecordType; int32_t RomIndex; uint8_t OffsetAddress[4]; uint8_t DataSizeByBits; uint8_t Pack;
-    BOOL32 IsNeedBlank; uint8_t DataBuf[4224 * 4 + 3];
-} SPECIAL_DATA_32BIT;
-
-typedef struct {
-    BOOL32 DisableSecurityLibraryFlag; uint32_t DisablePassword; BOOL32 EnableSecurityLibraryFlag;
-    uint32_t EnablePassword; uint32_t BeginSector, DataStartSector, EndSector;
-} SECURITY_LIBRARY;
-
-typedef struct {
-    uint8_t *ProgramBuffer, *OptionBuffer, *DataBuffer, *MusicBuffer, *BootMemoryBuffer;
-    uint32_t ProgramSizeByBytes, ProgramAvalidSizeByBytes, OptionSizeByBytes, OptionAvalidSizeByBytes,
-             DataSizeByBytes, DataAvalidSizeByBytes, MusicSizeByBytes, MusicAvalidSizeByBytes,
-             BootMemoryByBytes, BootMemoryAvalidSizeByBytes;
-    uint32_t ProgramStartAddress, OptionStartAddress, DataStartAddress, MusicStartAddress, BootMemoryStartAddress;
-    BOOL32 HasProgram, HasOption, HasData, HasMusic, HasBootMemory;
-} DATA_STRUCT_32BIT;
-
-typedef struct {
-    char EraseSetting[MAX_LINE], BlankSetting[MAX_LINE], ProgramSetting[MAX_LINE], VerifySetting[MAX_LINE],
-         LockSetting[MAX_LINE], SmartOtherSetting[MAX_LINE];
-    SPECIAL_DATA_32BIT BDA_Seting[2];
-    SPECIAL_DATA_32BIT SpecialSetting[3];
-    BOOL32 CheckID; uint32_t AuthorizationCount;
-} SMART_INFO_32BIT;
-
-typedef struct {
-    uint8_t IC_Type; char SupportProgrammingPackages[MAX_LINE]; char ProtectionOrSectorConfig[2000];
-    uint16_t MinPageSize, LockBitSize, FuncMap;
-    BOOL32 HasSecurityLibrary, HasAdvanceAccess, HasLockAction, HasMusicFunction;
-    BOOL32 SupportReadIC_CRC; uint16_t ReadIC_CRC; uint32_t CurrentSerialNum[3]; uint32_t SupportWritersType;
-    BOOL32 SupportBootAP_MODE; int32_t SubParamType; void *Param;
-} OPTIONAL_ITEMS_32BIT;
-
-typedef struct {
-    int32_t DriverType; void *MI_Data; int32_t FileType; DATA_STRUCT_32BIT DataInfo;
-    int32_t OptionType; void *OptionInfo; SECURITY_LIBRARY SecurityLibrary; SMART_INFO_32BIT SmartInfo;
-    int32_t DeviceType; int32_t ParameterType; void *WI_Data; OPTIONAL_ITEMS_32BIT OptionalItems;
-    wchar16 DriverVersion[16];
-} MCU_Info_32Bit;
 
 /* option formats (emOptionType 1..4) behind MCU_Info_32Bit.OptionInfo */
 typedef struct { uint32_t OB_PP[4]; BOOL32 OptionByteProtectionFlag, FlashSecurityProtectionFlag;
@@ -145,33 +45,8 @@ typedef struct { BOOL32 WDT_ATO_EN, DEPSLP_RST, STDBY_RST, BOOT1, DEPSLP_WDT, ST
                  uint16_t CodeCRC, UserSysDataCRC, AllCRC; } OPTION_FORMAT2;
 typedef struct { uint16_t CodeCRC, AllCRC; } OPTION_FORMAT3;
 
-/* the writer parameter blocks behind WI_Data (WriterParamType.PRO2_PARAM_8BIT / PRO2_PARAM_32BIT) */
-typedef struct {
-    char SW_Version[MAX_LINE], UserSelectProgrammingPackage[MAX_LINE];
-    uint8_t BuzzerControl, FilePos; uint16_t TrimRC_VDD;
-    BOOL32 MessageSimpleMode, WriteProtection, LoadLockICsOption, TrimLDO_RCode, NoDetectID, ManualTrim, SerialMode,
-           NoDetectVDD, DIP_Covert, IgnoreCheckFirmwareVersion;
-    int32_t SubParamType; void *Param;
-} PRO2_PARAM_8BIT;
-typedef struct {
-    char SW_Version[MAX_LINE], UserSelectProgrammingPackage[MAX_LINE];
-    uint8_t BuzzerControl, FilePos;
-    BOOL32 MessageSimpleMode, NoDetectID, IgnoreCheckFirmwareVersion;
-    int32_t SubParamType; void *Param;
-} PRO2_PARAM_32BIT;
-
-/* the sizes and offsets the C# structs marshal to (64-bit) */
-_Static_assert(sizeof(MCU_Info_8Bit) == 66096, "MCU_Info_8Bit layout");
-_Static_assert(offsetof(MCU_Info_8Bit, SmartInfo) == 156, "MCU_Info_8Bit.SmartInfo");
-_Static_assert(offsetof(MCU_Info_8Bit, OptionalItems) == 56944, "MCU_Info_8Bit.OptionalItems");
-_Static_assert(offsetof(OPTIONAL_ITEMS_8BIT, Param) == 9112, "OPTIONAL_ITEMS_8BIT.Param");
-_Static_assert(sizeof(MCU_Info_32Bit) == 93912, "MCU_Info_32Bit layout");
-_Static_assert(offsetof(MCU_Info_32Bit, SmartInfo) == 188, "MCU_Info_32Bit.SmartInfo");
-_Static_assert(offsetof(MCU_Info_32Bit, OptionalItems) == 90816, "MCU_Info_32Bit.OptionalItems");
-_Static_assert(offsetof(OPTIONAL_ITEMS_32BIT, Param) == 3056, "OPTIONAL_ITEMS_32BIT.Param");
 _Static_assert(sizeof(OPTION_FORMAT0) == 48 && sizeof(OPTION_FORMAT1) == 40 && sizeof(OPTION_FORMAT2) == 296 &&
                sizeof(OPTION_FORMAT3) == 4, "option formats");
-_Static_assert(sizeof(PRO2_PARAM_8BIT) == 2056 && sizeof(PRO2_PARAM_32BIT) == 2032, "writer parameters");
 
 /* ---- the IC table ---- */
 typedef struct {
@@ -182,7 +57,14 @@ typedef struct {
     const char *packages, *partialLock, *trim3V, *trim5V, *prog3V, *prog5V;
     BOOL32 support3VICP, supportWriterTrim; uint16_t minPageSize; uint8_t romWidth;
     int32_t optionType; const char *sectorConfig; BOOL32 supportBootAP; uint32_t writers;
+    uint32_t caps;                    /* CAP_* */
 } IC_DESC;
+
+/* capabilities behind the program's gated menu items */
+#define CAP_IDENTIFY_CODE 0x1         /* 8-bit SupportIdentifyCode */
+#define CAP_READ_IC_CHECK 0x2         /* 8-bit SupportReadIcChecksum, 32-bit SupportReadIC_CRC */
+#define CAP_DIP_COVERT 0x4            /* 8-bit SupportDIP_Covert */
+#define CAP_ADVANCE_ACCESS 0x8        /* 32-bit HasAdvanceAccess (option format 2) */
 
 /* DeviceEnumType bits */
 #define W_PRO 0x1
@@ -217,17 +99,27 @@ static const IC_DESC IC_TABLE[] = {
       W_PRO2_32 | W_GANG00_32 | W_ELINKPRO2 },
     { "MCU32-F128KB", DRV_32, FT_H32, 0xFF, 0, 131072, 0x1FF00000, 1024, 0, 0, 0, 0, 0x1FFF0000, 4096,
       "ICP,LQFP64", "", "", "", "", "", 0, 0, 2048, 0, 3, "0,1,2,3,4-7,8-15,16-31,32-63", 1,
-      W_PRO2_32 | W_GANG00_32 | W_ELINKPRO2 },
+      W_PRO2_32 | W_GANG00_32 | W_ELINKPRO2, CAP_READ_IC_CHECK | CAP_ADVANCE_ACCESS },
     /* a music IC: option format 0, the one whose struct carries the music CRCs */
     { "MCU32-M64K", DRV_32, FT_H32, 0xFF, 0, 65536, 0x1FF00000, 1024, 0, 0, 0xF0000000, 262144, 0, 0,
       "ICP,LQFP48", "", "", "", "", "", 0, 0, 1024, 0, 1, "0-3,4-7,8-15,16-31,32-63", 0,
+      W_PRO2_32 | W_GANG00_32 | W_ELINKPRO2 },
+    /* ICs whose capabilities turn on the gated menu items, and the option formats 1 and 3 */
+    { "MCU8-MTP8K", DRV_8, FT_MTP, 0xFF, 0, 16384, 0x8000, 32, 0xF000, 256, 0, 0, 0, 0,
+      "ICP,DIP16,SOP16", "", "", "", "", "", 0, 0, 64, 16, 0, "", 0, W_PRO | W_PRO2_8 | W_GANG00_8 | W_ELINKPRO2,
+      CAP_IDENTIFY_CODE | CAP_READ_IC_CHECK | CAP_DIP_COVERT },
+    { "MCU32-F32K", DRV_32, FT_H32, 0xFF, 0, 32768, 0x1FF00000, 1024, 0, 0, 0, 0, 0, 0,
+      "ICP,LQFP48", "", "", "", "", "", 0, 0, 1024, 0, 2, "0-3,4-7,8-15,16-31", 0,
+      W_PRO2_32 | W_GANG00_32 | W_ELINKPRO2, CAP_READ_IC_CHECK },
+    { "MCU32-F16K", DRV_32, FT_H32, 0xFF, 0, 16384, 0x1FF00000, 1024, 0, 0, 0, 0, 0, 0,
+      "ICP,SOP28", "", "", "", "", "", 0, 0, 1024, 0, 4, "0-3,4-7,8-15", 0,
       W_PRO2_32 | W_GANG00_32 | W_ELINKPRO2 },
 };
 #define IC_COUNT ((int)(sizeof(IC_TABLE) / sizeof(IC_TABLE[0])))
 
 /* ---- the opened files ---- */
 typedef struct FileRec {
-    BOOL32 OnlyCheckFirmwareVersion;   /* first field: MI_Data points here */
+    MI_DATA mi;                         /* first field: MI_Data points here */
     struct FileRec *next;
     int ic;
     void *block;                        /* MCU_Info_8Bit or MCU_Info_32Bit */
@@ -292,6 +184,14 @@ static void set_ansi(char *dst, size_t size, const char *src)
 {
     strncpy(dst, src, size - 1);
     dst[size - 1] = 0;
+}
+
+/* keeps the file's name, without its folder, where the writer manager finds it */
+static void set_file_name(FileRec *r, const char *path)
+{
+    const char *sep1 = strrchr(path, '/'), *sep2 = strrchr(path, '\\');
+    const char *name = sep1 > sep2 ? sep1 + 1 : sep2 ? sep2 + 1 : path;
+    set_ansi(r->mi.FileName, sizeof r->mi.FileName, name);
 }
 
 static const char *extension_of(const char *path)
@@ -374,33 +274,7 @@ static int32_t param_type_of(int32_t device)
 }
 
 /* ---- access to a file's block ---- */
-typedef struct { uint8_t **buf; uint32_t *size; BOOL32 *has; uint32_t *avalid; uint32_t *start; } RomRef;
-
-static int rom_ref(FileRec *r, int type, RomRef *o)
-{
-    memset(o, 0, sizeof(*o));
-    if (IC_TABLE[r->ic].driver == DRV_8) {
-        DATA_STRUCT_8BIT *d = &((MCU_Info_8Bit *)r->block)->DataInfo;
-        switch (type) {
-        case ROM_PROGRAM: o->buf = &d->ProgramBuffer; o->size = &d->ProgramSizebyBytes; o->has = &d->HasProgram; o->start = &d->ProgramStartAddress; return 1;
-        case ROM_DATA: o->buf = &d->DataBuffer; o->size = &d->DataSizeByBytes; o->has = &d->HasData; o->start = &d->DataStartAddress; return 1;
-        case ROM_VOICE: o->buf = &d->VoiceBuffer; o->size = &d->VoiceSizeByBytes; o->has = &d->HasVoice; o->start = &d->VoiceStartAddress; return 1;
-        case ROM_OPTION: o->buf = &d->OptionBuffer; o->size = &d->OptionSizeByBytes; o->has = &d->HasOption; o->start = &d->OptionStartAddress; return 1;
-        case ROM_FINAL_OPTION: o->buf = &d->FinalOptionBuffer; return 1;
-        default: return 0;
-        }
-    } else {
-        DATA_STRUCT_32BIT *d = &((MCU_Info_32Bit *)r->block)->DataInfo;
-        switch (type) {
-        case ROM_PROGRAM: o->buf = &d->ProgramBuffer; o->size = &d->ProgramSizeByBytes; o->avalid = &d->ProgramAvalidSizeByBytes; o->has = &d->HasProgram; o->start = &d->ProgramStartAddress; return 1;
-        case ROM_DATA: o->buf = &d->DataBuffer; o->size = &d->DataSizeByBytes; o->avalid = &d->DataAvalidSizeByBytes; o->has = &d->HasData; o->start = &d->DataStartAddress; return 1;
-        case ROM_OPTION: o->buf = &d->OptionBuffer; o->size = &d->OptionSizeByBytes; o->avalid = &d->OptionAvalidSizeByBytes; o->has = &d->HasOption; o->start = &d->OptionStartAddress; return 1;
-        case ROM_MUSIC: o->buf = &d->MusicBuffer; o->size = &d->MusicSizeByBytes; o->avalid = &d->MusicAvalidSizeByBytes; o->has = &d->HasMusic; o->start = &d->MusicStartAddress; return 1;
-        case ROM_BOOT: o->buf = &d->BootMemoryBuffer; o->size = &d->BootMemoryByBytes; o->avalid = &d->BootMemoryAvalidSizeByBytes; o->has = &d->HasBootMemory; o->start = &d->BootMemoryStartAddress; return 1;
-        default: return 0;
-        }
-    }
-}
+static int rom_ref(FileRec *r, int type, RomRef *o) { return block_rom_ref(r->block, IC_TABLE[r->ic].driver == DRV_8, type, o); }
 
 static size_t block_size(int driver) { return driver == DRV_8 ? sizeof(MCU_Info_8Bit) : sizeof(MCU_Info_32Bit); }
 static size_t param_size(int driver) { return driver == DRV_8 ? sizeof(PRO2_PARAM_8BIT) : sizeof(PRO2_PARAM_32BIT); }
@@ -463,6 +337,7 @@ static FileRec *new_rec(int ic)
     FileRec *r = (FileRec *)calloc(1, sizeof(FileRec));
     if (!r) return NULL;
     r->ic = ic;
+    set_ansi(r->mi.ICName, sizeof r->mi.ICName, d->name);
     r->block = calloc(1, block_size(d->driver));
     if (!r->block) { free(r); return NULL; }
     uint32_t sizes[ROM_SLOTS] = { 0 }, starts[ROM_SLOTS] = { 0 };
@@ -501,6 +376,9 @@ static FileRec *new_rec(int ic)
         o->MinPageSize = d->minPageSize; o->ProgramROM_Width = d->romWidth;
         o->ReadIC_CalcuteRange = -1; o->UserCodeType = -1; o->SupportWritersType = d->writers;
         o->GenerateByIDE3000 = 1;
+        o->SupportIdentifyCode = (d->caps & CAP_IDENTIFY_CODE) != 0;
+        o->SupportReadIcChecksum = (d->caps & CAP_READ_IC_CHECK) != 0;
+        o->SupportDIP_Covert = (d->caps & CAP_DIP_COVERT) != 0;
         ascii_to_utf16("1.0.0", b->DriverVersion, 16);
     } else {
         MCU_Info_32Bit *b = (MCU_Info_32Bit *)r->block;
@@ -525,6 +403,8 @@ static FileRec *new_rec(int ic)
         set_ansi(o->ProtectionOrSectorConfig, sizeof(o->ProtectionOrSectorConfig), d->sectorConfig);
         o->MinPageSize = d->minPageSize; o->SupportWritersType = d->writers; o->SupportBootAP_MODE = d->supportBootAP;
         o->HasMusicFunction = d->extSize > 0;
+        o->SupportReadIC_CRC = (d->caps & CAP_READ_IC_CHECK) != 0;
+        o->HasAdvanceAccess = (d->caps & CAP_ADVANCE_ACCESS) != 0;
         ascii_to_utf16("1.0.0", b->DriverVersion, 16);
     }
     r->next = g_files;
@@ -839,21 +719,6 @@ static int save_intel_hex(FileRec *r, FILE *f)
 }
 
 /* ---- checksums for the cover data ---- */
-static uint16_t crc16_ccitt(const uint8_t *b, uint32_t n, uint16_t crc)
-{
-    for (uint32_t i = 0; i < n; i++) {
-        crc ^= (uint16_t)(b[i] << 8);
-        for (int k = 0; k < 8; k++) crc = (uint16_t)(crc & 0x8000 ? (crc << 1) ^ 0x1021 : crc << 1);
-    }
-    return crc;
-}
-
-static uint16_t sum16(const uint8_t *b, uint32_t n, uint16_t sum)
-{
-    for (uint32_t i = 0; i < n; i++) sum = (uint16_t)(sum + b[i]);
-    return sum;
-}
-
 /* the 32-bit CRCs in the option format: each ROM's own (code, option = user system data, data when the
    file has data, music), all = code, option and data; all with music = all, then music */
 static void cover32(FileRec *r)
@@ -997,6 +862,7 @@ int IMD_OpenFile(const wchar16 *path, wchar16 *mcuName, int mcuNameLength, int32
             } else err = ERR_FILE_FORMAT;
             free(text);
         }
+        if (err == IMD_OK) set_file_name(r, file);
     }
     free(file);
     free(name);
@@ -1035,6 +901,7 @@ int IMD_SaveFile(MCU_INFO *info, const wchar16 *path)
         if (err != IMD_OK) *file_type_field(r) = old;
     }
     if (fclose(f) != 0 && err == IMD_OK) err = ERR_FILE_WRITE;
+    if (err == IMD_OK) set_file_name(r, file);
     free(file);
     return err == IMD_OK ? ok() : fail(err);
 }
@@ -1161,7 +1028,7 @@ int IMD_SetOnlyCheckFirmwareVersionValid(MCU_INFO *info, BOOL32 onlyCheck)
     LOCKED;
     FileRec *r = find_rec(info);
     if (!r) return fail(ERR_INVALID_HANDLE);
-    r->OnlyCheckFirmwareVersion = onlyCheck ? 1 : 0;
+    r->mi.OnlyCheckFirmwareVersion = onlyCheck ? 1 : 0;
     return ok();
 }
 
