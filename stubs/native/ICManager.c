@@ -189,8 +189,9 @@ static void set_ansi(char *dst, size_t size, const char *src)
 /* keeps the file's name, without its folder, where the writer manager finds it */
 static void set_file_name(FileRec *r, const char *path)
 {
-    const char *sep1 = strrchr(path, '/'), *sep2 = strrchr(path, '\\');
-    const char *name = sep1 > sep2 ? sep1 + 1 : sep2 ? sep2 + 1 : path;
+    const char *name = path;
+    for (const char *c = path; *c; c++)
+        if (*c == '/' || *c == '\\') name = c + 1;
     set_ansi(r->mi.FileName, sizeof r->mi.FileName, name);
 }
 
