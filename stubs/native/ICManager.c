@@ -13,6 +13,7 @@
 #include <pthread.h>
 
 #include "MCUInformation.h"
+#include "Utf16.h"
 
 /* error codes kept by IMD_GetLastError */
 #define IMD_OK               0
@@ -142,31 +143,15 @@ static int fail(int code) { g_lastError = code; return code; }
 static int ok(void) { g_lastError = IMD_OK; return IMD_OK; }
 
 /* ---- strings ---- */
-static char *utf16_to_utf8(const wchar16 *s)
+/* a UTF-8 copy of a UTF-16 string (caller frees); NULL for none */
+static char *utf8_of(const wchar16 *s)
 {
-    size_t n = 0, o = 0;
+    size_t n = 0;
     char *out;
     if (!s) return NULL;
     while (s[n]) n++;
-    out = (char *)malloc(n * 4 + 1);
-    if (!out) return NULL;
-    for (size_t i = 0; i < n; i++) {
-        uint32_t c = s[i];
-        if (c >= 0xD800 && c < 0xDC00 && i + 1 < n && s[i + 1] >= 0xDC00 && s[i + 1] < 0xE000) {
-            c = 0x10000 + ((c - 0xD800) << 10) + (s[i + 1] - 0xDC00);
-            i++;
-        }
-        if (c < 0x80) out[o++] = (char)c;
-        else if (c < 0x800) { out[o++] = (char)(0xC0 | (c >> 6)); out[o++] = (char)(0x80 | (c & 0x3F)); }
-        else if (c < 0x10000) {
-            out[o++] = (char)(0xE0 | (c >> 12)); out[o++] = (char)(0x80 | ((c >> 6) & 0x3F));
-            out[o++] = (char)(0x80 | (c & 0x3F));
-        } else {
-            out[o++] = (char)(0xF0 | (c >> 18)); out[o++] = (char)(0x80 | ((c >> 12) & 0x3F));
-            out[o++] = (char)(0x80 | ((c >> 6) & 0x3F)); out[o++] = (char)(0x80 | (c & 0x3F));
-        }
-    }
-    out[o] = 0;
+    out = (char *)malloc(n * 3 + 1);   /* 3 bytes a unit at most; a surrogate pair gives 4 */
+    if (out) utf16_to_utf8(s, out, n * 3 + 1);
     return out;
 }
 
@@ -800,7 +785,7 @@ int IMD_GetAllICName(int32_t driverType, wchar16 *buffer, int bufferLength)
 int32_t IMD_GetICDriverType(const wchar16 *mcuName)
 {
     LOCKED;
-    char *name = utf16_to_utf8(mcuName);
+    char *name = utf8_of(mcuName);
     int ic = name ? find_ic(name) : -1;
     free(name);
     return ic < 0 ? DRV_NONE : IC_TABLE[ic].driver;
@@ -824,8 +809,8 @@ int IMD_OpenFile(const wchar16 *path, wchar16 *mcuName, int mcuNameLength, int32
     if (!info) return fail(ERR_BAD_ARGUMENT);
     memset(info, 0, sizeof(*info));
     if (!g_initialized) return fail(ERR_NOT_INITIALIZED);
-    char *file = utf16_to_utf8(path);
-    char *name = utf16_to_utf8(mcuName);
+    char *file = utf8_of(path);
+    char *name = utf8_of(mcuName);
     FileRec *r = NULL;
     int err = IMD_OK;
     int ic = name ? find_ic(name) : -1;
@@ -882,7 +867,7 @@ int IMD_SaveFile(MCU_INFO *info, const wchar16 *path)
     LOCKED;
     FileRec *r = find_rec(info);
     if (!r) return fail(ERR_INVALID_HANDLE);
-    char *file = utf16_to_utf8(path);
+    char *file = utf8_of(path);
     if (!file || !file[0]) { free(file); return fail(ERR_BAD_ARGUMENT); }
     FILE *f = fopen(file, "wb");
     if (!f) { free(file); return fail(ERR_FILE_OPEN); }

@@ -19,6 +19,8 @@
 #include <string.h>
 #include <strings.h>
 
+#include "Utf16.h"
+
 enum { ENC_PLAIN, ENC_UTF8_BOM, ENC_UTF16LE };
 
 typedef struct {
@@ -47,20 +49,13 @@ static void add_line(IniText *ini, const char *start, size_t len)
 /* UTF-16LE bytes to UTF-8 text (caller frees). */
 static char *utf16le_to_utf8(const unsigned char *b, size_t len)
 {
-    char *out = malloc(len * 2 + 1);
-    size_t n = 0;
-    for (size_t i = 0; i + 1 < len; i += 2) {
-        uint32_t c = b[i] | (b[i + 1] << 8);
-        if (c >= 0xD800 && c < 0xDC00 && i + 3 < len) {
-            uint32_t d = b[i + 2] | (b[i + 3] << 8);
-            if (d >= 0xDC00 && d < 0xE000) { c = 0x10000 + ((c - 0xD800) << 10) + (d - 0xDC00); i += 2; }
-        }
-        if (c < 0x80) out[n++] = (char)c;
-        else if (c < 0x800) { out[n++] = (char)(0xC0 | (c >> 6)); out[n++] = (char)(0x80 | (c & 0x3F)); }
-        else if (c < 0x10000) { out[n++] = (char)(0xE0 | (c >> 12)); out[n++] = (char)(0x80 | ((c >> 6) & 0x3F)); out[n++] = (char)(0x80 | (c & 0x3F)); }
-        else { out[n++] = (char)(0xF0 | (c >> 18)); out[n++] = (char)(0x80 | ((c >> 12) & 0x3F)); out[n++] = (char)(0x80 | ((c >> 6) & 0x3F)); out[n++] = (char)(0x80 | (c & 0x3F)); }
-    }
-    out[n] = 0;
+    size_t n = len / 2;
+    uint16_t *units = malloc((n + 1) * sizeof *units);
+    char *out = malloc(n * 3 + 1);   /* 3 bytes a unit at most; a surrogate pair gives 4 */
+    for (size_t i = 0; i < n; i++) units[i] = (uint16_t)(b[2 * i] | (b[2 * i + 1] << 8));
+    units[n] = 0;
+    utf16_to_utf8(units, out, n * 3 + 1);
+    free(units);
     return out;
 }
 
@@ -123,19 +118,11 @@ static int save(const char *path, const IniText *ini)
         strcpy(line, ini->lines[i]);
         strcat(line, ini->eol);
         if (ini->encoding == ENC_UTF16LE) {
-            const unsigned char *p = (const unsigned char *)line;
-            while (*p) {
-                uint32_t c = *p++;
-                if (c >= 0xF0) { c = (c & 0x07) << 18; c |= (*p++ & 0x3F) << 12; c |= (*p++ & 0x3F) << 6; c |= (*p++ & 0x3F); }
-                else if (c >= 0xE0) { c = (c & 0x0F) << 12; c |= (*p++ & 0x3F) << 6; c |= (*p++ & 0x3F); }
-                else if (c >= 0xC0) { c = (c & 0x1F) << 6; c |= (*p++ & 0x3F); }
-                if (c >= 0x10000) {
-                    uint32_t hi = 0xD800 + ((c - 0x10000) >> 10), lo = 0xDC00 + ((c - 0x10000) & 0x3FF);
-                    fputc(hi & 0xFF, f); fputc(hi >> 8, f); fputc(lo & 0xFF, f); fputc(lo >> 8, f);
-                } else {
-                    fputc(c & 0xFF, f); fputc(c >> 8, f);
-                }
-            }
+            size_t n = strlen(line) + 1;   /* no more units than bytes */
+            uint16_t *units = malloc(n * sizeof *units);
+            utf8_to_utf16(line, units, (int)n);
+            for (const uint16_t *u = units; *u; u++) { fputc(*u & 0xFF, f); fputc(*u >> 8, f); }
+            free(units);
         } else {
             fputs(line, f);
         }

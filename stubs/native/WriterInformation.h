@@ -1,9 +1,11 @@
 /* Shared by the writer stand-ins (WriterManager.c, GroupWriters.c): the writer record both libraries
-   hand over, and the UTF-16 to UTF-8 conversion of the strings they are given. */
+   hand over; the UTF-16 conversion of the strings they are given comes with it (Utf16.h). */
 #ifndef WRITER_INFORMATION_H
 #define WRITER_INFORMATION_H
 #include <stdint.h>
 #include <string.h>
+
+#include "Utf16.h"
 
 /* ManagerType.WriterInformationStruct as marshalled (Sequential, Ansi): 5056 bytes. */
 typedef struct {
@@ -28,27 +30,5 @@ _Static_assert(sizeof(WriterInformationStruct) == 5056, "layout of ManagerType.W
 
 /* The callers hand over arrays of 20 records. */
 #define MAX_WRITERS 20
-
-static void utf16_to_utf8(const uint16_t *s, char *out, size_t size)
-{
-    size_t n = 0;
-    for (; s && *s; s++) {
-        uint32_t c = *s;
-        if (c >= 0xD800 && c < 0xDC00 && s[1] >= 0xDC00 && s[1] < 0xE000) {
-            c = 0x10000 + ((c - 0xD800) << 10) + (s[1] - 0xDC00);
-            s++;
-        }
-        char b[4];
-        int len = 0;
-        if (c < 0x80) b[len++] = (char)c;
-        else if (c < 0x800) { b[len++] = (char)(0xC0 | (c >> 6)); b[len++] = (char)(0x80 | (c & 0x3F)); }
-        else if (c < 0x10000) { b[len++] = (char)(0xE0 | (c >> 12)); b[len++] = (char)(0x80 | ((c >> 6) & 0x3F)); b[len++] = (char)(0x80 | (c & 0x3F)); }
-        else { b[len++] = (char)(0xF0 | (c >> 18)); b[len++] = (char)(0x80 | ((c >> 12) & 0x3F)); b[len++] = (char)(0x80 | ((c >> 6) & 0x3F)); b[len++] = (char)(0x80 | (c & 0x3F)); }
-        if (n + len >= size) break;
-        memcpy(out + n, b, len);
-        n += len;
-    }
-    out[n] = 0;
-}
 
 #endif

@@ -68,30 +68,6 @@ static uint32_t accountPassword;
 static int lastError;
 static char lastMessage[1024];
 
-/* Writes UTF-8 text into a UTF-16 buffer of `size` units, NUL included, cut to fit. */
-static void utf8_to_utf16(const char *s, uint16_t *out, int size)
-{
-    const unsigned char *p = (const unsigned char *)s;
-    int n = 0;
-    if (!out || size <= 0) return;
-    while (*p) {
-        uint32_t c = *p++;
-        if (c >= 0xF0) { c = (c & 0x07) << 18; c |= (*p++ & 0x3F) << 12; c |= (*p++ & 0x3F) << 6; c |= (*p++ & 0x3F); }
-        else if (c >= 0xE0) { c = (c & 0x0F) << 12; c |= (*p++ & 0x3F) << 6; c |= (*p++ & 0x3F); }
-        else if (c >= 0xC0) { c = (c & 0x1F) << 6; c |= (*p++ & 0x3F); }
-        if (c >= 0x10000) {
-            if (n + 2 >= size) break;
-            c -= 0x10000;
-            out[n++] = (uint16_t)(0xD800 + (c >> 10));
-            out[n++] = (uint16_t)(0xDC00 + (c & 0x3FF));
-        } else {
-            if (n + 1 >= size) break;
-            out[n++] = (uint16_t)c;
-        }
-    }
-    out[n] = 0;
-}
-
 static int fail(int code, const char *message)
 {
     lastError = code;
