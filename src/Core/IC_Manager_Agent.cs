@@ -220,19 +220,7 @@ namespace HOPE5000.Core
             Type type = McuInfoStructType(pInfo.InfoType);
             if (type != null && pInfo.MCU_Info != IntPtr.Zero)
             {
-                int size = Marshal.SizeOf(type);
-                IntPtr buffer = Marshal.AllocHGlobal(size);
-                try
-                {
-                    if (IMD_GetMcuInfo(ref pInfo, buffer, size) == 0)
-                    {
-                        mcuInfo = Marshal.PtrToStructure(buffer, type);
-                    }
-                }
-                finally
-                {
-                    Marshal.FreeHGlobal(buffer);
-                }
+                mcuInfo = ReadStruct(type, (buffer, size) => IMD_GetMcuInfo(ref pInfo, buffer, size));
             }
             return mcuInfo != null;
         }
@@ -261,18 +249,9 @@ namespace HOPE5000.Core
             {
                 return false;
             }
-            int size = Marshal.SizeOf(type);
-            IntPtr buffer = Marshal.AllocHGlobal(size);
-            int result;
-            try
-            {
-                Marshal.StructureToPtr(info, buffer, false);
-                result = IMD_UpdateMcuInfo(ref pInfo, buffer, size);
-            }
-            finally
-            {
-                Marshal.FreeHGlobal(buffer);
-            }
+            ManagerType.MCU_INFO p = pInfo;
+            int result = WriteStruct(info, (buffer, size) => IMD_UpdateMcuInfo(ref p, buffer, size));
+            pInfo = p;
             if (result == 0 && updateCoverData)
             {
                 result = IMD_UpdateCoverData(GetFileType(pInfo), ref pInfo);
@@ -294,19 +273,7 @@ namespace HOPE5000.Core
             Type type = WriterParamStructType(mcuInfo, out wiData);
             if (type != null && wiData != IntPtr.Zero)
             {
-                int size = Marshal.SizeOf(type);
-                IntPtr buffer = Marshal.AllocHGlobal(size);
-                try
-                {
-                    if (IMD_GetWriterParam(wiData, buffer, size) == 0)
-                    {
-                        param = Marshal.PtrToStructure(buffer, type);
-                    }
-                }
-                finally
-                {
-                    Marshal.FreeHGlobal(buffer);
-                }
+                param = ReadStruct(type, (buffer, size) => IMD_GetWriterParam(wiData, buffer, size));
             }
             return param != null;
         }
@@ -615,19 +582,7 @@ namespace HOPE5000.Core
             Type type = OptionFormatStructType(mcuInfo.OptionType);
             if (type != null && mcuInfo.OptionInfo != IntPtr.Zero)
             {
-                int size = Marshal.SizeOf(type);
-                IntPtr buffer = Marshal.AllocHGlobal(size);
-                try
-                {
-                    if (IMD_HT32_GetOptionFormat(mcuInfo.OptionInfo, buffer, size) == 0)
-                    {
-                        format = Marshal.PtrToStructure(buffer, type);
-                    }
-                }
-                finally
-                {
-                    Marshal.FreeHGlobal(buffer);
-                }
+                format = ReadStruct(type, (buffer, size) => IMD_HT32_GetOptionFormat(mcuInfo.OptionInfo, buffer, size));
             }
             return format;
         }
@@ -639,17 +594,7 @@ namespace HOPE5000.Core
             {
                 return false;
             }
-            int size = Marshal.SizeOf(type);
-            IntPtr buffer = Marshal.AllocHGlobal(size);
-            try
-            {
-                Marshal.StructureToPtr(format, buffer, false);
-                return IMD_HT32_UpdateOptionFormat(mcuInfo.OptionInfo, buffer, size) == 0;
-            }
-            finally
-            {
-                Marshal.FreeHGlobal(buffer);
-            }
+            return WriteStruct(format, (buffer, size) => IMD_HT32_UpdateOptionFormat(mcuInfo.OptionInfo, buffer, size)) == 0;
         }
 
         /// <summary>
@@ -752,12 +697,37 @@ namespace HOPE5000.Core
             {
                 return false;
             }
-            int size = Marshal.SizeOf(param.GetType());
+            return WriteStruct(param, (buffer, size) => IMD_UpdateWriterParam(wiData, buffer, size)) == 0;
+        }
+
+        /// <summary>
+        /// 以IMD函式 (buffer, size) 讀出type的struct; 失敗時為null
+        /// </summary>
+        private static object ReadStruct(Type type, Func<IntPtr, int, int> read)
+        {
+            int size = Marshal.SizeOf(type);
             IntPtr buffer = Marshal.AllocHGlobal(size);
             try
             {
-                Marshal.StructureToPtr(param, buffer, false);
-                return IMD_UpdateWriterParam(wiData, buffer, size) == 0;
+                return read(buffer, size) == 0 ? Marshal.PtrToStructure(buffer, type) : null;
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(buffer);
+            }
+        }
+
+        /// <summary>
+        /// 以IMD函式 (buffer, size) 寫入struct, 傳回其結果
+        /// </summary>
+        private static int WriteStruct(object value, Func<IntPtr, int, int> write)
+        {
+            int size = Marshal.SizeOf(value.GetType());
+            IntPtr buffer = Marshal.AllocHGlobal(size);
+            try
+            {
+                Marshal.StructureToPtr(value, buffer, false);
+                return write(buffer, size);
             }
             finally
             {

@@ -1804,20 +1804,7 @@ namespace HOPE5000.ViewModels
 
             OtherWriterViewModel svm = new OtherWriterViewModel();
 
-            bool has32bit = false;
-            if (FileList != null && FileList.Count > 0)
-            {
-                foreach (CheckFileInfoModel item in FileList)
-                {
-                    if (item.mcuInfoNBit.pInfo.InfoType == ManagerType.emMCU_InfoType.MCU_INFO_32BIT_TYPE)
-                    {
-                        has32bit = true;
-                        break;
-                    }
-                }
-            }
-
-            svm.useHT32 = has32bit;
+            svm.useHT32 = HasOpen32BitFile();
 
             svm.UpdateWriter();
 
@@ -1847,6 +1834,24 @@ namespace HOPE5000.ViewModels
             });
         }
 
+        /// <summary>
+        /// Whether any open tab holds a 32-bit project.
+        /// </summary>
+        private bool HasOpen32BitFile()
+        {
+            if (FileList != null && FileList.Count > 0)
+            {
+                foreach (CheckFileInfoModel item in FileList)
+                {
+                    if (item.mcuInfoNBit.pInfo.InfoType == ManagerType.emMCU_InfoType.MCU_INFO_32BIT_TYPE)
+                    {
+                        return true;
+                    }
+                }
+            }
+            return false;
+        }
+
         #region Updatefirmware
         public InternalUpdateFwViewModel InternalUpdateFwView { get; private set; }
 
@@ -1866,21 +1871,8 @@ namespace HOPE5000.ViewModels
             settings.ShowInTaskbar = false;
             var svm = new InternalUpdateFwViewModel();
 
-            bool has32bit = false;
             // The dialog is told to handle HT32 writers when any open tab holds a 32-bit project.
-            if (FileList != null && FileList.Count > 0)
-            {
-                foreach (CheckFileInfoModel item in FileList)
-                {
-                    if (item.mcuInfoNBit.pInfo.InfoType == ManagerType.emMCU_InfoType.MCU_INFO_32BIT_TYPE)
-                    {
-                        has32bit = true;
-                        break;
-                    }
-                }
-            }
-
-            svm.useHT32 = has32bit;
+            svm.useHT32 = HasOpen32BitFile();
 
             svm.UpdateWriter();
             InternalUpdateFwView = svm;
