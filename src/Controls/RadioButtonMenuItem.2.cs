@@ -39,9 +39,9 @@ namespace HOPE5000.Controls
             base.OnChecked(e);
             // Grouping only works under a MenuItem parent. Items in a top-level Menu do not
             // uncheck each other.
-            if (Parent is MenuItem parent)
+            if (ItemsControl.ItemsControlFromItemContainer(this) is MenuItem parent)
             {
-                foreach (RadioButtonMenuItem item in parent.Items.OfType<RadioButtonMenuItem>())
+                foreach (RadioButtonMenuItem item in Enumerable.Range(0, parent.Items.Count).Select(i => parent.ItemContainerGenerator.ContainerFromIndex(i)).OfType<RadioButtonMenuItem>())
                 {
                     if (item != this && item.GroupName == this.GroupName )
                     {
