@@ -42,12 +42,14 @@ namespace HOPE5000.Controls
         protected override void OnChecked(RoutedEventArgs e)
         {
             base.OnChecked(e);
-            // Only items whose logical parent is a MenuItem are grouped; items placed directly in
+            // Only items whose parent is a MenuItem are grouped; items placed directly in
             // a Menu are not.
-            if (this.Parent is MenuItem)
+            MenuItem parent = (this.Parent as MenuItem) ?? (ItemsControl.ItemsControlFromItemContainer(this) as MenuItem);
+            if (parent != null)
             {
-                MenuItem parent = this.Parent as MenuItem;
-                foreach (RadioButtonMenuItem item in parent.Items.OfType<RadioButtonMenuItem>())
+                foreach (RadioButtonMenuItem item in parent.Items.Cast<object>()
+                    .Select(i => (i as RadioButtonMenuItem) ?? (parent.ItemContainerGenerator.ContainerFromItem(i) as RadioButtonMenuItem))
+                    .Where(i => i != null))
                 {
                     if ((item != this) && (item.GroupName == this.GroupName))
                     {
