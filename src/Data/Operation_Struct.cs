@@ -67,7 +67,7 @@ namespace HOPE5000.Data
                 // Allocates SizeOf(T) bytes with AllocHGlobal; the caller must release them with
                 // FreeHGlobal.
                 IntPtr ptr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(T)));
-                Marshal.StructureToPtr(objStruct, ptr, bDelete);
+                Marshal.StructureToPtr(objStruct, ptr, false);
                 return ptr;
             }
             catch (Exception ex)
@@ -107,7 +107,7 @@ namespace HOPE5000.Data
                 {
                     var stru = (T)Marshal.PtrToStructure(p, typeof(T));
                     o_structs.Add(stru);
-                    p = new IntPtr(p.ToInt32() + Marshal.SizeOf(typeof(T)));
+                    p = new IntPtr(p.ToInt64() + Marshal.SizeOf(typeof(T)));
                 }
                 return o_structs;
             }
@@ -132,7 +132,7 @@ namespace HOPE5000.Data
                 // 循环转换结构体数组中的每个结构体
                 for (int i = 0; i < nSturctcount; i++)
                 {
-                    IntPtr p_change = new IntPtr(p.ToInt32() + Marshal.SizeOf(typeof(T)) * i);
+                    IntPtr p_change = new IntPtr(p.ToInt64() + Marshal.SizeOf(typeof(T)) * i);
                     Marshal.StructureToPtr(sturctlist[i], p_change, false);
                 }
 
