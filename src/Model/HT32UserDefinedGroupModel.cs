@@ -2,6 +2,7 @@ using HOPE5000.Core;
 using HOPE5000.Langs;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 
@@ -120,9 +121,10 @@ namespace HOPE5000.Model
             if (MaxAddress > 0 && StrStartAddress.Length > 0)
             {
 
-                if (StrStartAddress.ToLower().All(ch =>ch >= '0' && ch <= '9' || ch >= 'a' && ch <= 'f'))
+                uint start;
+                if (StrStartAddress.ToLower().All(ch =>ch >= '0' && ch <= '9' || ch >= 'a' && ch <= 'f')
+                    && uint.TryParse(StrStartAddress, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out start))
                 {
-                    uint start = Convert.ToUInt32(StrStartAddress, 16);
                     //判断写入的地址是否在ROM范围内
                     uint writeMaxAddress = start + (uint)PackLength - 1;//写入的最大地址
                     string rom_range_tip = "";
