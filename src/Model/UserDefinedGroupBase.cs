@@ -278,8 +278,8 @@ namespace HOPE5000.Model
         {
             string strName = System.Text.Encoding.ASCII.GetString(buf, 0, 200);
             var str0Index = strName.IndexOf('\0');
-            // Text is cut at the first NUL only when it is past position 0.
-            if (str0Index > 0)
+            // Text is cut at the first NUL wherever it occurs.
+            if (str0Index >= 0)
             {
                 strName = strName.Substring(0, str0Index);//截取子字符串开始的长度
             }
