@@ -26,11 +26,15 @@ namespace Syvadex.Util
 
             List<RegistryKey> regis = new List<RegistryKey>();
             RegistryKey hklm = Registry.LocalMachine;
-            // A 64-bit OS with is_x86 false opens the 64-bit registry view; otherwise the
-            // process's default view is used, which for a 32-bit process is the redirected one.
+            // A 64-bit OS opens the 64-bit registry view with is_x86 false and the 32-bit view with
+            // is_x86 true; otherwise the process's default view is used.
             if (!is_x86 && Environment.Is64BitOperatingSystem)
             {
                 hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
+            }
+            else if (is_x86 && Environment.Is64BitOperatingSystem)
+            {
+                hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
             }
             regis.Add(hklm);
 
