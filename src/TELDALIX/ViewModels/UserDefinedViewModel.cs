@@ -134,6 +134,11 @@ namespace TELDALIX.ViewModels
 
                 Title = dataType == ROM_Index.emProgramROM_Index ? "Program" : "Data";
                 UseDefinedCollection = USD;
+                USD.CollectionChanged += UseDefinedCollectionChanged;
+                foreach (var item in USD)
+                {
+                    item.PropertyChanged += UserDefinedGroupModelPropertyChanged;
+                }
 
                 this.totalCount = totalCount;
                 // Free slots equal the total minus the groups passed in. For example, with 3 and 1
