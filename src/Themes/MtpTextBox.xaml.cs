@@ -204,18 +204,17 @@ namespace HOPE5000.Themes
       mtpbox = stb;
       if (stb != null)
       {
-        // Without IsDrawAll, only the existing runs are recoloured. With it, the whole text is
-        // rebuilt on a worker task.
-        if (!stb.IsDrawAll || stb.SelectSectionCol == null)
+        // Without IsDrawAll, only the existing runs are recoloured, unless they were built without
+        // a selection collection. Otherwise the whole text is rebuilt.
+        if ((!stb.IsDrawAll && e.OldValue != null) || stb.SelectSectionCol == null)
         {
           stb.UpdateSelectPage();
         }
         else
         {
-          TaskFactory m = Task.Factory;
           lock (locker)
           {
-            m.StartNew(() => { stb.ShowText(); });
+            stb.ShowText();
           }
         }
         stb.OnItemsSourceChanged((ObservableCollection<DataSection>)e.OldValue,
@@ -248,7 +247,7 @@ namespace HOPE5000.Themes
     {
       if (mtpbox != null)
       {
-        mtpbox.UpdateSelectPage();
+        this.UpdateSelectPage();
       }
     }
 
