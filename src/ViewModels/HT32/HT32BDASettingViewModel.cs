@@ -117,8 +117,8 @@ namespace HOPE5000.ViewModels.HT32
 
         public void TryClose() {
             string tempTip = "";
-            // An empty seed shows a tip, and nothing is written back.
-            if (string.IsNullOrEmpty(LowSeed) || string.IsNullOrEmpty(HighSeed)) {
+            // An empty or unparsable seed shows a tip, and nothing is written back.
+            if (string.IsNullOrEmpty(LowSeed) || string.IsNullOrEmpty(HighSeed) || !IsHexSeed(LowSeed) || !IsHexSeed(HighSeed)) {
                 tempTip = Langs.Lang.UserDefinedTip7;
             }else if (_info.OptionType == MCU_INFO_32BIT.emOptionType.emOptionFormat3)
             {
@@ -130,7 +130,7 @@ namespace HOPE5000.ViewModels.HT32
                 byte[] addr = BitConverter.GetBytes(52u);
                 Array.Copy(addr, _info.SmartInfo.BDA_Seting[0].OffsetAddress, _info.SmartInfo.BDA_Seting[0].OffsetAddress.Length);
                 _info.SmartInfo.BDA_Seting[0].DataSizeByBits = 24;
-                // Non-hex text throws FormatException. All four parsed bytes go into
+                // Both seeds were checked above. All four parsed bytes go into
                 // DataBuf[0..3].
                 uint setValue = Convert.ToUInt32(LowSeed, 16);
                 byte[] internalData = BitConverter.GetBytes(setValue);
@@ -173,6 +173,27 @@ namespace HOPE5000.ViewModels.HT32
                 (GetView() as System.Windows.Window).DialogResult = true;
             }
             
+        }
+
+        private static bool IsHexSeed(string text)
+        {
+            try
+            {
+                Convert.ToUInt32(text, 16);
+                return true;
+            }
+            catch (FormatException)
+            {
+                return false;
+            }
+            catch (OverflowException)
+            {
+                return false;
+            }
+            catch (ArgumentException)
+            {
+                return false;
+            }
         }
     }
 }
