@@ -217,8 +217,11 @@ namespace HOPE5000.ViewModels.HT32
         /// </summary>
         public virtual void ManageUI()
         {
-            // Layout changes only when exactly one of BootMemory and Data is shown; when both are
-            // shown or both hidden, the row and span values are left as they are.
+            // Row and span values start from the default layout; they change further only when
+            // exactly one of BootMemory and Data is shown.
+            this.DataRowSpan = 1;
+            this.BootMemoryRow = 1;
+            this.BootMemoryRowSpan = 1;
             if (this.IsShowBootMemory != this.IsShowData)
             {
                 // BootMemory alone moves to row 0 and spans 2 rows, taking the space Data would
