@@ -402,6 +402,10 @@ namespace HOPE5000.ViewModels.HT32
         private void setSelectAll(bool isSelect)
         {
             ObservableCollection<Syvadex.Controls.DataSection> newSelectPage = new ObservableCollection<Syvadex.Controls.DataSection>();
+            if (this.SelectPage == null || this.BlockList == null)
+            {
+                return;
+            }
             for (int i = 0; i < this.SelectPage.Count ; i++)
             {
                 this.SelectPage[i].IsSelected = isSelect;
