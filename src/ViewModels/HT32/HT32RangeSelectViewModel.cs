@@ -432,7 +432,7 @@ namespace HOPE5000.ViewModels.HT32
         private void setSelectAll(bool isSelect)
         {
             ObservableCollection<Syvadex.Controls.DataSection> toNewSelectPage = new ObservableCollection<Syvadex.Controls.DataSection>();
-            for (int i = 0; i < SelectPage.Count; i++)
+            for (int i = 0; SelectPage != null && i < SelectPage.Count; i++)
             {
                 SelectPage[i].IsSelected = isSelect;
                 if (i < backupItemsPages.Count)
@@ -508,7 +508,7 @@ namespace HOPE5000.ViewModels.HT32
             bool isCode = this._tag.Equals("Program");
             //计算返回结果
             int startIdx = -1;
-            for (int i = 0; i < SelectPage.Count; i++)
+            for (int i = 0; SelectPage != null && i < SelectPage.Count; i++)
             {
                 if (SelectPage[i].IsSelected)
                 {
