@@ -1080,7 +1080,14 @@ namespace HOPE5000.ViewModels.HT32
                             // captured before the download.
                             UpdateWriterInfo(true);
                             selectWriter = GetSelectWriter();
-                            device = selectWriter.writerStruct;
+                            if (null != selectWriter)
+                            {
+                                device = selectWriter.writerStruct;
+                            }
+                            else
+                            {
+                                isContinueReadAction = false;
+                            }
 
                             if (isContinueReadAction)
                             {
