@@ -469,7 +469,7 @@ namespace HOPE5000.ViewModels.HT32
                         Console.WriteLine("packages:" + packages);
                     // Entries are trimmed and duplicates dropped: " A, B ,A" gives A and B, and an
                     // empty string gives no packages.
-                    var packsList = self.OptionalItems.SupportProgrammingPackages.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                    var packsList = hasPackage ? packages.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries) : new string[0];
                     foreach (var item in packsList)
                     {
                         var pack = item.Trim();
@@ -1647,7 +1647,13 @@ namespace HOPE5000.ViewModels.HT32
                             var tt = sw.ElapsedMilliseconds / 1000.0;
                             OperationTime = string.Format("{0}s", tt.ToString("F2"));
                             MenuViewModel.IsExecutingAction = false;
-                        });
+                        }).ContinueWith(t =>
+                        {
+                            Writer_Manager_Agent.Instance.IsBusy = false;
+                            MainViewModel.mainView.BusyHelper.IsBusy = false;
+                            MenuViewModel.IsExecutingAction = false;
+                            Console.WriteLine("ExecuteAction-->" + t.Exception);
+                        }, TaskContinuationOptions.OnlyOnFaulted);
                     }
                     catch (Exception error)
                     {
