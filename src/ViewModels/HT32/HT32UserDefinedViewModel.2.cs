@@ -161,7 +161,7 @@ namespace HOPE5000.ViewModels.HT32
                     string filePath = dlg.FileName;
                     string _filePath = filePath.ToLower();
 
-                    byte[] fBytes = Encoding.ASCII.GetBytes(filePath);
+                    byte[] fBytes = Encoding.UTF8.GetBytes(filePath);
                     if (fBytes.Length > filePath.Length)
                     {
                         MessageBox.Show(Lang.PreloadFileTip0);
