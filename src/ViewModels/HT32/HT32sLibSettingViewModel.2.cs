@@ -282,9 +282,16 @@ namespace HOPE5000.ViewModels.HT32
                     if (!string.IsNullOrEmpty(DisablePassword))
                     {
                         // Text that is not hex makes Convert.ToUInt32 throw FormatException, and
-                        // more than 8 hex digits makes it throw OverflowException. Neither is
-                        // caught here.
-                        pwd = Convert.ToUInt32(DisablePassword, 16);
+                        // more than 8 hex digits makes it throw OverflowException. Either one
+                        // leaves pwd at 0, so the text is rejected below.
+                        try
+                        {
+                            pwd = Convert.ToUInt32(DisablePassword, 16);
+                        }
+                        catch (Exception)
+                        {
+                            pwd = 0;
+                        }
                         // All-zero and all-ones passwords are rejected.
                         if (pwd == 0 || pwd == uint.MaxValue)
                         {
@@ -309,7 +316,14 @@ namespace HOPE5000.ViewModels.HT32
                     string str = Lang.EnablePassword.Replace(":", "");
                     if (!string.IsNullOrEmpty(EnablePassword))
                     {
-                        pwd = Convert.ToUInt32(EnablePassword, 16);
+                        try
+                        {
+                            pwd = Convert.ToUInt32(EnablePassword, 16);
+                        }
+                        catch (Exception)
+                        {
+                            pwd = 0;
+                        }
                         if (pwd == 0 || pwd == uint.MaxValue)
                         {
                             msg = string.Format(Lang.sLibTip0, str);
@@ -340,14 +354,14 @@ namespace HOPE5000.ViewModels.HT32
                     // end.
                     if (_info.OptionType == emOptionType.emOptionFormat1)
                     {
-                        if (DataStartSectorIndex <= StartSectorIndex || DataStartSectorIndex > EndSectorIndex)
+                        if (StartSectorIndex < 0 || DataStartSectorIndex <= StartSectorIndex || DataStartSectorIndex > EndSectorIndex)
                         {
                             msg = string.Format(Lang.sLibTip2, DataOrInstrSectorStr.Replace(":", ""), ">");
                         }
                     }
                     else
                     {
-                        if (DataStartSectorIndex < StartSectorIndex || DataStartSectorIndex > EndSectorIndex)
+                        if (StartSectorIndex < 0 || DataStartSectorIndex < StartSectorIndex || DataStartSectorIndex > EndSectorIndex)
                         {
                             msg = string.Format(Lang.sLibTip2, DataOrInstrSectorStr.Replace(":", ""), ">=");
                         }
