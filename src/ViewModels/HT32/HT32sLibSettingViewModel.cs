@@ -264,8 +264,15 @@ namespace HOPE5000.ViewModels.HT32
                     if (!string.IsNullOrEmpty(DisablePassword))
                     {
                         // Convert.ToUInt32 with base 16 throws on non-hex text or on more than
-                        // eight digits; nothing here catches it.
-                        d1 = Convert.ToUInt32(DisablePassword, 16);
+                        // eight digits; such input leaves 0 and is reported below.
+                        try
+                        {
+                            d1 = Convert.ToUInt32(DisablePassword, 16);
+                        }
+                        catch (Exception ex) when (ex is FormatException || ex is OverflowException || ex is ArgumentException)
+                        {
+                            d1 = 0;
+                        }
                         if (d1 == 0 || d1 == 0xFFFFFFFF) //16进制是全0或全f；
                             msg += string.Format(Langs.Lang.sLibTip0, temp);
                     }
@@ -289,7 +296,14 @@ namespace HOPE5000.ViewModels.HT32
                     temp = Langs.Lang.EnablePassword.Replace(":", "");
                     if (!string.IsNullOrEmpty(EnablePassword))
                     {
-                        e1 = Convert.ToUInt32(EnablePassword, 16);
+                        try
+                        {
+                            e1 = Convert.ToUInt32(EnablePassword, 16);
+                        }
+                        catch (Exception ex) when (ex is FormatException || ex is OverflowException || ex is ArgumentException)
+                        {
+                            e1 = 0;
+                        }
                         if (e1 == 0 || e1 == 0xFFFFFFFF) //16进制是全0或全f；
                             msg2 = string.Format(Langs.Lang.sLibTip0, temp);
                     }
@@ -318,14 +332,14 @@ namespace HOPE5000.ViewModels.HT32
                     {
                         // Format1 needs start < data start <= end, other types start <= data start
                         // <= end; start <= end follows from these.
-                        if (DataStartSectorIndex <= StartSectorIndex || DataStartSectorIndex > EndSectorIndex)
+                        if (StartSectorIndex < 0 || DataStartSectorIndex <= StartSectorIndex || DataStartSectorIndex > EndSectorIndex)
                         {
                             msg3 = string.Format(Langs.Lang.sLibTip2,DataOrInstrSectorStr.Replace(":", ""),">");
                         }
                     }
                     else
                     {
-                        if (DataStartSectorIndex < StartSectorIndex || DataStartSectorIndex > EndSectorIndex)
+                        if (StartSectorIndex < 0 || DataStartSectorIndex < StartSectorIndex || DataStartSectorIndex > EndSectorIndex)
                         {
                             msg3 = string.Format(Langs.Lang.sLibTip2, DataOrInstrSectorStr.Replace(":", ""), ">=");
                         }
