@@ -109,6 +109,7 @@ namespace HOPE5000.ViewModels.HT32.Music
                 subSetting.PropertyChanged -= OnSettingChanged;
 
             }
+            Settings.PropertyChanged -= OnSettingChanged;
             // After this, any method that reaches self or Settings throws NullReferenceException.
             self = null;
             Settings = null;
