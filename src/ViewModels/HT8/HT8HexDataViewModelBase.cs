@@ -311,9 +311,9 @@ namespace HOPE5000.ViewModels.HT8
                         ProgramStartAddress = mCU_Info_8b.DataInfo.ProgramStartAddress;
                         IsShowData = mCU_Info_8b.DataInfo.HasData;
                         IsDisplayVoice = mCU_Info_8b.DataInfo.HasVoice;
-                        // Only the exact value 0xF0000000 is rebased, giving 0. Every other
-                        // address is used as is.
-                        if (mCU_Info_8b.DataInfo.VoiceStartAddress == 0xF0000000)
+                        // Addresses at or above 0xF0000000 are rebased by that marker. Lower
+                        // addresses are used as is.
+                        if (mCU_Info_8b.DataInfo.VoiceStartAddress >= 0xF0000000)
                         {
                             VoiceStartAddress = mCU_Info_8b.DataInfo.VoiceStartAddress - 0xF0000000;
                         }
