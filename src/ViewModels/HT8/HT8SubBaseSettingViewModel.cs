@@ -553,9 +553,9 @@ namespace HOPE5000.ViewModels.HT8
                 int ind = -1;
                 if (Paks.Count > 0)
                 {
-                    // The package list is rebuilt only when the number of packages changes. A list
-                    // of the same size but with different names keeps the old entries.
-                    if (Paks.Count != PackageCol.Count)
+                    // The package list is rebuilt only when the package names or their number
+                    // change.
+                    if (!Paks.SequenceEqual(PackageCol.Select(p => p.Package)))
                     {
                         var bindPackages = new BindableCollection<PackageModel>();
                         foreach (var item in Paks)
@@ -1274,9 +1274,11 @@ namespace HOPE5000.ViewModels.HT8
 
                             info = GetSelectWriter();
                             // GetSelectWriter returns null when the list comes back empty. The
-                            // dereference here depends on a writer still being present after the
-                            // download.
-                            device = info.writerStruct;
+                            // action is then skipped because no writer is present.
+                            if (info != null)
+                                device = info.writerStruct;
+                            else
+                                bNeedExecute = false;
                             if (bNeedExecute)
                             {
                                 // execute current action
@@ -1324,7 +1326,8 @@ namespace HOPE5000.ViewModels.HT8
                                         // constructor built an HT8SmartProgrammingViewModel. For
                                         // any other file type the cast gives null.
                                         var smartViewModel = (smartProgrammingViewModel as HT8SmartProgrammingViewModel);
-                                        smartViewModel.IsCheckProgramRomCode = false;
+                                        if (smartViewModel != null)
+                                            smartViewModel.IsCheckProgramRomCode = false;
                                         executeSmartSetting = true;
                                     }
                                 });
