@@ -224,7 +224,10 @@ namespace HOPE5000.ViewModels.HT8
                                 // Fetch the writer again after UpdateWriterInfo so the read uses
                                 // the refreshed writer struct.
                                 selectWriter = this.subBaseSetting.GetSelectWriter();
-                                device = selectWriter.writerStruct;
+                                if (selectWriter != null)
+                                {
+                                    device = selectWriter.writerStruct;
+                                }
                                 this.subBaseSetting.Settings.HasDownload = ok;
                                 this.hasDownload = ok;
                             }
