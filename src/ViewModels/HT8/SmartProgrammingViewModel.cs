@@ -100,6 +100,7 @@ namespace HOPE5000.ViewModels.HT8
             {
                 tmp.PropertyChanged -= OnSettingChanged;
             }
+            Settings.PropertyChanged -= OnSettingChanged;
             self = null;
             Settings = null;
             USDdata.Clear();
