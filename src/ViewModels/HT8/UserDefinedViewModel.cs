@@ -164,6 +164,11 @@ namespace HOPE5000.ViewModels.HT8
                 Title = dataType == ROM_Index.emProgramROM_Index ? "Program" : "Data";
 
                 UseDefinedCollection = USD;
+                UseDefinedCollection.CollectionChanged += UseDefinedCollectionChanged;
+                foreach (UserDefinedGroupModel item in USD)
+                {
+                    item.PropertyChanged += UserDefinedGroupModelPropertyChanged;
+                }
                 this.totalCount = totalCount;
                 // GroupNum counts the free group slots. For example, totalCount 3 with 1 existing
                 // group gives 2, and IsShowAllGroup becomes false.
