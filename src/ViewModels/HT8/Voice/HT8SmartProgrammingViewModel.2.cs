@@ -185,6 +185,7 @@ namespace HOPE5000.ViewModels.HT8.Voice
         /// </summary>
         public override void UpdateSmartInfo()
         {
+            this.PropertyChanged -= OnSmartSettingChanged;
             object ptr = null;
             if (IC_Manager_Agent.GetMcuInfo(self.mcuInfoNBit.pInfo, ref ptr) && ptr != null)
             {
@@ -287,6 +288,7 @@ namespace HOPE5000.ViewModels.HT8.Voice
                     }
                 }
             }
+            this.PropertyChanged += OnSmartSettingChanged;
         }
 
         /// <summary>
@@ -367,8 +369,8 @@ namespace HOPE5000.ViewModels.HT8.Voice
                     {
                         defaultSetting = string.Format("{0},-1,-1", (int)MCUAction.acVerify);
                         otherSetting = "";
-                        // When the stored string has no EnableCheckProgramRom entry, its other
-                        // entries are not copied and only the new entry is written.
+                        // When the stored string has no EnableCheckProgramRom entry, all its
+                        // entries are copied before the new entry is written.
                         if (!string.IsNullOrEmpty(mcuInfo.SmartInfo.SmartOtherSetting))
                         {
                             string[] list = mcuInfo.SmartInfo.SmartOtherSetting.Replace(" ", "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
@@ -382,6 +384,14 @@ namespace HOPE5000.ViewModels.HT8.Voice
                                         otherSetting += list[i];
                                         otherSetting += ",";
                                     }
+                                }
+                            }
+                            else
+                            {
+                                foreach (string item in list)
+                                {
+                                    otherSetting += item;
+                                    otherSetting += ",";
                                 }
                             }
                         }
