@@ -400,7 +400,7 @@ namespace HOPE5000.ViewModels.HT8.Voice
                             {
                                 string[] settings = mcuInfo.SmartInfo.SmartOtherSetting.Replace(" ", "").Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                                 int index = Tool.IndexOf(settings, str => str.StartsWith("EnableCheckProgramRom"));
-                                if (index >= 0)
+                                if (settings.Length > 0)
                                 {
                                     for (int i = 0; i < settings.Count(); i++)
                                     {
