@@ -743,7 +743,7 @@ namespace HOPE5000.ViewModels
                             var pp = (!IsSelectEWriterPro2 && deviceType != ManagerType.DeviceEnumType.em_GangWriter00_8 && deviceType != ManagerType.DeviceEnumType.em_GangWriter00_32 &&
                                             deviceType != ManagerType.DeviceEnumType.em_eLinkPro2 && deviceType != ManagerType.DeviceEnumType.em_eLinkPro2_Others) ? "ICP" : "ICP(e-CON12C)";
                             pkgId = Syvadex.Util.Tool.IndexOf<string>(pkg, p => p.StartsWith(pp));
-                            PackageSelectIndex = pkgId >= 0 ? pkgId : 0;
+                            PackageSelectIndex = pkgId = pkgId >= 0 ? pkgId : 0;
                             PackageSelectChanged();
                         }
                     }       
