@@ -1435,7 +1435,7 @@ namespace HOPE5000.ViewModels
                 {
                     try
                     {
-                        new Process() { StartInfo = { FileName = optionViewerMap[IDEList[index]], Arguments = currentfilepath } }.Start();
+                        new Process() { StartInfo = { FileName = optionViewerMap[IDEList[index]], Arguments = "\"" + currentfilepath + "\"" } }.Start();
                     }
                     catch (Exception e)
                     {
