@@ -395,7 +395,7 @@ namespace HOPE5000.ViewModels.OBLAVIA
             {
                 MCU_Info_8Bit mcu_Info = (MCU_Info_8Bit)tmpInfo;
 
-                string newSmartSetting = "";
+                string newSmartSetting = mcu_Info.SmartInfo.SmartOtherSetting;
                 if (!string.IsNullOrEmpty(mcu_Info.SmartInfo.SmartOtherSetting))
                 {
                     // Spaces are removed and empty entries dropped before the search. Only the
@@ -404,11 +404,13 @@ namespace HOPE5000.ViewModels.OBLAVIA
                     int idx = setArr.IndexOf(str => str.StartsWith("EnableCheckProgramRom"));
                     if (idx >= 0)
                     {
+                        newSmartSetting = "";
                         for (int i = 0; i < setArr.Count(); i++)
                         {
                             if (i == idx)
                             {
                                 newSmartSetting += string.Format("EnableCheckProgramRom={0}", "0");
+                                newSmartSetting += ",";
                             }
                             else
                             {
@@ -578,9 +580,9 @@ namespace HOPE5000.ViewModels.OBLAVIA
                 int idx = -1;
                 if (newPacks.Count > 0)
                 {
-                    // The package list is rebuilt only when the count changes. With the same
-                    // count, the existing models are kept and only the selection is recomputed.
-                    if (newPacks.Count != PackageCol.Count)
+                    // The package list is rebuilt only when the names change. With the same
+                    // names, the existing models are kept and only the selection is recomputed.
+                    if (newPacks.Count != PackageCol.Count || !newPacks.SequenceEqual(PackageCol.Select(m => m.Package)))
                     {
                         BindableCollection<PackageModel> tmp = new BindableCollection<PackageModel>();
                         foreach (string pack in newPacks)
@@ -1348,7 +1350,7 @@ namespace HOPE5000.ViewModels.OBLAVIA
                                     {
                                         UpdateCheckProgramFlag();
                                         var tmp = this.smartProgrammingViewModel as ViewModels.OBLAVIA.Voice.HT8SmartProgrammingViewModel;
-                                        tmp.IsCheckProgramRomCode = false; //change ui;
+                                        if (tmp != null) tmp.IsCheckProgramRomCode = false; //change ui;
                                         executeSmartSetting = true;
                                     }
                                 });
@@ -1406,6 +1408,14 @@ namespace HOPE5000.ViewModels.OBLAVIA
                             OperationTime = string.Format("{0}s", swNum.ToString("F2"));
                             MenuViewModel.IsExecutingAction = false;
                             return;
+                        }).ContinueWith(t =>
+                        {
+                            if (t.IsFaulted)
+                            {
+                                MainViewModel.mainView.BusyHelper.IsBusy = false;
+                                MenuViewModel.IsExecutingAction = false;
+                                Console.WriteLine("ExecuteAction-->" + t.Exception);
+                            }
                         });
                     }
                     catch (System.Exception e)
