@@ -31,6 +31,19 @@ namespace HOPE5000
 
             public bool IsBusy = false;
 
+            private readonly object busyLock = new object();
+
+            private bool TryEnterBusy()
+            {
+                lock (busyLock)
+                {
+                    if (this.IsBusy)
+                        return false;
+                    this.IsBusy = true;
+                    return true;
+                }
+            }
+
             public Writer_Manager_Agent()
             {
             }
@@ -197,7 +210,7 @@ namespace HOPE5000
             public int ExecuteWriterAction(ref ManagerType.MCU_INFO pInfo, string ActionName, ref ManagerType.WriterInformationStruct device, bool DownloadFlag = false)
             {
                 int iRet = -1;
-                if (!this.IsBusy)
+                if (TryEnterBusy())
                 {
                     this.IsBusy = true;
                     if ((pInfo.InfoType != ManagerType.MCU_DATA_TYPE.MCU_DATA_BYTE) && (pInfo.MCU_Info != IntPtr.Zero))
@@ -220,7 +233,7 @@ namespace HOPE5000
             {
                 int iRet = -1;
                 string strOutParam = "";
-                if (!this.IsBusy)
+                if (TryEnterBusy())
                 {
                     this.IsBusy = true;
                     // 运行Writer Action 之ㄧ
@@ -341,7 +354,7 @@ namespace HOPE5000
             public int UpdateFirmware(ManagerType.MCU_INFO pMCU_Info, ManagerType.WriterInformationStruct device)
             {
                 int iRet = -1;
-                if (!this.IsBusy && (pMCU_Info.InfoType != ManagerType.MCU_DATA_TYPE.MCU_DATA_BYTE) && (pMCU_Info.MCU_Info != IntPtr.Zero) && (device.DeviceType != ManagerType.DeviceEnumType.em_Unknown))
+                if ((pMCU_Info.InfoType != ManagerType.MCU_DATA_TYPE.MCU_DATA_BYTE) && (pMCU_Info.MCU_Info != IntPtr.Zero) && (device.DeviceType != ManagerType.DeviceEnumType.em_Unknown) && TryEnterBusy())
                 {
                     this.IsBusy = true;
                     iRet = WMD_UpdateFirmware(ref device, ref pMCU_Info);
@@ -390,7 +403,7 @@ namespace HOPE5000
                     {
                         // The busy check happens inside the task. If busy, ret stays -1 and action
                         // still receives it.
-                        if (!this.IsBusy)
+                        if (TryEnterBusy())
                         {
                             this.IsBusy = true;
 
