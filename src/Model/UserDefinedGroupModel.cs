@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Management.Instrumentation;
 using System.Text;
@@ -398,9 +399,10 @@ namespace HOPE5000.Model
                 uint mes = rom_prom ? (this._Settings.ProgramROMSize - this._Settings.BootloaderSizeByBytes) / 2 : this._Settings.DataROMSize;
 				// If mes is 0, this unsigned subtraction wraps to uint.MaxValue.
 				uint hardlimitAddrMax = mes - 1;
-                if (hardlimitAddrMax > 0 && StrStartAddress.Length > 0 && StrStartAddress.ToLower().All(ch => ((ch >= '0' && ch <= '9') || (ch >= 'a' && ch <= 'f'))))
+                uint start;
+                if (hardlimitAddrMax > 0 && StrStartAddress.Length > 0 && StrStartAddress.ToLower().All(ch => ((ch >= '0' && ch <= '9') || (ch >= 'a' && ch <= 'f')))
+                    && uint.TryParse(StrStartAddress, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out start))
                 {
-                    uint start = Convert.ToUInt32(StrStartAddress, 16);
                     // Word pack types (index 2 or more) take ceil(PackLength / 2) addresses, so 3
                     // bytes at 0x10 end at 0x11.
                     uint end = start + (uint)(PackSelectIndex >= 2 ? PackLength / 2 + (PackLength % 2) : PackLength) - 1;
@@ -451,10 +453,10 @@ namespace HOPE5000.Model
                 
                 if (this.ActionIndex == 1)
                 {
-                    var encoding = System.Text.Encoding.ASCII.GetBytes(FilePath);
+                    var encoding = System.Text.Encoding.UTF8.GetBytes(FilePath);
                     // The file name must be pure ASCII and at most 200 bytes, because it is stored
-                    // in DataBuf[0..199]. A changed length means a non-ASCII character was
-                    // replaced.
+                    // in DataBuf[0..199]. A changed length means a non-ASCII character, which
+                    // takes more than one UTF-8 byte.
                     if (encoding.Length != this.FilePath.Length || encoding.Length > 200)
                     {
 
