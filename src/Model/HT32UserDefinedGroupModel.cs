@@ -171,7 +171,7 @@ namespace HOPE5000.Model
             //若为载入需检查预载文件名称
             if (ActionIndex == 1)
             {
-                byte[] _files = Encoding.ASCII.GetBytes(FilePath);
+                byte[] _files = Encoding.UTF8.GetBytes(FilePath);
                 if (_files.Length != FilePath.Length || _files.Length > 200)
                 {
                     tip += (Lang.UserDefinedTip8 + "\n");

@@ -352,7 +352,7 @@ namespace TELDALIX.ViewModels
                 {
                     string filePath = ofd.FileName;
                     string ext = filePath.ToLower();
-                    byte[] bytes = Encoding.ASCII.GetBytes(filePath);
+                    byte[] bytes = Encoding.UTF8.GetBytes(filePath);
                     if (bytes.Length > filePath.Length)
                     {
                         MessageBox.Show(Lang.PreloadFileTip0);

@@ -165,7 +165,7 @@ namespace HOPE5000.ViewModels.HT32
                 {
                     string filePath = dialog.FileName;
                     string filePathL = filePath.ToLower();
-                    var temp = Encoding.ASCII.GetBytes(filePath);
+                    var temp = Encoding.UTF8.GetBytes(filePath);
                     if (temp.Length > filePath.Length)
                     {
                         HandyControl.Controls.MessageBox.Show(Lang.PreloadFileTip0);

@@ -370,9 +370,9 @@ namespace HOPE5000.ViewModels.HT8
                 {
                     string filepath = openFileDialog.FileName;
                     string filepath_lower = filepath.ToLower();
-                    // ASCII turns each non-ASCII character into one '?' byte, so this length test
-                    // passes those names. The 200 check limits the path length.
-                    byte[] buf = System.Text.Encoding.ASCII.GetBytes(filepath);
+                    // A non-ASCII character takes more than one UTF-8 byte, so this length test
+                    // refuses those names. The 200 check limits the path length.
+                    byte[] buf = System.Text.Encoding.UTF8.GetBytes(filepath);
                     if (buf.Length > filepath.Length)
                     {
                         MessageBox.Show(Lang.PreloadFileTip0);
