@@ -97,6 +97,10 @@ namespace Syvadex.Util
             {
                 hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
             }
+            else if (is_x86 && Environment.Is64BitOperatingSystem)
+            {
+                hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
+            }
             regis.Add(hklm);
 
             Dictionary<string, string> nameAndLocation = new Dictionary<string, string>();
