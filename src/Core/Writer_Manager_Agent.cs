@@ -19,6 +19,22 @@ namespace HOPE5000.Core
         /// </summary>
         public bool IsBusy = false;
 
+        private readonly object busyLock = new object();
+
+        /// <summary>
+        /// Checks and sets IsBusy in one step, so two threads cannot both pass the check.
+        /// </summary>
+        private bool TryEnterBusy()
+        {
+            lock (busyLock)
+            {
+                if (IsBusy)
+                    return false;
+                IsBusy = true;
+                return true;
+            }
+        }
+
         /// <summary>
         /// The group writer types (GangWriter8_8 | GangWriter00_8 | GangWriter00_32 | GangWriter00_Others),
         /// passed to GroupWriter.InitialGroupWriter as the writer types to serve.
@@ -254,9 +270,8 @@ namespace HOPE5000.Core
             // Synchronous. Returns -1 without calling the library when IsBusy is already set, or
             // when the MCU info is Undefined or has a null pointer.
             int iRet = -1;
-            if (!IsBusy)
+            if (TryEnterBusy())
             {
-                IsBusy = true;
                 if (pInfo.InfoType != ManagerType.emMCU_InfoType.MCU_INFO_NONE && pInfo.MCU_Info != IntPtr.Zero)
                   iRet = WMD_ExecuteWriterAction(ref device, ActionName, ref pInfo, DownloadFlag);
                 else
@@ -283,9 +298,8 @@ namespace HOPE5000.Core
         {            
             int iRet = -1;
             string outStr = "";
-            if (!IsBusy)
+            if (TryEnterBusy())
             {
-                IsBusy = true;
                 // Only these three action names with an open device handle are accepted. Otherwise
                 // the result is -1 and outParam is empty.
                 if (device.DeviceHandle != IntPtr.Zero 
@@ -439,9 +453,8 @@ namespace HOPE5000.Core
             {
                 if (pMCU_Info.InfoType != ManagerType.emMCU_InfoType.MCU_INFO_NONE && pMCU_Info.MCU_Info != IntPtr.Zero)
                 {
-                    if(device.DeviceType!= ManagerType.DeviceEnumType.em_NoWriter)
+                    if(device.DeviceType!= ManagerType.DeviceEnumType.em_NoWriter && TryEnterBusy())
                     {
-                        IsBusy = true;
                         iRet = WMD_UpdateFirmware(ref device, ref pMCU_Info);                       
                         IsBusy = false;
                     }
@@ -495,9 +508,8 @@ namespace HOPE5000.Core
                 // nor a firmware file is available.
                 Task.Factory.StartNew(() =>
                 {
-                    if (!IsBusy)
+                    if (TryEnterBusy())
                     {
-                        IsBusy = true;
                         int val = 0X37A69; //eWriterPro 特殊处理，为了设备可以固件升级
                         int v = (int)device.DeviceType; 
                         bool match = (val & v) != 0;
