@@ -158,12 +158,15 @@ namespace HOPE5000.ViewModels.HT32
         
         #region Methods
         /// <summary>
-        /// Acts only when exactly one of data and boot memory is shown. Boot memory alone moves to
-        /// row 0 with span 2, and data alone gets span 2. With both shown or both hidden, the
-        /// layout is left as it is.
+        /// Starts from the default layout, which changes only when exactly one of data and boot
+        /// memory is shown. Boot memory alone moves to row 0 with span 2, and data alone gets
+        /// span 2.
         /// </summary>
         public virtual void ManageUI()
         {
+            this.DataRowSpan        = 1;
+            this.BootMemoryRow      = 1;
+            this.BootMemoryRowSpan  = 1;
             if(this.IsShowBootMemory != this.IsShowData)
             {
                 if (this.IsShowBootMemory)
