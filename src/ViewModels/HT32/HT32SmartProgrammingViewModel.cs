@@ -78,6 +78,7 @@ namespace HOPE5000.ViewModels.HT32
             {
                 (self.subBaseSetting as HT32SubBaseSettingViewModel).PropertyChanged -= OnSettingChanged;
             }
+            Settings.PropertyChanged -= OnSettingChanged;
             self = null;
             Settings = null;
             USDdata.Clear();

@@ -98,6 +98,7 @@ namespace HOPE5000.ViewModels.HT8.Voice
             {
                 subBaseSettingViewModel.PropertyChanged -= OnSettingChanged;
             }
+            Settings.PropertyChanged -= OnSettingChanged;
             self = null;
             Settings = null;
 
