@@ -163,6 +163,9 @@ namespace HOPE5000.ViewModels.HT8
 
         public override void UpdateSmartInfo()
         {
+            // Like the items below, the counter is set by a load without marking the settings
+            // changed.
+            PropertyChanged -= OnSmartSettingChanged;
             Object o = null;
             if (IC_Manager_Agent.GetMcuInfo(self.mcuInfoNBit.pInfo, ref o))
             {
@@ -283,6 +286,7 @@ namespace HOPE5000.ViewModels.HT8
                     UpdateUI();
                 }
             }
+            PropertyChanged += OnSmartSettingChanged;
             // This runs even when the chip info could not be read, so the flags always leave this
             // method in a defined state.
             IsNeedCheckSmartSetting = IsCounterSel;

@@ -164,6 +164,9 @@ namespace HOPE5000.ViewModels.HT8.Voice
 
         public override void UpdateSmartInfo()
         {
+            // Like the items below, ProgramIndex, VoiceIndex and the counter are set by a load
+            // without marking the settings changed.
+            PropertyChanged -= OnSmartSettingChanged;
             object icInfo = null;
             if (IC_Manager_Agent.GetMcuInfo(self.mcuInfoNBit.pInfo, ref icInfo) && icInfo != null && icInfo is MCU_Info_8Bit mcuInfo)
             {
@@ -266,6 +269,7 @@ namespace HOPE5000.ViewModels.HT8.Voice
                     }
                 }
             }
+            PropertyChanged += OnSmartSettingChanged;
 
             // These two lines also run when the chip info can't be read.
             IsNeedCheckSmartSetting = IsCounterSel;
