@@ -381,7 +381,7 @@ namespace HOPE5000.ViewModels.HT8
             object pInfoAsAny = null;
             if (IC_Manager_Agent.GetMcuInfo(self.mcuInfoNBit.pInfo, ref pInfoAsAny) && pInfoAsAny != null && pInfoAsAny is MCU_Info_8Bit pInfo)
             {
-                string strtmp = "";
+                string strtmp = pInfo.SmartInfo.SmartOtherSetting;
                 if (!string.IsNullOrEmpty(pInfo.SmartInfo.SmartOtherSetting))
                 {
                     // Spaces are removed and the list is split on commas. The
@@ -391,6 +391,7 @@ namespace HOPE5000.ViewModels.HT8
                     int ncheckIdx = Tool.IndexOf(otherSetting, (str) => str.StartsWith("EnableCheckProgramRom"));
                     if (ncheckIdx >= 0)
                     {
+                        strtmp = "";
                         for (int i = 0; i < otherSetting.Count(); i++)
                         {
                             if (i == ncheckIdx)
@@ -406,8 +407,8 @@ namespace HOPE5000.ViewModels.HT8
                         }
                     }
                 }
-                // When the setting is empty or has no EnableCheckProgramRom entry, strtmp stays
-                // empty and the whole setting is cleared.
+                // When the setting is empty or has no EnableCheckProgramRom entry, it is kept as
+                // it is.
                 pInfo.SmartInfo.SmartOtherSetting = strtmp;
                 IC_Manager_Agent.UpdateMcuInfo(ref self.mcuInfoNBit.pInfo, ref pInfo, true);
             }
