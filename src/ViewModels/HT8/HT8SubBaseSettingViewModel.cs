@@ -1239,8 +1239,8 @@ namespace HOPE5000.ViewModels.HT8
                     try
                     {
                         // The work runs on a pool thread, so this try/catch only covers scheduling
-                        // the task. An exception thrown inside the lambda is not caught here, and
-                        // the busy flags would then stay set.
+                        // the task. An exception thrown inside the lambda clears the busy flags in
+                        // the continuation below.
                         Task.Factory.StartNew(() =>
                         {
                             int functionRet = -2;
@@ -1387,7 +1387,13 @@ namespace HOPE5000.ViewModels.HT8
                             var elapsedMs = watch.ElapsedMilliseconds / 1000.0;
                             OperationTime = string.Format("{0}s", elapsedMs.ToString("F2"));
                             MenuViewModel.IsExecutingAction = false;
-                        });
+                        }).ContinueWith(t =>
+                        {
+                            Writer_Manager_Agent.Instance.IsBusy = false;
+                            MainViewModel.mainView.BusyHelper.IsBusy = false;
+                            MenuViewModel.IsExecutingAction = false;
+                            Console.WriteLine("ExecuteAction-->" + t.Exception);
+                        }, TaskContinuationOptions.OnlyOnFaulted);
                     }
                     catch (Exception e)
                     {
