@@ -430,7 +430,7 @@ namespace HOPE5000.Core
             if (match)
             {
                 if (pInfo.InfoType != ManagerType.emMCU_InfoType.MCU_INFO_NONE && pInfo.MCU_Info != IntPtr.Zero)                
-                    ret = WMD_UpdateFirmware(ref device, ref pInfo) == 73748; 
+                    ret = WMD_UpdateFirmware(ref device, ref pInfo) == ErrorCode.SW_WARNING_UPDATE_FIRMWARE; 
                 
             }
             else

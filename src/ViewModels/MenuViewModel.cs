@@ -1667,7 +1667,7 @@ namespace HOPE5000.ViewModels
                     IC_Manager_Agent.SetOnlyCheckFirmwareVersionValid(ref IC_Manager_Agent.McuInfoNBit.pInfo, true); //只查FirmwareVersion
 
                     int res =  Writer_Manager_Agent.WMD_UpdateFirmware(ref deviceStruct, ref IC_Manager_Agent.McuInfoNBit.pInfo);
-                    bool kApplyFW = res == 73757;
+                    bool kApplyFW = res == ErrorCode.SW_WARNING_RESET_AND_UPDATE_FIRMWARE;
                     if (MessageBox.Show(Application.Current.MainWindow,
                             kApplyFW ? Lang.UpdateFWTip5 : Lang.UpdateFWTip2, Lang.UpdateFW, MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                     {

@@ -229,7 +229,7 @@ namespace HOPE5000.ViewModels.HT32
                             // These two codes mean the user accepted the firmware warning, or no
                             // warning was shown. The check-only flag set by CheckFW is then
                             // cleared before the real download.
-                            bool isException = downloadCode == 0x12014 || downloadCode == 0x1201D;
+                            bool isException = downloadCode == ErrorCode.SW_WARNING_UPDATE_FIRMWARE || downloadCode == ErrorCode.SW_WARNING_RESET_AND_UPDATE_FIRMWARE;
                             if (downloadCode == 0 || isException)
                             {
                                 if(isException)
@@ -307,8 +307,8 @@ namespace HOPE5000.ViewModels.HT32
             ret = Writer_Manager_Agent.WMD_UpdateFirmware(ref device, ref mcuInfoNBit.pInfo);
             if (ret > 0)
             {
-                bool isMDE = ret == 0x1201D;
-                if (ret == 0x12014 || isMDE)
+                bool isMDE = ret == ErrorCode.SW_WARNING_RESET_AND_UPDATE_FIRMWARE;
+                if (ret == ErrorCode.SW_WARNING_UPDATE_FIRMWARE || isMDE)
                 {
                     if (!MainViewModel.mainView.ActiveMenu.IsUpdateFWNoTip)
                     {

@@ -1227,8 +1227,8 @@ namespace HOPE5000.ViewModels.HT8
                 // Only these two CheckFW results, besides zero, let the action go ahead. Any other
                 // value means CheckFW has already shown its message or the user declined, so
                 // nothing runs.
-                bool isNeedUpdateFW = iRet == 73748;
-                bool isReset = iRet == 73757;
+                bool isNeedUpdateFW = iRet == ErrorCode.SW_WARNING_UPDATE_FIRMWARE;
+                bool isReset = iRet == ErrorCode.SW_WARNING_RESET_AND_UPDATE_FIRMWARE;
                 if (iRet == 0 || isNeedUpdateFW || isReset)
                 {
                     MainViewModel.mainView.BusyHelper.BusyText = "";
@@ -1314,7 +1314,7 @@ namespace HOPE5000.ViewModels.HT8
                             // This return value from smart programming leads to a prompt. If the
                             // user accepts, the ROM check entry is set to 0, the smart settings
                             // are downloaded again, and smart programming is retried once.
-                            if (functionRet == 131642 && strAction == "ExecuteSmartProgramming")
+                            if (functionRet == ErrorCode.SW_ERROR_PROM_DIFFERENT && strAction == "ExecuteSmartProgramming")
                             {
                                 // Execute.OnUIThread blocks this worker until the dialog closes,
                                 // so executeSmartSetting is already set when it is tested below.
@@ -1417,8 +1417,8 @@ namespace HOPE5000.ViewModels.HT8
             // the library's error text.
             if (iRet > 0)
             {
-                bool isReset = iRet == 73757;
-                if (iRet == 73748 || isReset)
+                bool isReset = iRet == ErrorCode.SW_WARNING_RESET_AND_UPDATE_FIRMWARE;
+                if (iRet == ErrorCode.SW_WARNING_UPDATE_FIRMWARE || isReset)
                 {
                     // With IsUpdateFWNoTip set, the update or reset goes ahead without asking.
                     if (!menuViewModel.IsUpdateFWNoTip)

@@ -197,8 +197,8 @@ namespace HOPE5000.ViewModels.HT8
                     downloadCode = this.CheckFW(device);
                     // 0 and these two prompt codes are the only results that go on to download and
                     // read. Any other result goes straight to HandleReadLock.
-                    bool flag2 = downloadCode == 0x12014;
-                    bool flag3 = downloadCode == 0x1201d;
+                    bool flag2 = downloadCode == ErrorCode.SW_WARNING_UPDATE_FIRMWARE;
+                    bool flag3 = downloadCode == ErrorCode.SW_WARNING_RESET_AND_UPDATE_FIRMWARE;
                     if ((downloadCode == 0) || (flag2 || flag3))
                     {
                         if (flag2 || flag3)
@@ -280,8 +280,8 @@ namespace HOPE5000.ViewModels.HT8
             code = Writer_Manager_Agent.WMD_UpdateFirmware(ref device, ref this.mcuInfoNBit.pInfo);
             if (code > 0)
             {
-                bool flag = code == 0x1201d;
-                if ((code != 0x12014) && !flag)
+                bool flag = code == ErrorCode.SW_WARNING_RESET_AND_UPDATE_FIRMWARE;
+                if ((code != ErrorCode.SW_WARNING_UPDATE_FIRMWARE) && !flag)
                 {
                     // A positive code that is not a prompt code is shown here and is returned
                     // unchanged.
