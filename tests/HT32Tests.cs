@@ -1,4 +1,4 @@
-// The HT32 (32-bit) jobs below the screens: the smart-programming range strings and the sLib dialog
+// The HT32 (32-bit) work below the screens: the smart-programming range strings and the sLib dialog
 // reading a file's security library (through the IC manager stand-in, stubs/native/ICManager.c).
 // HT32UserDefinedGroupModel can't be loaded here: its base holds WPF brushes.
 using System;

@@ -1,4 +1,4 @@
-// The HT8 (8-bit) jobs below the screens: the smart-setting range rules, the preview of preloaded data,
+// The HT8 (8-bit) work below the screens: the smart-setting range rules, the preview of preloaded data,
 // the package picture looked up in package.ini, and the checksum chain the hex view shows (through the
 // IC manager stand-in, stubs/native/ICManager.c).
 using System;

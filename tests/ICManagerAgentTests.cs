@@ -8,7 +8,7 @@ using UICoreFramework.Util;
 using Xunit;
 using static HOPE5000.Core.ManagerType;
 
-/// <summary>File jobs through IC_Manager_Agent and the native IC manager stand-in.</summary>
+/// <summary>File work through IC_Manager_Agent and the native IC manager stand-in.</summary>
 public class ICManagerAgentTests : IDisposable
 {
     private readonly string dir = Path.Combine(Path.GetTempPath(), "icm-" + Guid.NewGuid().ToString("N"));
