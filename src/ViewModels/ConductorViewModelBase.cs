@@ -10,6 +10,17 @@ namespace HOPE5000.ViewModels
 {
     public class ConductorViewModelBase : Conductor<object>.Collection.OneActive
     {
+        /// <summary>
+        /// Runs after a writer action's task threw: clears the busy flags the action had set.
+        /// </summary>
+        protected static void ClearBusyAfterFault(System.Threading.Tasks.Task task)
+        {
+            Writer_Manager_Agent.Instance.IsBusy = false;
+            MainViewModel.mainView.BusyHelper.IsBusy = false;
+            MenuViewModel.IsExecutingAction = false;
+            Console.WriteLine("ExecuteAction-->" + task.Exception);
+        }
+
         List<object> ComplexInfoList = new List<object>();
         private string _TextInfo;
         public string TextInfo

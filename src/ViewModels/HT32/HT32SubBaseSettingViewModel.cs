@@ -1647,13 +1647,7 @@ namespace HOPE5000.ViewModels.HT32
                             var tt = sw.ElapsedMilliseconds / 1000.0;
                             OperationTime = string.Format("{0}s", tt.ToString("F2"));
                             MenuViewModel.IsExecutingAction = false;
-                        }).ContinueWith(t =>
-                        {
-                            Writer_Manager_Agent.Instance.IsBusy = false;
-                            MainViewModel.mainView.BusyHelper.IsBusy = false;
-                            MenuViewModel.IsExecutingAction = false;
-                            Console.WriteLine("ExecuteAction-->" + t.Exception);
-                        }, TaskContinuationOptions.OnlyOnFaulted);
+                        }).ContinueWith(ClearBusyAfterFault, TaskContinuationOptions.OnlyOnFaulted);
                     }
                     catch (Exception error)
                     {

@@ -1387,13 +1387,7 @@ namespace HOPE5000.ViewModels.HT8
                             var elapsedMs = watch.ElapsedMilliseconds / 1000.0;
                             OperationTime = string.Format("{0}s", elapsedMs.ToString("F2"));
                             MenuViewModel.IsExecutingAction = false;
-                        }).ContinueWith(t =>
-                        {
-                            Writer_Manager_Agent.Instance.IsBusy = false;
-                            MainViewModel.mainView.BusyHelper.IsBusy = false;
-                            MenuViewModel.IsExecutingAction = false;
-                            Console.WriteLine("ExecuteAction-->" + t.Exception);
-                        }, TaskContinuationOptions.OnlyOnFaulted);
+                        }).ContinueWith(ClearBusyAfterFault, TaskContinuationOptions.OnlyOnFaulted);
                     }
                     catch (Exception e)
                     {
