@@ -28,13 +28,9 @@ namespace Syvadex.Util
             RegistryKey hklm = Registry.LocalMachine;
             // A 64-bit OS opens the 64-bit registry view with is_x86 false and the 32-bit view with
             // is_x86 true; otherwise the process's default view is used.
-            if (!is_x86 && Environment.Is64BitOperatingSystem)
+            if (Environment.Is64BitOperatingSystem)
             {
-                hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
-            }
-            else if (is_x86 && Environment.Is64BitOperatingSystem)
-            {
-                hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
+                hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, is_x86 ? RegistryView.Registry32 : RegistryView.Registry64);
             }
             regis.Add(hklm);
 
@@ -93,13 +89,9 @@ namespace Syvadex.Util
         {
             List<RegistryKey> regis = new List<RegistryKey>();
             RegistryKey hklm = Registry.LocalMachine;
-            if (!is_x86 && Environment.Is64BitOperatingSystem)
+            if (Environment.Is64BitOperatingSystem)
             {
-                hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
-            }
-            else if (is_x86 && Environment.Is64BitOperatingSystem)
-            {
-                hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
+                hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, is_x86 ? RegistryView.Registry32 : RegistryView.Registry64);
             }
             regis.Add(hklm);
 
