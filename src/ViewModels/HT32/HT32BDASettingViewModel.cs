@@ -182,15 +182,7 @@ namespace HOPE5000.ViewModels.HT32
                 Convert.ToUInt32(text, 16);
                 return true;
             }
-            catch (FormatException)
-            {
-                return false;
-            }
-            catch (OverflowException)
-            {
-                return false;
-            }
-            catch (ArgumentException)
+            catch (Exception ex) when (ex is FormatException || ex is OverflowException || ex is ArgumentException)
             {
                 return false;
             }
