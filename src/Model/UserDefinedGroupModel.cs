@@ -548,14 +548,14 @@ namespace HOPE5000.Model
         }
 
         /// <summary>
-        /// Reads the zero-terminated ASCII name from DataBuf[0..199]. A terminator at position 0 is
-        /// not cut off and relies on Trim.
+        /// Reads the zero-terminated ASCII name from DataBuf[0..199], cut at the first NUL wherever
+        /// it occurs.
         /// </summary>
         private string GetLoadFileName(byte[] buf)
         {
             string loadFileNameStr = System.Text.Encoding.ASCII.GetString(buf, 0, 200);
             int num = loadFileNameStr.IndexOf('\0');
-            if (num > 0)
+            if (num >= 0)
             {
                 loadFileNameStr = loadFileNameStr.Substring(0, num);
             }

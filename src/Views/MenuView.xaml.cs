@@ -57,6 +57,11 @@ namespace HOPE5000.Views
             MenuViewModel.OpenDocumentManageView(((MenuViewModel)DataContext).subBaseSetting);
         }
 
+        private void OptionViewer_Click(object sender, RoutedEventArgs e)
+        {
+            ((MenuViewModel)DataContext).ExecuteOptionViewer();
+        }
+
         private void UserCode_DropDownClosed(object sender, EventArgs e)
         {
             ((MenuViewModel)DataContext).UserCodeSetting();

@@ -307,9 +307,9 @@ namespace HOPE5000.ViewModels.HT32
                 //UI界面显示的地址
                 this.CodeStartAddress = mcu32Info.DataInfo.ProgramStartAddress;
                 this.DataStartAddress = mcu32Info.DataInfo.DataStartAddress;
-                // Only the exact value 0xF0000000 is shifted: 0xF0000000 - 0xF0000000 = 0. Any
-                // other address is shown as is.
-                if (mcu32Info.DataInfo.MusicStartAddress == 0xF0000000)
+                // Addresses at or above 0xF0000000 are rebased by that marker. Lower
+                // addresses are used as is.
+                if (mcu32Info.DataInfo.MusicStartAddress >= 0xF0000000)
                 {
                     this.MusicStartAddress = mcu32Info.DataInfo.MusicStartAddress - 0xF0000000;
                 }
