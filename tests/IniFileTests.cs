@@ -1,5 +1,5 @@
 // IniFile's profile-API reads and writes (IniWritevalue / IniReadvalue) on a real file, through the
-// kernel32 stand-in (stubs/native/Kernel32.c).
+// kernel32 stand-in (stubs/native/Kernel32.c), and its own rewrite of the file (WriteString).
 using System;
 using System.IO;
 using Syvadex.Util;
@@ -29,6 +29,25 @@ public class IniFileTests
         finally
         {
             Directory.Delete(dir, true);
+        }
+    }
+
+    [Fact]
+    public void WriteStringLeavesTheFileAsItIsWhenItCannotBeRead()
+    {
+        string path = Path.GetTempFileName();
+        try
+        {
+            var ini = new IniFile(path, System.Text.Encoding.UTF8);
+            ini.WriteString("AppConfig", "lang", "English");
+            // Another program holds the file open for reading and lets others write, not read.
+            using (new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Write))
+                ini.WriteString("AppConfig", "theme", "Dark");
+            Assert.Equal("English", ini.ReadString("AppConfig", "lang"));
+        }
+        finally
+        {
+            File.Delete(path);
         }
     }
 }

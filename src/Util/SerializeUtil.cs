@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 
@@ -36,7 +38,9 @@ namespace HOPE5000.Util
             T obj;
             try
             {
-                IFormatter formatter = new BinaryFormatter();
+                // Only T and the types its serialized fields declare are built, so a file that
+                // names any other type is refused.
+                IFormatter formatter = new BinaryFormatter { Binder = new FieldTypesBinder(typeof(T)) };
                 byte[] _data = new byte[fs.Length];
                 fs.Read(_data, 0,(int) fs.Length);
                 MemoryStream memory = new MemoryStream(_data);
@@ -49,6 +53,53 @@ namespace HOPE5000.Util
                 throw new Exception("反序列化失败,原因:" + ex.Message);
             }
             return obj;
+        }
+
+        private sealed class FieldTypesBinder : SerializationBinder
+        {
+            private readonly Dictionary<string, Type> allowed = new Dictionary<string, Type>();
+
+            public FieldTypesBinder(Type root)
+            {
+                Add(root);
+            }
+
+            private void Add(Type type)
+            {
+                if (type == null || type.FullName == null || allowed.ContainsKey(type.FullName))
+                {
+                    return;
+                }
+                allowed[type.FullName] = type;
+                if (type.HasElementType)
+                {
+                    Add(type.GetElementType());
+                }
+                foreach (Type arg in type.GetGenericArguments())
+                {
+                    Add(arg);
+                }
+                for (Type t = type; t != null; t = t.BaseType)
+                {
+                    foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    {
+                        if (!field.IsNotSerialized)
+                        {
+                            Add(field.FieldType);
+                        }
+                    }
+                }
+            }
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type;
+                if (allowed.TryGetValue(typeName, out type))
+                {
+                    return type;
+                }
+                throw new SerializationException("不允许的类型:" + typeName);
+            }
         }
     }
 }

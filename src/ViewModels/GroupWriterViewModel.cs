@@ -117,11 +117,11 @@ namespace HOPE5000.ViewModels
                 WriterInfoModel w = _WriterList[_WriterSelectIndex];
                 try
                 {
-                    // Flashing runs off the UI thread; IsBusy blocks a second update and blocks
-                    // closing the window while it runs.
+                    // Flashing runs off the UI thread; IsBusy, set before the task starts, blocks
+                    // a second update and blocks closing the window while it runs.
+                    IsBusy = true;
                     Task.Factory.StartNew(() =>
                     {
-                        IsBusy = true;
                         // -1 means the library failed and a positive value is a firmware error
                         // code; zero leaves MessageStr unchanged.
                         int ret = Singleton<GroupWriter>.Instance.UpdateFirmware(ref w.writerStruct);
@@ -139,7 +139,11 @@ namespace HOPE5000.ViewModels
                         // busy.
                         IsBusy = false;
                         UpdateWriter();
-                    });
+                    }).ContinueWith(task =>
+                    {
+                        IsBusy = false;
+                        Console.WriteLine("UpdateGroupWriterFW-->" + task.Exception);
+                    }, TaskContinuationOptions.OnlyOnFaulted);
                 }
                 catch (Exception e)
                 {

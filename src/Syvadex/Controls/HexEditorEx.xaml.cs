@@ -184,10 +184,10 @@ new PropertyMetadata(OnCustomizeColorRangeListItemsSourcePropertyChanged));
                         break;
                     }
                 }
-                // This returns true when nothing is shown, or when an added or removed range
-                // overlaps the visible bytes. Changes that lie entirely off-screen skip the
-                // redraw.
-                isok = !isshow || (num > 0);//正在显示内容且无交集的返回
+                // This returns true when nothing is shown, when the list was cleared (a reset
+                // names no ranges), or when an added or removed range overlaps the visible
+                // bytes. Changes that lie entirely off-screen skip the redraw.
+                isok = !isshow || (num > 0) || e.Action == NotifyCollectionChangedAction.Reset;//正在显示内容且无交集的返回
             }
             return isok;
         }

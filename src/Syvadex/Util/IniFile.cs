@@ -178,10 +178,11 @@ namespace Syvadex.Util
                 }
                 catch (Exception e)
                 {
-                    // If reading fails the partial output is still written below, so the file may
-                    // end up holding only the lines read so far plus the new section.
+                    // If reading fails the file is left as it is, rather than overwritten with
+                    // only the lines read so far plus the new key.
                     Console.WriteLine("The file could not be read:");
                     Console.WriteLine(e.Message);
+                    return;
                 }
             }
 

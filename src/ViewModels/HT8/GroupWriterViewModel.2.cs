@@ -84,9 +84,9 @@ namespace HOPE5000.ViewModels.HT8
                     WriterInfoModel infoTmp = _WriterList[_WriterSelectIndex];
                     try
                     {
+                        IsBusy = true;
                         Task.Factory.StartNew(() =>
                         {
-                            IsBusy = true;
                             // Passing the field by ref lets UpdateFirmware write its results back
                             // into the selected model's writerStruct.
                             int ret = Singleton<GroupWriter>.Instance.UpdateFirmware(ref infoTmp.writerStruct);
@@ -100,7 +100,11 @@ namespace HOPE5000.ViewModels.HT8
                             // busy.
                             IsBusy = false;
                             UpdateWriter();
-                        });
+                        }).ContinueWith(task =>
+                        {
+                            IsBusy = false;
+                            Console.WriteLine("UpdateGroupWriterFW-->" + task.Exception);
+                        }, TaskContinuationOptions.OnlyOnFaulted);
 
                     }
                     catch (Exception e)

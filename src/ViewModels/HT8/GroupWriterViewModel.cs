@@ -123,9 +123,9 @@ namespace HOPE5000.ViewModels.HT8
                     var writer = _WriterList[_WriterSelectIndex];
                     try
                     {
+                        IsBusy = true;
                         var task = Task.Factory.StartNew(() =>
                         {
-                            IsBusy = true;
                             int retv = Singleton<GroupWriter>.Instance.UpdateFirmware(ref writer.writerStruct);
                             // A result of 0 leaves MessageStr unchanged. Positive codes show in
                             // hex, e.g. 26 gives 0x1A.
@@ -137,7 +137,11 @@ namespace HOPE5000.ViewModels.HT8
                             // IsBusy is true.
                             IsBusy = false;
                             UpdateWriter();
-                        });
+                        }).ContinueWith(t =>
+                        {
+                            IsBusy = false;
+                            Console.WriteLine("UpdateGroupWriterFW-->" + t.Exception);
+                        }, TaskContinuationOptions.OnlyOnFaulted);
                     }
                     catch (Exception ex)
                     {
